@@ -1,0 +1,13 @@
+using System.Windows;
+using System.Windows.Controls;
+using MiviRix.App.Models;
+using MiviRix.App.Services;
+using MiviRix.App.ViewModels;
+using MiviRix.Core;
+
+namespace MiviRix.App.Views;
+
+public partial class DevicesView : UserControl
+{
+    public DevicesView() { InitializeComponent(); }
+}

@@ -1,0 +1,11 @@
+using System.Windows;
+using System.Windows.Controls;
+using MiviRix.App.Services;
+using MiviRix.Core;
+
+namespace MiviRix.App.Views;
+
+public partial class DriversView : UserControl
+{
+    public DriversView() { InitializeComponent(); }
+}

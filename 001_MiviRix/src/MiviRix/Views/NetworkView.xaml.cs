@@ -1,0 +1,11 @@
+using System.Windows;
+using System.Windows.Controls;
+using MiviRix.App.Models;
+using MiviRix.Core;
+
+namespace MiviRix.App.Views;
+
+public partial class NetworkView : UserControl
+{
+    public NetworkView() { InitializeComponent(); }
+}

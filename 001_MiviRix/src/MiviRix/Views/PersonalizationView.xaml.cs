@@ -1,0 +1,13 @@
+using System.Windows;
+using System.Windows.Controls;
+using MiviRix.App.Models;
+using System.Windows.Media.Animation;
+using MiviRix.App.Services;
+
+namespace MiviRix.App.Views;
+
+/// <summary>Se viste a esta PC: presets de tema que comandan la paleta y los aires.</summary>
+public partial class PersonalizationView : UserControl
+{
+    public PersonalizationView() { InitializeComponent(); }
+}

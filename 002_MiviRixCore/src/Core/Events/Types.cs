@@ -1,0 +1,3 @@
+namespace MiviRix.Core.Events;
+
+public enum FixKind { Repair, Page, Url }

@@ -1,0 +1,3 @@
+namespace MiviRix.Core.Localization;
+
+public enum AppLanguage { Es, En, It, Fr, Pt, Ca }

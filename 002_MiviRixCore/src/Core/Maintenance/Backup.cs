@@ -1,0 +1,5 @@
+namespace MiviRix.Core.Maintenance;
+
+public enum BackupSchedule { Manual, Daily, Weekly, AtLogon }
+
+public enum WingetState { Ok, Missing, TooOld, WindowsTooOld }

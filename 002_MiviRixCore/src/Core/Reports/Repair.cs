@@ -1,0 +1,3 @@
+namespace MiviRix.Core.Reports;
+
+public enum RepairDocKind { Entrada, Presupuesto, Entrega }

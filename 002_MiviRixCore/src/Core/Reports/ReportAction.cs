@@ -1,0 +1,5 @@
+namespace MiviRix.Core.Reports;
+
+using MiviRix.Core.Models;
+
+public sealed record ReportAction(string Name, string? Command, DateTimeOffset When, CheckSeverity Severity, string Result);

@@ -1,0 +1,5 @@
+namespace MiviRix.Core.Reports;
+
+using MiviRix.Core.Models;
+
+public sealed record ReportFinding(CheckSeverity Severity, string Title, string? Detail, string? Solution);

@@ -1,0 +1,3 @@
+namespace MiviRix.Core.Tools;
+
+public enum SpeedPhase { Ping, Download, Upload, Done }

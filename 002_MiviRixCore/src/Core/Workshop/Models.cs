@@ -1,0 +1,6 @@
+namespace MiviRix.Core.Workshop;
+
+public enum WorkStatus
+{
+    Recibido, Diagnostico, EsperandoAprobacion, Reparando, Listo, Entregado, Cancelado
+}

@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+using System.Text.Json.Serialization;
+using MiviRix.Core.Maintenance;
+using MiviRix.Core.Models;
+using MiviRix.Core.Reports;
+using MiviRix.Core.Tools;
+
+namespace MiviRix.Core.Serialization;
+
+/// <summary>AOT-safe JSON serializer context: source-generated
+/// JsonSerializerContext so JsonSerializer.Serialize/Deserialize work
+/// without reflection (and therefore survive PublishAot=true).
+/// </summary>
+[JsonSourceGenerationOptions(
+    WriteIndented = true,
+    PropertyNamingPolicy = JsonKnownNamingPolicy.CamelCase,
+    DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull,
+    UseStringEnumConverter = true)]
+[JsonSerializable(typeof(HardwareSnapshot))]
+[JsonSerializable(typeof(SystemSpecs))]
+[JsonSerializable(typeof(DiagnosticReport))]
+[JsonSerializable(typeof(StressTestResult))]
+[JsonSerializable(typeof(SecurityStatus))]
+[JsonSerializable(typeof(HealthReport))]
+[JsonSerializable(typeof(EquipmentRecord))]
+[JsonSerializable(typeof(List<BackupJob>))]
+public sealed partial class MiviRixJsonContext : JsonSerializerContext
+{
+}

@@ -1,0 +1,27 @@
+using System.Text.Json.Serialization;
+using MiviRix.Core.Maintenance;
+using MiviRix.Core.Models;
+using MiviRix.Core.Reports;
+using MiviRix.Core.Tools;
+
+namespace MiviRix.Core.Serialization;
+
+/// <summary>
+/// System.Text.Json source-generation context for all MiviRix serializable types.
+/// Output: camelCase, indented, no nulls written, enums as strings.
+/// </summary>
+[JsonSourceGenerationOptions(
+    WriteIndented = true,
+    PropertyNamingPolicy = JsonKnownNamingPolicy.CamelCase,
+    DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull,
+    UseStringEnumConverter = true)]
+// Models
+[JsonSerializable(typeof(HardwareSnapshot))]
+[JsonSerializable(typeof(SystemSpecs))]
+[JsonSerializable(typeof(DiagnosticReport))]
+[JsonSerializable(typeof(StressTestResult))]
+[JsonSerializable(typeof(SecurityStatus))]
+[JsonSerializable(typeof(HealthReport))]
+[JsonSerializable(typeof(EquipmentRecord))]
+[JsonSerializable(typeof(List<BackupJob>))]
+public sealed partial class MiviRixJsonContext : JsonSerializerContext { }

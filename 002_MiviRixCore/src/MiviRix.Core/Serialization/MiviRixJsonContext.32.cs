@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using System.Text.Json.Serialization.Metadata;
+using MiviRix.Core.Maintenance;
+using MiviRix.Core.Models;
+using MiviRix.Core.Reports;
+using MiviRix.Core.Tools;
+
+namespace MiviRix.Core.Serialization
+{
+    // JsonSerializerContext (source-generated): el source generator emite
+    // metadata estática para los tipos listados.
+    [JsonSerializable(typeof(HardwareSnapshot))]
+    [JsonSerializable(typeof(SystemSpecs))]
+    [JsonSerializable(typeof(DiagnosticReport))]
+    [JsonSerializable(typeof(StressTestResult))]
+    [JsonSerializable(typeof(SecurityStatus))]
+    [JsonSerializable(typeof(HealthReport))]
+    [JsonSerializable(typeof(EquipmentRecord))]
+    [JsonSerializable(typeof(List<BackupJob>))]
+    [JsonSourceGenerationOptions(
+        WriteIndented = true,
+        PropertyNamingPolicy = JsonKnownNamingPolicy.CamelCase,
+        DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull,
+        UseStringEnumConverter = true)]
+    public sealed partial class MiviRixJsonContext : JsonSerializerContext
+    {
+    }
+}

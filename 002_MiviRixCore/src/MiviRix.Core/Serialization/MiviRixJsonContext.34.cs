@@ -1,0 +1,23 @@
+using System.Text.Json.Serialization;
+using MiviRix.Core.Maintenance;
+using MiviRix.Core.Models;
+using MiviRix.Core.Reports;
+using MiviRix.Core.Tools;
+
+namespace MiviRix.Core.Serialization;
+
+/// <summary>
+/// Contexto de serialización JSON generado en compilación. Cubre los tipos que MiviRix serializa
+/// (hardware, informes, seguridad, dominio de mantenimiento).
+/// </summary>
+[JsonSourceGenerationOptions(WriteIndented = true, PropertyNamingPolicy = JsonKnownNamingPolicy.CamelCase,
+    DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull, UseStringEnumConverter = true)]
+[JsonSerializable(typeof(HardwareSnapshot))]
+[JsonSerializable(typeof(SystemSpecs))]
+[JsonSerializable(typeof(DiagnosticReport))]
+[JsonSerializable(typeof(StressTestResult))]
+[JsonSerializable(typeof(SecurityStatus))]
+[JsonSerializable(typeof(HealthReport))]
+[JsonSerializable(typeof(EquipmentRecord))]
+[JsonSerializable(typeof(List<BackupJob>))]
+public sealed partial class MiviRixJsonContext : JsonSerializerContext;

@@ -73,7 +73,7 @@ public static class DriverCenter
                           : cpu.Contains("intel") ? "https://www.intel.com/content/www/us/en/support/detect.html" : "";
 
         return new DriverMachine(specs.IsLaptop, detail.Trim(), maker, line.Trim(), board.BiosVersion,
-            computer?.Name ?? maker, computer?.Website ?? "", computer?.SupportTool ?? "",
+            computer?.name ?? maker, computer?.url ?? "", computer?.herramienta ?? "",
             chipsetMaker, chipsetUrl);
     }
 

@@ -185,7 +185,7 @@ public static class DeviceInventory
             return new DeviceNode
             {
                 Name = $"{m.Manufacturer} {m.Name}".Trim(),
-                Subtitle = m.DiagonalInches is { } d ? $"{d:0.#}\"" : "",
+                Subtitle = m.DiagonalInches is { } inches ? $"{inches:0.#}\"" : "",
                 Properties = p.List
             };
         }).ToList();

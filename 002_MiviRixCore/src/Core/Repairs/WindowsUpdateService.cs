@@ -1,4 +1,3 @@
-using MiviRix.Core.Common;
 
 namespace MiviRix.Core.Repairs;
 

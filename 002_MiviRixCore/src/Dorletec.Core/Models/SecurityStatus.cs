@@ -16,27 +16,27 @@ public sealed record SecurityStatus
     public DateTimeOffset                       CollectedAt          { get; init; } = DateTimeOffset.Now;
 
     // Defender
-    public bool                                 DefenderAvailable    { get; init; }
-    public bool?                                DefenderEnabled      { get; init; }
-    public bool?                                RealTimeProtection   { get; init; }
-    public bool?                                BehaviorMonitor      { get; init; }
-    public bool?                                TamperProtection     { get; init; }
-    public string                               DefenderMode         { get; init; } = "";
-    public int?                                 SignatureAgeDays     { get; init; }
-    public int?                                 QuickScanAgeDays     { get; init; }
+    public bool                                 DefenderAvailable    { get; set; }
+    public bool?                                DefenderEnabled      { get; set; }
+    public bool?                                RealTimeProtection   { get; set; }
+    public bool?                                BehaviorMonitor      { get; set; }
+    public bool?                                TamperProtection     { get; set; }
+    public string                               DefenderMode         { get; set; } = "";
+    public int?                                 SignatureAgeDays     { get; set; }
+    public int?                                 QuickScanAgeDays     { get; set; }
 
     // Antivirus
-    public IReadOnlyList<AntivirusProduct>      AntivirusProducts    { get; init; } = Array.Empty<AntivirusProduct>();
+    public IReadOnlyList<AntivirusProduct>      AntivirusProducts    { get; set; } = Array.Empty<AntivirusProduct>();
 
     // Firewall
-    public IReadOnlyDictionary<string, bool>    FirewallProfiles     { get; init; } = new Dictionary<string, bool>();
+    public IReadOnlyDictionary<string, bool>    FirewallProfiles     { get; set; } = new Dictionary<string, bool>();
 
     // Arranque / políticas
-    public bool?                                SecureBoot           { get; init; }
-    public bool?                                UacEnabled           { get; init; }
-    public bool?                                RebootPending        { get; init; }
-    public bool?                                ControlledFolderAccess { get; init; }
+    public bool?                                SecureBoot           { get; set; }
+    public bool?                                UacEnabled           { get; set; }
+    public bool?                                RebootPending        { get; set; }
+    public bool?                                ControlledFolderAccess { get; set; }
 
     // Licencia de Windows
-    public WindowsLicense?                      License              { get; init; }
+    public WindowsLicense?                      License              { get; set; }
 }

@@ -340,7 +340,7 @@ public sealed class AtaSmartReader
             RotationRpm = rpm,
             TransferMode = xfer,
             TrimSupported = (W(169) & 0x01) != 0,
-            Health = list.Count > 0 ? DriveHealth.Healthy : DriveHealth.Unknown,
+            Health = list.Count > 0 ? DriveHealth.Good : DriveHealth.Unknown,
             SmartAttributes = list,
         };
     }

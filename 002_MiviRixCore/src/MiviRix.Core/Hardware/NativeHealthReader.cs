@@ -86,12 +86,12 @@ public sealed class NativeHealthReader
             Interface = "NVMe",
             MediaType = "SSD",
             Temperature = composite is > 273 and < 400 ? composite - 273 : null,
-            HealthPercent = Math.Max(0, 100 - Math.Min(used, 100)),
+            HealthPercent = Math.Max(0, 100 - Math.Min((int)used, 100)),
             PowerOnHours = hours > 0 ? hours : null,
             PowerCycles = cycles > 0 ? cycles : null,
             DataReadGb = unitsRead > 0 ? Math.Round(unitsRead) : null,
             DataWrittenGb = unitsWritten > 0 ? Math.Round(unitsWritten) : null,
-            Health = critical != 0 || (threshold > 0 && available < threshold) ? DriveHealth.Critical : DriveHealth.Good,
+            Health = critical != 0 || (threshold > 0 && available < threshold) ? DriveHealth.Bad : DriveHealth.Good,
             SmartAttributes = attrs,
         };
     }
@@ -183,7 +183,7 @@ public sealed class NativeHealthReader
             DataReadGb = sectorsRead is > 0 ? Math.Round(sectorsRead.Value * 512.0 / 1e9) : null,
             HealthPercent = percentUsed is <= 100 ? 100 - (int)percentUsed.Value : null,
             Health = attrs.Count == 0 ? DriveHealth.Unknown
-                   : anyCritical ? DriveHealth.Critical : DriveHealth.Good,
+                   : anyCritical ? DriveHealth.Bad : DriveHealth.Good,
             SmartAttributes = attrs,
         };
     }

@@ -113,7 +113,7 @@ public static class HealthEvaluator
                         : "Este procesador o placa no expone el sensor de temperatura."
             });
 
-        foreach (var g in s.Gpus.Where(x => x.IsDiscrete))
+        foreach (var g in s.Gpus.Where(x => x.IsDiscrete && x.Temperature is not null))
         {
             checks.Add(TempCheck("gpu-temp-" + g.Name, "Temperatura de " + g.Name,
                 g.Temperature!.Value, 83, 92,

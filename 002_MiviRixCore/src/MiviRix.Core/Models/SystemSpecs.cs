@@ -103,3 +103,45 @@ public sealed record CpuSpecs
     public IReadOnlyList<string> Instructions { get; init; } = Array.Empty<string>();
     public bool VirtualizationEnabled { get; init; }
 }
+
+/// <summary>Placa base y BIOS/UEFI.</summary>
+public sealed record BoardSpecs
+{
+    public string Manufacturer { get; init; } = "";
+    public string Model { get; init; } = "";
+    public string Version { get; init; } = "";
+    public string Serial { get; init; } = "";
+    public string BiosVendor { get; init; } = "";
+    public string BiosVersion { get; init; } = "";
+    public DateTimeOffset? BiosDate { get; init; }
+}
+
+/// <summary>Memoria instalada: total, tipo, ranuras y cada módulo.</summary>
+public sealed record MemorySpecs
+{
+    public double TotalGb { get; init; }
+    public string Type { get; init; } = "";
+    public int SlotsTotal { get; init; }
+    public int SlotsUsed { get; init; }
+
+    /// <summary>"Doble canal", "Un canal"…; "" si no se puede saber.</summary>
+    public string Channels { get; init; } = "";
+
+    public IReadOnlyList<MemoryModule> Modules { get; init; } = Array.Empty<MemoryModule>();
+}
+
+/// <summary>Un módulo de memoria en su ranura.</summary>
+public sealed record MemoryModule
+{
+    public string Slot { get; init; } = "";
+    public string Bank { get; init; } = "";
+    public string Manufacturer { get; init; } = "";
+    public string PartNumber { get; init; } = "";
+    public string Serial { get; init; } = "";
+    public string Type { get; init; } = "";
+    public string FormFactor { get; init; } = "";
+    public double CapacityGb { get; init; }
+    public int SpeedMts { get; init; }
+    public int ConfiguredSpeedMts { get; init; }
+    public double? VoltageV { get; init; }
+}

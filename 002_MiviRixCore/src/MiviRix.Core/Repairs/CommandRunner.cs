@@ -22,6 +22,21 @@ public sealed record CommandResult
 }
 
 /// <summary>
+/// Un comando a ejecutar: herramienta de la lista blanca, argumentos, tiempo máximo y codificación
+/// de su salida. <see cref="Live"/> lee la salida carácter a carácter (progreso con '\r').
+/// </summary>
+public sealed record CommandSpec(string Tool, IReadOnlyList<string> Args, TimeSpan Timeout, OutputKind Output = OutputKind.Oem)
+{
+    /// <summary>Comando sin tiempo indicado: cinco minutos.</summary>
+    public CommandSpec(string tool, IReadOnlyList<string> args) : this(tool, args, TimeSpan.FromMinutes(5)) { }
+
+    public bool Live { get; init; }
+
+    /// <summary>La línea de comando, para el registro.</summary>
+    public string Display => Args.Count == 0 ? Tool : Tool + " " + string.Join(" ", Args);
+}
+
+/// <summary>
 /// Ejecuta herramientas nativas de Windows por <b>lista blanca</b>: nombre clave → ruta absoluta,
 /// sin <c>shell</c>, argumentos como lista, I/O redirigido y codificación explícita.
 /// </summary>
@@ -64,7 +79,7 @@ public static class CommandRunner
     public static bool IsAvailable(string tool) => Allowed.TryGetValue(tool, out var path) && File.Exists(path);
 
     /// <summary>Ejecuta el comando y devuelve el resultado.</summary>
-    public static async Task<CommandResult> RunAsync(CommandSpec spec, Action<string>? onLine, CancellationToken ct)
+    public static async Task<CommandResult> RunAsync(CommandSpec spec, Action<string>? onLine = null, CancellationToken ct = default)
     {
         if (!Allowed.TryGetValue(spec.Tool, out var exe))
         {

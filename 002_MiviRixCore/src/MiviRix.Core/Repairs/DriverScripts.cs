@@ -63,9 +63,9 @@ public static class DriverScripts
     public static IReadOnlyList<DriverScript> Scripts { get; } =
     [
         new(
-            Id: "example",
+            Key: "example",
             Name: "Listar sonido, touchpad e I2C (comprobación rápida)",
-            Description: "Muestra el estado de los dispositivos de sonido Intel/Realtek, DSP, touchpad e I2C. " +
+            Explanation: "Muestra el estado de los dispositivos de sonido Intel/Realtek, DSP, touchpad e I2C. " +
                          "Es lo primero que se mira cuando no hay sonido o el touchpad no responde.",
             Effect: "Nada: solo lee.",
             Risk: RepairRisk.Seguro,
@@ -79,9 +79,9 @@ public static class DriverScripts
                  "  Format-Table Status,Class,FriendlyName -AutoSize | Out-String -Width 200"),
 
         new(
-            Id: "list",
+            Key: "list",
             Name: "Listar los dispositivos del tipo elegido",
-            Description: "Muestra cada dispositivo del tipo elegido con su estado y su identificador.",
+            Explanation: "Muestra cada dispositivo del tipo elegido con su estado y su identificador.",
             Effect: "Nada: solo lee.",
             Risk: RepairRisk.Seguro,
             NeedsAdmin: false,
@@ -93,9 +93,9 @@ public static class DriverScripts
                  "else { 'Este equipo no tiene dispositivos de este tipo.' }"),
 
         new(
-            Id: "errors",
+            Key: "errors",
             Name: "Ver todos los dispositivos con error",
-            Description: "Lista cualquier dispositivo conectado que no funcione bien, sea del tipo que sea.",
+            Explanation: "Lista cualquier dispositivo conectado que no funcione bien, sea del tipo que sea.",
             Effect: "Nada: solo lee.",
             Risk: RepairRisk.Seguro,
             NeedsAdmin: false,
@@ -107,9 +107,9 @@ public static class DriverScripts
                  "else { 'Todos los dispositivos conectados funcionan (estado OK).' }"),
 
         new(
-            Id: "restart",
+            Key: "restart",
             Name: "Reiniciar (desactivar y volver a activar)",
-            Description: "Apaga y vuelve a encender cada dispositivo del tipo elegido, como desenchufarlo y enchufarlo. " +
+            Explanation: "Apaga y vuelve a encender cada dispositivo del tipo elegido, como desenchufarlo y enchufarlo. " +
                          "Arregla muchos cuelgues de sonido, Wi-Fi o touchpad sin reiniciar el PC.",
             Effect: "El dispositivo deja de funcionar unos segundos.",
             Risk: RepairRisk.Moderado,
@@ -127,12 +127,12 @@ public static class DriverScripts
                  "}\n" +
                  "# 4) Muestra como han quedado\n" +
                  $"Get-PnpDevice -PresentOnly | Where-Object {{ {g.Filter} }} | Format-Table Status,FriendlyName -AutoSize | Out-String -Width 200",
-            confirm: "Los dispositivos de este tipo dejaran de funcionar unos segundos. ¿Continuar?"),
+            Confirm: "Los dispositivos de este tipo dejaran de funcionar unos segundos. ¿Continuar?"),
 
         new(
-            Id: "remove",
+            Key: "remove",
             Name: "Quitar (desinstalar) el dispositivo",
-            Description: "Desinstala los dispositivos del tipo elegido. El driver se queda guardado en Windows: no se borra. " +
+            Explanation: "Desinstala los dispositivos del tipo elegido. El driver se queda guardado en Windows: no se borra. " +
                          "Vuelven al reiniciar o al pulsar Reinstalar / Buscar cambios de hardware.",
             Effect: "Los dispositivos desaparecen hasta reiniciar o buscar cambios de hardware.",
             Risk: RepairRisk.Moderado,
@@ -147,13 +147,13 @@ public static class DriverScripts
                  "  pnputil /remove-device \"$($d.InstanceId)\"\n" +
                  "}\n" +
                  "'Hecho. Para que vuelvan: reinicia el equipo o usa Reinstalar / Buscar cambios de hardware.'",
-            confirm: "Los dispositivos de este tipo se desinstalaran y no funcionaran hasta reiniciar o buscar cambios de hardware. " +
+            Confirm: "Los dispositivos de este tipo se desinstalaran y no funcionaran hasta reiniciar o buscar cambios de hardware. " +
                      "Si es el touchpad o el USB, ten a mano otro ratón. ¿Continuar?"),
 
         new(
-            Id: "reinstall",
+            Key: "reinstall",
             Name: "Reinstalar (quitar y volver a instalar)",
-            Description: "Quita los dispositivos del tipo elegido y hace que Windows los detecte e instale de nuevo con su driver. " +
+            Explanation: "Quita los dispositivos del tipo elegido y hace que Windows los detecte e instale de nuevo con su driver. " +
                          "Es la reparación más eficaz para drivers danados.",
             Effect: "Los dispositivos dejan de funcionar unos segundos mientras se reinstalan.",
             Risk: RepairRisk.Moderado,
@@ -171,12 +171,12 @@ public static class DriverScripts
                  "Start-Sleep -Seconds 5\n" +
                  "# 4) Muestra como han quedado (OK = reinstalado y funcionando)\n" +
                  $"Get-PnpDevice -PresentOnly | Where-Object {{ {g.Filter} }} | Format-Table Status,FriendlyName -AutoSize | Out-String -Width 200",
-            confirm: "Los dispositivos de este tipo se quitaran y se volveran a instalar. Dejaran de funcionar unos segundos. ¿Continuar?"),
+            Confirm: "Los dispositivos de este tipo se quitaran y se volveran a instalar. Dejaran de funcionar unos segundos. ¿Continuar?"),
 
         new(
-            Id: "ghosts",
+            Key: "ghosts",
             Name: "Quitar dispositivos fantasma",
-            Description: "Elimina los restos de dispositivos de este tipo que ya no están conectados (drivers viejos de un Wi-Fi o auriculares antiguos). " +
+            Explanation: "Elimina los restos de dispositivos de este tipo que ya no están conectados (drivers viejos de un Wi-Fi o auriculares antiguos). " +
                          "Evitan conflictos y duplicados.",
             Effect: "Solo quita entradas de dispositivos que no están conectados.",
             Risk: RepairRisk.Seguro,
@@ -192,9 +192,9 @@ public static class DriverScripts
                  "}\n'Hecho.'"),
 
         new(
-            Id: "audiosvc",
+            Key: "audiosvc",
             Name: "Reiniciar los servicios de audio",
-            Description: "Reinicia los dos servicios de sonido de Windows. Arregla cuando no hay sonido o aparece 'No hay ningún dispositivo de salida' sin tocar los drivers.",
+            Explanation: "Reinicia los dos servicios de sonido de Windows. Arregla cuando no hay sonido o aparece 'No hay ningún dispositivo de salida' sin tocar los drivers.",
             Effect: "El sonido se corta un segundo.",
             Risk: RepairRisk.Seguro,
             NeedsAdmin: true,
@@ -208,9 +208,9 @@ public static class DriverScripts
             true),
 
         new(
-            Id: "packages",
+            Key: "packages",
             Name: "Ver los drivers instalados de terceros",
-            Description: "Lista los paquetes de drivers que no son de Microsoft (nombre oemXX.inf, fabricante, versión y fecha). " +
+            Explanation: "Lista los paquetes de drivers que no son de Microsoft (nombre oemXX.inf, fabricante, versión y fecha). " +
                          "Útil para ver si hay drivers duplicados o muy antiguos.",
             Effect: "Nada: solo lee.",
             Risk: RepairRisk.Seguro,

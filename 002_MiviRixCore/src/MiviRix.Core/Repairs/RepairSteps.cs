@@ -1,6 +1,7 @@
 using System.Text;
 using System.Text.RegularExpressions;
 using MiviRix.Core.Hardware;
+using MiviRix.Core.Usb;
 
 namespace MiviRix.Core.Repairs;
 

@@ -2,10 +2,8 @@ using System.Globalization;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;
-using MiviRix.Core.Execution;
 using MiviRix.Core.Localization;
 using MiviRix.Core.Models;
-using MiviRix.Core.Processes;
 
 namespace MiviRix.Core.Reports;
 

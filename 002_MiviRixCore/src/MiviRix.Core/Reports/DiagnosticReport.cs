@@ -119,13 +119,16 @@ public sealed record DiagnosticReport
                 Rows =
                 [
                     new InfoRow("Errores", mem.Errors == 0 ? "Ninguno" : mem.Errors.ToString("N0"),
-                        mem.Errors == 0 ? CheckSeverity.Ok : CheckSeverity.Danger),
+                        mem.Errors == 0 ? CheckSeverity.Ok : CheckSeverity.Critical),
                     new InfoRow("Velocidad (escritura / lectura / copia)",
                         $"{mem.WriteGBs:0.0} / {mem.ReadGBs:0.0} / {mem.CopyGBs:0.0} GB/s"),
                     new InfoRow("Resultado", mem.Verdict,
-                        mem.Errors == 0 ? CheckSeverity.Ok : CheckSeverity.Danger),
+                        mem.Errors == 0 ? CheckSeverity.Ok : CheckSeverity.Critical),
                 ],
             });
         return sections;
     }
 }
+
+/// <summary>Un punto de la gráfica de temperaturas del informe (CPU y gráfica, °C).</summary>
+public sealed record TempPoint(DateTimeOffset T, double? Cpu, double? Gpu);

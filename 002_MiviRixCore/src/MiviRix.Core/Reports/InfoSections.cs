@@ -226,7 +226,7 @@ public static class InfoSections
                 ev.HardwareErrors == 0 ? CheckSeverity.Ok : CheckSeverity.Warning));
             if (ev.AppCrashes.Count > 0)
                 events.Add(new("Programas que se cierran solos", string.Join(", ",
-                    ev.AppCrashes.Select(c => $"{c.App} ({c.Count})")), CheckSeverity.Info));
+                    ev.AppCrashes.Select(c => $"{c.Path} ({c.Crashes})")), CheckSeverity.Info));
         }
         sections.Add(new InfoSection { Title = "ERRORES RECIENTES DE WINDOWS", Subtitle = $"Últimos {ev.Days} días", Rows = events });
 

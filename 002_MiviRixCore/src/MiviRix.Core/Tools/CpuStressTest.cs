@@ -167,3 +167,24 @@ public sealed class CpuStressTest
     private static double? Max(double? a, double? b) =>
         a is null ? b : b is null ? a : Math.Max(a.Value, b.Value);
 }
+
+/// <summary>Resultado de la prueba de estrés de CPU.</summary>
+public sealed record StressTestResult
+{
+    public DateTimeOffset StartedAt { get; init; }
+    public TimeSpan Duration { get; init; }
+    public int Threads { get; init; }
+    public bool Completed { get; init; }
+    public double Score { get; init; }
+    public double ScorePerThread { get; init; }
+    public double? MaxTemperature { get; init; }
+    public double? StartTemperature { get; init; }
+    public double? MaxPower { get; init; }
+    public double? AverageClockMhz { get; init; }
+    public double? MinClockUnderLoadMhz { get; init; }
+    public bool ThermalThrottlingSuspected { get; init; }
+    public string Verdict { get; init; } = "";
+}
+
+/// <summary>Avance de la prueba de estrés: fracción 0‥1, tiempo y puntuación actual (Gops/s).</summary>
+public sealed record StressProgress(double Fraction, TimeSpan Elapsed, double CurrentScore);

@@ -66,7 +66,7 @@ public static class ThrottleAnalyzer
         string plan = "";
         try
         {
-            ProcessResult r = await CommandRunner.RunAsync(
+            CommandResult r = await CommandRunner.RunAsync(
                 new CommandSpec("powercfg", new[] { "/getactivescheme" }, TimeSpan.FromSeconds(10), OutputKind.Oem), null, ct);
             int open = r.StandardOutput.IndexOf('('), close = r.StandardOutput.LastIndexOf(')');
             if (open >= 0 && close > open) plan = r.StandardOutput[(open + 1)..close];

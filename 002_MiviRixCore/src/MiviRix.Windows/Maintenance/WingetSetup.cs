@@ -57,7 +57,7 @@ public static class WingetSetup
         try
         {
             var r = await CommandRunner.RunAsync(new CommandSpec("winget", ["--version"],
-                TimeSpan.FromSeconds(30), OutputKind.Utf8), cancellationToken: ct);
+                TimeSpan.FromSeconds(30), OutputKind.Utf8), ct: ct);
             // "v1.7.11261" -> 1.7.11261
             return ParseVersion(r.StandardOutput);
         }
@@ -99,7 +99,7 @@ public static class WingetSetup
             + "; '" + OkMarker + "' } catch { '" + ErrMarker + ": 0x' + ('{0:X8}' -f $_.Exception.HResult) + ' ' + $_.Exception.Message; exit 1 }";
         return CommandRunner.RunAsync(new CommandSpec("powershell",
             ["-NoProfile", "-NonInteractive", "-ExecutionPolicy", "Bypass", "-Command", script],
-            timeout, OutputKind.Utf8), cancellationToken: ct);
+            timeout, OutputKind.Utf8), ct: ct);
     }
 
     /// <summary>Comilla simple de PowerShell: un apóstrofe puede aparecer en el perfil o en el temporal.</summary>

@@ -175,3 +175,39 @@ public static partial class PrinterInventory
     return (ok, ok > 0 ? total / ok : 0);
   }
 }
+
+// Una impresora instalada, con su conexión y su cola.
+public sealed record PrinterInfo
+{
+  public string Name { get; init; } = "";
+  public string Status { get; init; } = "";
+  public string Connection { get; init; } = "";
+  public string PortName { get; init; } = "";
+  public string Ip { get; init; } = "";
+  public string Driver { get; init; } = "";
+  public bool IsDefault { get; init; }
+  public bool IsOffline { get; init; }
+  public bool HasError { get; init; }
+  public bool IsVirtual { get; init; }
+  public int Jobs { get; init; }
+  public DateTime? OldestJob { get; init; }
+}
+
+// Las impresoras del equipo y el estado del servicio de impresión.
+public sealed record PrinterStatus
+{
+  public IReadOnlyList<PrinterInfo> Printers { get; init; } = [];
+  public bool SpoolerRunning { get; init; }
+  public string SpoolerState { get; init; } = "";
+  public int RecentErrors { get; init; }
+  public DateTimeOffset? LastError { get; init; }
+
+  // la predeterminada, si la hay
+  public PrinterInfo? Default => Printers.FirstOrDefault(p => p.IsDefault);
+
+  // las impresoras físicas (no virtuales)
+  public IEnumerable<PrinterInfo> Real => Printers.Where(p => !p.IsVirtual);
+
+  // trabajos de las colas cuyo trabajo más antiguo lleva más de 10 minutos esperando
+  public int StuckJobs => Printers.Where(p => p.OldestJob is { } t && DateTime.Now - t > TimeSpan.FromMinutes(10)).Sum(p => p.Jobs);
+}

@@ -5,6 +5,9 @@ public sealed record GpuTelemetry
 {
     public string Name { get; init; } = "";
     public string Vendor { get; init; } = "";
+
+    /// <summary>Gráfica dedicada (no la integrada en el procesador).</summary>
+    public bool IsDiscrete { get; init; }
     public double? CoreLoad { get; init; }
     public double? Temperature { get; init; }
     public double? HotSpotTemperature { get; init; }

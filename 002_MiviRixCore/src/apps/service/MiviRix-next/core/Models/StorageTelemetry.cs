@@ -1,10 +1,5 @@
 namespace MiviRix.Core.Models;
 
-/// <summary>Uma linha de SMART bruta, como <c>CrystalDiskInfo</c> exibe: ID hex, nome, e os três valores
-/// próprios do fabricante (<see cref="Current"/>, <see cref="Worst"/>, <see cref="Threshold"/> — todos
-/// null onde o driver não reporta um deles, geralmente armazenamento NVMe).</summary>
-public sealed record SmartAttribute(int Id, string Name, double? Current, double? Worst, double? Threshold);
-
 /// <summary>Uma unidade de armazenamento: capacidade, uso de espaço, temperatura, saúde SMART (% e/ou
 /// atributos crus) e taxa de I/O em tempo real.</summary>
 public sealed record StorageTelemetry

@@ -1093,7 +1093,7 @@ public sealed partial class ToolsViewModel : PageViewModel
     [ObservableProperty] private string _licenseKey = "";
     [ObservableProperty] private string _licenseStatus = "";
 
-    private static string LicenseText(MiviRix.Core.Licensing.LicenseInfo? l) => l == null
+    internal static string LicenseText(MiviRix.Core.Licensing.LicenseInfo? l) => l == null
         ? "Sin licencia: versión de prueba con todas las funciones."
         : l.IsExpired
             ? $"Licencia {l.Edition} de {l.Name} caducada el {l.Expires}."

@@ -7,9 +7,9 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using MiviRix.Core.Hardware;
 using MiviRix.Core.Health;
-using MiviRix.Core.Licensing;
 using MiviRix.Core.Localization;
 using MiviRix.Core.Models;
+using MiviRix.Core.Repairs;
 using MiviRix.Core.Reports;
 using MiviRix.Core.Settings;
 using MiviRix.Core.Tools;
@@ -120,6 +120,15 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         _telemetry = telemetry;
         _dispatcher = Dispatcher.CurrentDispatcher;
 
+        // Avisos en vivo y resumen semanal, con los umbrales de las preferencias.
+        _alerts = new LiveAlertMonitor
+        {
+            HealthMemory = new DriveHealthMemory(Path.Combine(App.DataFolder, "salud_discos.txt")),
+        };
+        ApplyAlertPrefs();
+        _weekly = new WeeklySummary(Path.Combine(App.DataFolder, "resumen_semanal.txt"));
+        AppSettings.Prefs.Changed += OnPrefsChanged;
+
         // Contexto compartido y páginas sin dependencias.
         Tools = new ToolsViewModel(() => _telemetry.Latest, () => _specs,
             interval => _telemetry.Interval = interval, () => _security);
@@ -203,15 +212,6 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
         LoadSavedState();
 
-        // Avisos en vivo y resumen semanal, con los umbrales de las preferencias.
-        _alerts = new LiveAlertMonitor
-        {
-            HealthMemory = new DriveHealthMemory(Path.Combine(App.DataFolder, "salud_discos.txt")),
-        };
-        ApplyAlertPrefs();
-        _weekly = new WeeklySummary(Path.Combine(App.DataFolder, "resumen_semanal.txt"));
-        AppSettings.Prefs.Changed += OnPrefsChanged;
-
         _currentPage = Home;
         Home.IsActive = true;
         MarkCurrent();
@@ -241,7 +241,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         Tools.TechnicalReport = AppSettings.Get("informe_tecnico", "no") == "si";
         Tools.CheckUpdatesOnStart = AppSettings.Get("actualizaciones", "si") == "si";
         Tools.SaveToDesktop = ReportSender.Destination == ReportDestination.Escritorio;
-        Tools.LicenseStatus = ToolsViewModel.LicenseText(License.Verify(AppSettings.Get("licencia", "")));
+        Tools.LicenseStatus = ToolsViewModel.LicenseText(Core.Licensing.License.Verify(AppSettings.Get("licencia", "")));
         Tools.IsElevated = AppInfo.IsElevated;
         Tools.DriverInstalled = DriverSupport.IsPawnIoInstalled();
 

@@ -6,7 +6,7 @@ namespace MiviRix.Core.Hardware;
 /// Consultas WMI y lectura tolerante de sus propiedades: una clase que no existe, un permiso que
 /// falta o una propiedad vacía dan una lista vacía, "" o -1, nunca una excepción.
 /// </summary>
-public static class SystemInventory
+public static partial class SystemInventory
 {
     /// <summary>Ejecuta la consulta WQL en el espacio de nombres indicado. Vacía si WMI falla.</summary>
     public static IEnumerable<ManagementBaseObject> Query(string wql, string scope = @"root\CIMV2")

@@ -8,7 +8,7 @@ public sealed partial class DiskBenchmark
     private const int Alignment = 4096;
 
     /// <summary>Búfer fijo en memoria de <paramref name="size"/> bytes que empieza en una dirección múltiplo de 4 KB.</summary>
-    private static Memory<byte> AlignedBuffer(int size)
+    internal static Memory<byte> AlignedBuffer(int size)
     {
         var array = GC.AllocateUninitializedArray<byte>(size + Alignment, pinned: true);
         var address = Marshal.UnsafeAddrOfPinnedArrayElement(array, 0);

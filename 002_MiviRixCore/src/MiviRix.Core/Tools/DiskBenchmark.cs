@@ -35,7 +35,7 @@ public sealed record DiskBenchmarkProgress(string Phase, double Fraction);
 
 public sealed partial class DiskBenchmark
 {
-    private const FileOptions NoBuffering = (FileOptions)0x20000000;
+    internal const FileOptions NoBuffering = (FileOptions)0x20000000;
     // 1 MB blocks for the sequential test, 4 KB blocks for the random test.
     private const int SeqBlock = 1024 * 1024;
     private const int RandBlock = 4096;

@@ -3,6 +3,7 @@ using System.IO;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using MiviRix.App.Controls;
+using MiviRix.Core.Hardware;
 using MiviRix.Core.Localization;
 using MiviRix.Core.Models;
 using MiviRix.Core.Planning;

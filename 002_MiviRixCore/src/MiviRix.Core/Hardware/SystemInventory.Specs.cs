@@ -267,9 +267,11 @@ public static partial class SystemInventory
     {
         const string wmi = @"root\WMI";
         static string Key(ManagementBaseObject o) => Str(o, "InstanceName");
-        var basic = Query("SELECT InstanceName, MaxHorizontalImageSize, MaxVerticalImageSize FROM WmiMonitorBasicDisplayParams", wmi).ToDictionary(Key, o => o);
-        var conn = Query("SELECT InstanceName, VideoOutputTechnology FROM WmiMonitorConnectionParams", wmi).ToDictionary(Key, o => o);
-        var modes = Query("SELECT InstanceName, MonitorSourceModes, PreferredMonitorSourceModeIndex FROM WmiMonitorListedSupportedSourceModes", wmi).ToDictionary(Key, o => o);
+        static Dictionary<string, ManagementBaseObject> ByInstance(string wql) =>
+            Query(wql, wmi).GroupBy(Key, StringComparer.OrdinalIgnoreCase).ToDictionary(g => g.Key, g => g.First(), StringComparer.OrdinalIgnoreCase);
+        var basic = ByInstance("SELECT InstanceName, MaxHorizontalImageSize, MaxVerticalImageSize FROM WmiMonitorBasicDisplayParams");
+        var conn = ByInstance("SELECT InstanceName, VideoOutputTechnology FROM WmiMonitorConnectionParams");
+        var modes = ByInstance("SELECT InstanceName, MonitorSourceModes, PreferredMonitorSourceModeIndex FROM WmiMonitorListedSupportedSourceModes");
         var outputs = DisplayOutputs();
 
         var list = new List<MonitorSpecs>();

@@ -1,5 +1,4 @@
 using System.Globalization;
-using System.Net;
 using System.Text;
 using MiviRix.Core.Hardware;
 using MiviRix.Core.Health;
@@ -119,8 +118,9 @@ public static class HtmlReportGenerator
         return sb.ToString();
     }
 
-    /// <summary>Texto escapado para HTML.</summary>
-    private static string E(string? text) => WebUtility.HtmlEncode(text ?? "");
+    /// <summary>Texto escapado para HTML (los acentos se dejan tal cual: la página va en UTF-8).</summary>
+    private static string E(string? text) => (text ?? "").Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;")
+        .Replace("\"", "&quot;").Replace("'", "&#39;");
 
     private static string SeverityText(CheckSeverity s) => s switch
     {

@@ -264,7 +264,7 @@ internal static class ClientPdf
             t.DefaultTextStyle(x => x.FontSize(8).FontColor(Muted));
             t.Hyperlink(CompanyInfo.Email, "mailto:" + CompanyInfo.Email);
             t.Span("   ·   ");
-            t.Hyperlink(CompanyInfo.Phone, "https://wa.me/" + CompanyInfo.WhatsApp);
+            t.Hyperlink(CompanyInfo.Phone, "https://wa.me/" + CompanyInfo.WhatsAppNumber);
             t.Span("   ·   ");
             t.Hyperlink(CompanyInfo.WebHardware, "https://" + CompanyInfo.WebHardware);
             t.Span("   ·   ");

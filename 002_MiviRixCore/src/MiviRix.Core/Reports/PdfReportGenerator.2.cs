@@ -331,7 +331,7 @@ public static class PdfReportGenerator
     /// Filas (componente, marca, modelo, detalle) para el inventario de componentes: procesador, placa base,
     /// memoria, gráficas, discos, monitores, tarjetas de red y audio, y batería.
     /// </summary>
-    public static IReadOnlyList<(string Component, string Brand, string Model, string Extra)>
+    public static IReadOnlyList<(string Kind, string Brand, string Model, string Extra)>
         ComponentRows(SystemSpecs s, HardwareSnapshot snap, IReadOnlyList<Hardware.DeviceCategory> devices)
     {
         var rows = new List<(string, string, string, string)>();

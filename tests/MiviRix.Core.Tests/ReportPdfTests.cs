@@ -1,0 +1,87 @@
+using MiviRix.Core.Models;
+using MiviRix.Core.Reports;
+using MiviRix.Core.Workshop;
+using UglyToad.PdfPig;
+
+namespace MiviRix.Core.Tests;
+
+/// <summary>Los trabajos PDF del programa: informe de cliente y técnico, ficha del equipo y etiquetas, documentos del taller.</summary>
+public class ReportPdfTests
+{
+    /// <summary>Páginas del PDF como texto (palabras separadas por un espacio).</summary>
+    internal static List<string> Pages(byte[] pdf)
+    {
+        using var doc = PdfDocument.Open(pdf);
+        return doc.GetPages().Select(p => string.Join(" ", p.GetWords().Select(w => w.Text))).ToList();
+    }
+
+    private static SystemSpecs Specs() => new()
+    {
+        ComputerName = "TALLER-PC07",
+        SystemManufacturer = "LENOVO", SystemFamily = "IdeaPad Slim 3", SystemModel = "82XV", SystemSerial = "PF4XK2Q9",
+        IsLaptop = true,
+        Os = new OsSpecs { Name = "Microsoft Windows 10 Pro", Version = "10.0.19045", Build = "19045", Architecture = "64 bits" },
+        Cpu = new CpuSpecs { Name = "Intel(R) Core(TM) i5-1235U", Vendor = "Intel", PhysicalCores = 10, LogicalProcessors = 12, BaseClockMhz = 1300, MaxClockMhz = 4400, L3CacheKb = 12288 },
+        Motherboard = new BoardSpecs { Manufacturer = "LENOVO", Model = "LNVNB161216", BiosVendor = "LENOVO", BiosVersion = "KZCN30WW", BiosDate = new DateTimeOffset(2017, 3, 1, 0, 0, 0, TimeSpan.Zero) },
+        Memory = new MemorySpecs
+        {
+            TotalGb = 4, Type = "DDR4", SlotsTotal = 2, SlotsUsed = 1, Channels = "Un canal",
+            Modules = [new MemoryModule { Slot = "DIMM 0", Manufacturer = "Samsung", PartNumber = "M471A5244CB0", CapacityGb = 4, SpeedMts = 3200, ConfiguredSpeedMts = 3200, Type = "DDR4", FormFactor = "SODIMM" }],
+        },
+        Gpus = [new GpuSpecs { Name = "Intel(R) Iris(R) Xe Graphics", Vendor = "Intel", DriverVersion = "31.0.101.4502" }],
+        Monitors = [new MonitorSpecs { Manufacturer = "BOE", Name = "NV156FHM", NativeResolution = "1920x1080", CurrentResolution = "1366x768", CurrentRefreshHz = 60, MaxRefreshHz = 60, DiagonalInches = 15.6 }],
+    };
+
+    private static readonly StorageTelemetry Hdd = new()
+    {
+        Model = "ST1000LM035-1RK172", Serial = "WL1A2B3C", Interface = "SATA", MediaType = "HDD", CapacityGb = 1000,
+        Temperature = 41, UsedSpacePercent = 96, PowerOnHours = 21500, Health = DriveHealth.Caution,
+        HealthReason = "24 sectores reasignados.", DriveLetters = ["C:"],
+    };
+
+    private static DiagnosticReport Report(bool basic) => new()
+    {
+        ProductVersion = "4.2",
+        Customer = "Marta Pérez", Technician = "Jordi", Notes = "El cliente dice que tarda mucho en arrancar.",
+        Specs = Specs(),
+        Snapshot = new HardwareSnapshot
+        {
+            Cpu = new CpuTelemetry { PackageTemperature = 97, TotalLoad = 35 },
+            Memory = new MemoryTelemetry { TotalGb = 3.8, UsedGb = 3.6, AvailableGb = 0.2, LoadPercent = 94 },
+            Storage = [Hdd],
+            Battery = new BatteryTelemetry { Name = "L20M3PF0", Manufacturer = "Celxpert", Model = "L20M3PF0", WearPercent = 45, DesignCapacityMwh = 47000, FullChargeCapacityMwh = 25850, CycleCount = 612 },
+        },
+        Repairs = [new ReportAction("Limpieza de archivos temporales", "cleanmgr /sagerun:1", DateTimeOffset.Now, CheckSeverity.Ok, "3,2 GB liberados")],
+        TempHistory = Enumerable.Range(0, 30).Select(i => new TempPoint(DateTimeOffset.Now.AddMinutes(i - 30), 60 + i, i % 7 == 0 ? null : 50 + i / 2.0)).ToList(),
+        Technical = !basic,
+        Basic = basic,
+    };
+
+    [Fact]
+    public void ClientReportShowsEquipmentProblemsAndContact()
+    {
+        var pages = Pages(PdfReportGenerator.Generate(Report(basic: true)));
+
+        Assert.Equal(2, pages.Count);
+        Assert.Contains("Lenovo IdeaPad Slim 3 (82XV)", pages[0]);
+        Assert.Contains("Temperatura del procesador", pages[1]);
+        Assert.Contains("Batería desgastada", pages[1]);
+        Assert.Contains(MiviRix.Core.CompanyInfo.Email, pages[1]);
+        Assert.Contains("Página 2 de 2", pages[1]);
+    }
+
+    [Fact]
+    public void TechnicalReportFlowsOntoExtraPagesWithAnnex()
+    {
+        var pages = Pages(PdfReportGenerator.Generate(Report(basic: false)));
+
+        // Seis apartados con página propia; el análisis por componentes no cabe en una.
+        Assert.True(pages.Count > 6, $"{pages.Count} páginas");
+        Assert.All(pages, p => Assert.Contains($"de {pages.Count}", p));
+        var all = string.Join("\n", pages);
+        Assert.Contains("ST1000LM035-1RK172", all);
+        Assert.Contains("Limpieza de archivos temporales", all);
+        Assert.Contains("Todas las comprobaciones", all);
+        Assert.Contains("Qué hemos encontrado y qué conviene hacer ahora", all);
+    }
+}

@@ -84,4 +84,63 @@ public class ReportPdfTests
         Assert.Contains("Todas las comprobaciones", all);
         Assert.Contains("Qué hemos encontrado y qué conviene hacer ahora", all);
     }
+
+    [Fact]
+    public void PcSheetAndLabelPreviewShowTheMachine()
+    {
+        var ssd = new StorageTelemetry { Model = "Samsung SSD 980 500GB", Interface = "NVMe", MediaType = "SSD", CapacityGb = 500 };
+        var sheet = PcSheet.Collect(Specs(), [Hdd, ssd]);
+
+        var page = Assert.Single(Pages(sheet.Pdf()));
+        Assert.Contains("TALLER-PC07", page);
+        Assert.Contains("Intel(R) Core(TM) i5-1235U", page);
+        Assert.Contains("ST1000LM035-1RK172", page);
+
+        // Etiqueta pequeña de 62×29 mm a 400 ppp.
+        var png = PcSheet.PreviewPng(sheet.SmallDocument(), 400);
+        Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 0x0D, 0x0A, 0x1A, 0x0A }, png[..8]);
+        Assert.Equal(977, System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(16)));
+        Assert.Equal(457, System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(20)));
+        Assert.Contains("i5-1235U", Assert.Single(Pages(sheet.LabelSmall())));
+    }
+
+    [Fact]
+    public void RepairQuoteListsFindingsAndPricesAcrossPages()
+    {
+        var order = new RepairOrder
+        {
+            Number = "R-261210-A7K", ClientName = "Marta Pérez", ClientPhone = "600 111 222",
+            Brand = "Lenovo", Model = "IdeaPad Slim 3", Serial = "PF4XK2Q9", Problem = "Va muy lento y se apaga solo.",
+            DiagLevel = "profundo", DiagScore = 52,
+            Findings = [new DiagFinding { Severity = CheckSeverity.Critical, Title = "Temperatura del procesador", Detail = "97 °C en reposo." }],
+            Lines = Enumerable.Range(1, 30).Select(i => new WorkLine { Concept = $"Trabajo {i}", Price = 10m * i, WarrantyMonths = 3 }).ToList(),
+        };
+
+        var pages = Pages(RepairPdf.Generate(order, RepairDocKind.Presupuesto));
+
+        Assert.Equal(2, pages.Count);
+        Assert.Contains("Marta Pérez", pages[0]);
+        Assert.Contains("Temperatura del procesador", pages[0]);
+        Assert.Contains("Trabajo 1 3 meses 10,00 €", pages[0]);
+        // La tabla sigue en la segunda página con su cabecera y el total al final.
+        Assert.Contains("Concepto Garantía Precio", pages[1]);
+        Assert.Contains("Trabajo 30 3 meses 300,00 €", pages[1]);
+        Assert.Contains("Total (IVA incluido) 4.650,00 €", pages[1]);
+        Assert.Contains("Página 2 de 2", pages[1]);
+    }
+
+    [Fact]
+    public void EquipmentLabelFitsOneSmallPage()
+    {
+        var pdf = LabelGenerator.Generate("Lenovo IdeaPad Slim 3 (82XV)", "PF4XK2Q9", "Marta Pérez", new DateTimeOffset(2026, 12, 10, 0, 0, 0, TimeSpan.Zero), 72);
+
+        using var doc = PdfDocument.Open(pdf);
+        var page = Assert.Single(doc.GetPages());
+        Assert.Equal(62 * 72 / 25.4, page.Width, 0);
+        var text = string.Join(" ", page.GetWords().Select(w => w.Text));
+        Assert.Contains("Lenovo IdeaPad Slim 3 (82XV)", text);
+        Assert.Contains("PF4XK2Q9", text);
+        Assert.Contains("Marta Pérez", text);
+        Assert.Contains("72/100", text);
+    }
 }

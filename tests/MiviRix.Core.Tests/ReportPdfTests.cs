@@ -143,4 +143,29 @@ public class ReportPdfTests
         Assert.Contains("Marta Pérez", text);
         Assert.Contains("72/100", text);
     }
+
+    [Fact]
+    public void UpgradeAdviceCoversSmallRamHddSystemAndOldWindowsButNotAModernPc()
+    {
+        var old = ReportComposer.Compose(Report(basic: false)).Improvements;
+        Assert.Equal(CheckSeverity.Warning, old[0].Severity);
+        Assert.Equal(
+            ["Memoria RAM insuficiente", "Windows está en un disco mecánico (HDD)", "Windows 10 ya no recibe actualizaciones",
+             "Memoria en un solo canal", "BIOS antigua", "Resolución de la pantalla: BOE NV156FHM"],
+            old.Select(f => f.Title));
+        Assert.Contains("1 ranura(s) libre(s)", old[0].Solution);
+
+        var modern = Report(basic: false) with
+        {
+            Specs = Specs() with
+            {
+                Os = new OsSpecs { Name = "Microsoft Windows 11 Pro", Build = "26100", Architecture = "64 bits" },
+                Motherboard = new BoardSpecs { BiosDate = DateTimeOffset.Now.AddYears(-1) },
+                Memory = new MemorySpecs { TotalGb = 32, Type = "DDR5", SlotsTotal = 2, SlotsUsed = 2, Modules = [new MemoryModule { CapacityGb = 16 }, new MemoryModule { CapacityGb = 16 }] },
+                Monitors = [],
+            },
+            Snapshot = new HardwareSnapshot { Storage = [Hdd with { MediaType = "SSD", UsedSpacePercent = 40 }] },
+        };
+        Assert.Empty(ReportComposer.Compose(modern).Improvements);
+    }
 }

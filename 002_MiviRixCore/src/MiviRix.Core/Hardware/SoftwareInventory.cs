@@ -5,8 +5,13 @@ namespace MiviRix.Core.Hardware;
 /// <summary>Software de Windows: registros de eventos y textos de los códigos de error de dispositivos.</summary>
 public static partial class SoftwareInventory
 {
-    /// <summary>Un evento del registro de Windows: identificador, fecha y los datos de su mensaje.</summary>
-    public sealed record EventLine(int Id, DateTime Time, IReadOnlyList<string> Data);
+    /// <summary>
+    /// Un evento del registro de Windows: identificador, fecha, los datos de su mensaje, quién lo
+    /// escribe (proveedor), su nivel (1 crítico, 2 error, 3 advertencia, 4 información) y el
+    /// mensaje tal como lo muestra el Visor de eventos.
+    /// </summary>
+    public sealed record EventLine(int Id, DateTime Time, IReadOnlyList<string> Data,
+        string Provider = "", int Level = 0, string Message = "");
 
     /// <summary>
     /// Los <paramref name="max"/> eventos más recientes del registro <paramref name="logName"/> que
@@ -22,8 +27,11 @@ public static partial class SoftwareInventory
             while (list.Count < max && reader.ReadEvent() is { } e)
             {
                 using (e)
-                    list.Add(new EventLine(e.Id, e.TimeCreated ?? DateTime.MinValue,
-                        e.Properties.Select(p => Convert.ToString(p.Value, System.Globalization.CultureInfo.InvariantCulture) ?? "").ToList()));
+                {
+                    var data = e.Properties.Select(p => Convert.ToString(p.Value, System.Globalization.CultureInfo.InvariantCulture) ?? "").ToList();
+                    list.Add(new EventLine(e.Id, e.TimeCreated ?? DateTime.MinValue, data,
+                        e.ProviderName ?? "", e.Level ?? 0, Describe(e) ?? string.Join(" · ", data)));
+                }
             }
             return list;
         }
@@ -32,6 +40,13 @@ public static partial class SoftwareInventory
             Diagnostics.Report("eventos:" + logName, ex);
             return null;
         }
+    }
+
+    // El texto del mensaje sale de la DLL del proveedor; si no está instalada, no hay texto.
+    private static string? Describe(EventRecord e)
+    {
+        try { return e.FormatDescription(); }
+        catch (EventLogException) { return null; }
     }
 
     /// <summary>Qué significa el código de error de un dispositivo (ConfigManagerErrorCode), en palabras.</summary>

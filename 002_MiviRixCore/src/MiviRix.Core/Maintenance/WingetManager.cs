@@ -59,7 +59,7 @@ public static partial class WingetManager
         var file = Path.Combine(Path.GetTempPath(), $"MiviRix_winget_{Environment.ProcessId}.json");
         try
         {
-            await RunAsync(["export", "-o", file, "--accept-source-agreements"], TimeSpan.FromMinutes(3), null, ct);
+            await ExportAsync(file, ct);
             if (!File.Exists(file)) return ids;
             using var doc = JsonDocument.Parse(await File.ReadAllTextAsync(file, ct));
             foreach (var source in doc.RootElement.GetProperty("Sources").EnumerateArray())
@@ -77,6 +77,13 @@ public static partial class WingetManager
         }
         return ids;
     }
+
+    /// <summary>
+    /// <c>winget export</c>: los programas instalados que están en el catálogo, en un JSON que
+    /// <c>winget import</c> vuelve a instalar en otro equipo.
+    /// </summary>
+    internal static Task<CommandResult> ExportAsync(string file, CancellationToken ct) =>
+        RunAsync(["export", "-o", file, "--accept-source-agreements"], TimeSpan.FromMinutes(3), null, ct);
 
     /// <summary>Los programas instalados que tienen versión nueva en el catálogo (<c>winget upgrade</c>).</summary>
     public static async Task<IReadOnlyList<WingetUpdate>> UpdatesAsync(CancellationToken ct = default)

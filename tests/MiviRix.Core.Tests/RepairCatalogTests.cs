@@ -1,0 +1,35 @@
+using MiviRix.Core.Repairs;
+
+namespace MiviRix.Core.Tests;
+
+public class RepairCatalogTests
+{
+    [Fact]
+    public void EveryCategoryHasRepairsAndIdsAreUnique()
+    {
+        Assert.NotEmpty(RepairCatalog.Categories);
+        Assert.All(RepairCatalog.Categories, c => Assert.Contains(RepairCatalog.All, d => d.Category == c));
+        Assert.Equal(RepairCatalog.Categories.Count, RepairCatalog.Categories.Distinct().Count());
+        Assert.Equal(RepairCatalog.All.Count, RepairCatalog.All.Select(d => d.Id).Distinct().Count());
+    }
+
+    [Fact]
+    public void FindReturnsTheRestorePointRepairOrNull()
+    {
+        var rp = RepairCatalog.Find("restore-point");
+        Assert.NotNull(rp);
+        Assert.Same(RepairCatalog.All.Single(d => d.Id == "restore-point"), rp);
+        Assert.False(rp.OffersRestorePoint);
+        Assert.Null(RepairCatalog.Find("no-existe"));
+    }
+
+    [Fact]
+    public void RepairsThatTakeAValueShowItInTheirCommand()
+    {
+        // La página enseña la orden con el valor elegido en el lugar de {0}.
+        Assert.All(RepairCatalog.All.Where(d => d.Parameter is not (RepairParameterKind.None or RepairParameterKind.Folder)),
+            d => Assert.Contains("{0}", d.CommandText));
+        Assert.All(RepairCatalog.All.Where(d => d.Parameter == RepairParameterKind.None),
+            d => Assert.DoesNotContain("{0}", d.CommandText));
+    }
+}

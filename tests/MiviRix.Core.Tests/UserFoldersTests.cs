@@ -94,6 +94,7 @@ public sealed class DataExportTests : IDisposable
     {
         var local = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify);
         var roaming = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify);
+        // Donde no se usan las variables XDG (Windows) la prueba se para aquí, antes de tocar las carpetas reales.
         Assert.StartsWith(_root, local);
         Write(Path.Combine(local, "Google", "Chrome", "User Data", "Default", "Bookmarks"), "{\"roots\":{}}");
         Write(Path.Combine(local, "Google", "Chrome", "User Data", "Profile 1", "Bookmarks"), "{\"roots\":{\"perfil\":1}}");

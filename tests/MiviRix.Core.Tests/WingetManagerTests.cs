@@ -26,6 +26,7 @@ public class WingetManagerTests
     [InlineData("Found Google Chrome [Google.Chrome] Version 131.0.6778.86")]
     [InlineData("This application is licensed to you by its owner.")]
     [InlineData("   - ")]
+    [InlineData("Downloading https://github.com/obsproject/obs-studio/releases/download/30.2.3/OBS-Studio-30.2%20Full-Installer-x64.exe")]
     public void ParsePercentIgnoresLinesWithoutProgress(string line)
     {
         Assert.Null(WingetManager.ParsePercent(line));

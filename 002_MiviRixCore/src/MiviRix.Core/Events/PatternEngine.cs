@@ -144,8 +144,9 @@ public static class PatternEngine
         {
             var p = g.Key;
             var list = g.Select(x => x.Event).OrderByDescending(e => e.Time).ToList();
-            var severity = p.EscalateFrom > 0 && list.Count >= p.EscalateFrom && p.Severity is not (CheckSeverity.Ok or CheckSeverity.Critical)
-                ? p.Severity + 1 : p.Severity;
+            var severity = p.EscalateFrom > 0 && list.Count >= p.EscalateFrom
+                ? p.Severity switch { CheckSeverity.Info => CheckSeverity.Warning, CheckSeverity.Warning => CheckSeverity.Critical, var same => same }
+                : p.Severity;
             var technical = string.Join(", ", list.Select(e => e.Provider).Distinct(StringComparer.OrdinalIgnoreCase))
                 + " · evento " + string.Join(", ", list.Select(e => e.Id).Distinct().Order());
             var examples = list

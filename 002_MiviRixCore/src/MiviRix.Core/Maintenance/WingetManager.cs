@@ -221,7 +221,8 @@ public static partial class WingetManager
         "KB" => 1024d, "MB" => 1024d * 1024, "GB" => 1024d * 1024 * 1024, _ => 1d,
     };
 
-    [GeneratedRegex(@"(\d{1,3}(?:[.,]\d+)?)\s?%")]
+    // «%20» y demás escapes de las direcciones de descarga no son porcentajes.
+    [GeneratedRegex(@"(\d{1,3}(?:[.,]\d+)?)\s?%(?![0-9A-Fa-f]{2})")]
     private static partial Regex PercentRegex();
 
     [GeneratedRegex(@"([\d.,]+)\s*(B|KB|MB|GB)\s*/\s*([\d.,]+)\s*(B|KB|MB|GB)", RegexOptions.IgnoreCase)]

@@ -319,13 +319,3 @@ public sealed partial class RemoteSupportViewModel : ToolsPage
         return Tools.SaveReportAsync(issue, false, ToolsViewModel.ReportKind.Segun);
     }
 }
-
-/// <summary>Opcion de la pagina Informes: app predeterminada o portal web concreto.</summary>
-    public sealed partial class MailOption(string key, string name, string domain, bool prefilled) : ObservableObject
-{
-    public string Key { get; } = key;
-    public string Name { get; } = name;
-    public string Domain { get; } = domain;
-    public bool Prefilled { get; } = prefilled;
-    [ObservableProperty] private System.Windows.Media.ImageSource? _icon;
-}

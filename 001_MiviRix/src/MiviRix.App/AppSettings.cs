@@ -4,7 +4,6 @@ using MiviRix.Core.Models;
 using MiviRix.Core.Repairs;
 using MiviRix.Core.Reports;
 using MiviRix.Core.Settings;
-using MiviRix.Core.Support;
 using MiviRix.Core.Tools;
 using Thickness = System.Windows.Thickness;
 
@@ -75,17 +74,17 @@ public static class ThemeManager
     {
         var mode = Prefs.Theme;
         // Cambio de tema de Windows en caliente (ThemeMode.System).
-        if (mode == ThemeMode.System && !_listening)
+        if (mode == ThemeMode.Auto && !_listening)
         {
             Microsoft.Win32.SystemEvents.UserPreferenceChanged += OnWindowsPreferenceChanged;
             _listening = true;
         }
-        else if (mode != ThemeMode.System && _listening)
+        else if (mode != ThemeMode.Auto && _listening)
         {
             Microsoft.Win32.SystemEvents.UserPreferenceChanged -= OnWindowsPreferenceChanged;
             _listening = false;
         }
-        ApplyColors(mode == ThemeMode.Light || (mode == ThemeMode.System && WindowsUsesLightTheme()));
+        ApplyColors(mode == ThemeMode.Light || (mode == ThemeMode.Auto && WindowsUsesLightTheme()));
         ApplyLayout();
         Applied?.Invoke();
     }
@@ -98,7 +97,7 @@ public static class ThemeManager
                                or Microsoft.Win32.UserPreferenceCategory.General)) return;
         System.Windows.Application.Current?.Dispatcher.BeginInvoke((Action)(() =>
         {
-            if (Prefs.Theme == ThemeMode.System && WindowsUsesLightTheme() != IsLight) ApplyAll();
+            if (Prefs.Theme == ThemeMode.Auto && WindowsUsesLightTheme() != IsLight) ApplyAll();
         }));
     }
 

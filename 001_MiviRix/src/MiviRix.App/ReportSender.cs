@@ -2,7 +2,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using MiviRix.Core.Repairs;
 using MiviRix.Core.Reports;
-using MiviRix.Core.Support;
 using MiviRix.Core.Tools;
 
 namespace MiviRix.App;

@@ -61,7 +61,7 @@ public sealed class TrayNotifier : IDisposable
         {
             try { ToastWindow.Show(alert.Severity, title, detail, onView); }
             catch (Exception ex) { App.Log(ex); _icon.ShowBalloonTip(8000, title, detail,
-                alert.Severity == CheckSeverity.Red ? WinForms.ToolTipIcon.Error : WinForms.ToolTipIcon.Warning); }
+                alert.Severity == CheckSeverity.Critical ? WinForms.ToolTipIcon.Error : WinForms.ToolTipIcon.Warning); }
         });
     }
 
@@ -70,7 +70,7 @@ public sealed class TrayNotifier : IDisposable
         if (!AppSettings.Prefs.NotificationsEnabled) return;
         System.Windows.Application.Current?.Dispatcher.BeginInvoke(() =>
         {
-            try { ToastWindow.Show(CheckSeverity.Yellow, title, text, onView); }
+            try { ToastWindow.Show(CheckSeverity.Warning, title, text, onView); }
             catch (Exception ex) { App.Log(ex); _icon.ShowBalloonTip(10000, title, text, WinForms.ToolTipIcon.Info); }
         });
     }

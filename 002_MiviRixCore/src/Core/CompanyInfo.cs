@@ -3,6 +3,8 @@ namespace MiviRix.Core;
 public static class CompanyInfo
 {
     public const string Name = "Servicios Informáticos Ejemplo";
+    /// <summary>NIF/CIF del titular para los textos legales; vacío si no se muestra.</summary>
+    public const string TaxId = "";
     public const string Phone = "+34 600 000 000";
     public const string WhatsAppNumber = "34600000000";
     public const string Email = "contacto@taller-ejemplo.example";

@@ -5,6 +5,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using MiviRix.Core.Hardware;
 using MiviRix.Core.Models;
+using MiviRix.Core.Reports;
 using MiviRix.Core.Tools;
 
 namespace MiviRix.App.ViewModels;
@@ -91,6 +92,35 @@ public sealed partial class NetworkViewModel : PageViewModel
 
     private bool _reading;
     private SpeedTestResult? _lastSpeed;
+
+    /// <summary>Pinta una lectura de la red: la antena Wi-Fi y las tarjetas a la izquierda; Bluetooth, el
+    /// test de velocidad y la prueba de conexión a la derecha; la señal Wi-Fi y el resumen. Después avisa
+    /// a quien la usa (Salud y el informe).</summary>
+    private void Apply(NetworkStatus n)
+    {
+        Latest = n;
+        var sections = InfoSections.Network(n);
+        int cards = 1 + n.Adapters.Count(a => a.Kind != "Bluetooth");
+        InfoSectionViewModel.Sync(LeftSections, sections.Take(cards).ToList());
+        InfoSectionViewModel.Sync(RightSections, sections.Skip(cards).ToList());
+
+        var w = n.Wifi;
+        HasWifiSignal = w.Connected && w.SignalPercent is not null;
+        WifiSignal = w.SignalPercent ?? 0;
+        WifiSignalText = HasWifiSignal ? $"{w.SignalPercent}% · {w.Ssid}" : "";
+
+        var up = n.Adapters.Where(a => a.Connected && a.Kind != "Bluetooth").ToList();
+        var answered = n.Pings.Where(p => p.Received > 0).ToList();
+        Summary = up.Count == 0
+            ? "Sin conexión de red: revisa el cable o el Wi-Fi."
+            : "Conectado por " + string.Join(" y ", up.Select(a => a.Kind == "Wi-Fi"
+                  ? (w.Ssid.Length > 0 ? $"Wi-Fi ({w.Ssid})" : "Wi-Fi")
+                  : "cable").Distinct())
+              + (n.Pings.Count == 0 ? ""
+                 : answered.Count == 0 ? " · Internet no responde"
+                 : $" · Internet responde en {answered.Average(p => p.AverageMs ?? 0):0} ms");
+        Updated?.Invoke(n);
+    }
 
     // ---------- Test de velocidad ----------
     [RelayCommand(CanExecute = nameof(CanSpeedTest))]

@@ -142,7 +142,7 @@ public sealed partial class AppsViewModel : PageViewModel
         if (_check is { IsOk: false })
         {
             WingetProblem = Tr.T(_check.Message);
-            WingetFixText = Tr.T(_check.State == WingetState.NeedsWindowsUpdate ? "Abrir Windows Update" : "Arreglarlo");
+            WingetFixText = Tr.T(_check.State == WingetState.WindowsTooOld ? "Abrir Windows Update" : "Arreglarlo");
         }
         else if (!WingetManager.IsAvailable)
         {
@@ -164,7 +164,7 @@ public sealed partial class AppsViewModel : PageViewModel
     private async Task FixWingetAsync()
     {
         if (IsBusy) return;
-        if (_check?.State == WingetState.NeedsWindowsUpdate) { ReportSender.OpenUrl("ms-settings:windowsupdate"); return; }
+        if (_check?.State == WingetState.WindowsTooOld) { ReportSender.OpenUrl("ms-settings:windowsupdate"); return; }
         if (WingetManager.IsAvailable && _check is null or { IsOk: true } && WingetSetup.ClockIsWrong(_skew))
         { ReportSender.OpenUrl("ms-settings:dateandtime"); _wingetChecked = false; return; }
         await EnsureWingetAsync(askFirst: false);
@@ -174,7 +174,7 @@ public sealed partial class AppsViewModel : PageViewModel
     {
         _check = await Task.Run(() => WingetSetup.CheckAsync());
         if (_check.IsOk) { WingetAvailable = true; UpdateWingetProblem(); return true; }
-        if (_check.State == WingetState.NeedsWindowsUpdate)
+        if (_check.State == WingetState.WindowsTooOld)
         {
             if (System.Windows.MessageBox.Show(Tr.T(_check.Message) + "\n\n" + Tr.T("¿Abrir Windows Update?"),
                 Tr.T("Instalar programas"), System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Warning)

@@ -255,8 +255,8 @@ public sealed partial class DashboardViewModel : PageViewModel
             StorageHealthGlyph = storageSummary.Health switch
             {
                 DriveHealth.Good => "\uE73E",
-                DriveHealth.Warning => "\uE7BA",
-                DriveHealth.Critical => "\uEA39",
+                DriveHealth.Caution => "\uE7BA",
+                DriveHealth.Bad => "\uEA39",
                 _ => "\uE9CE",
             };
 
@@ -345,8 +345,8 @@ public sealed partial class DashboardViewModel : PageViewModel
 
         // Un desgaste mayor al 50% ya no compensa: conviene cambiarla.
         BatteryHealthLevel = b.WearPercent is { } wear
-            ? wear >= 50 ? DriveHealth.Critical
-            : wear >= 30 ? DriveHealth.Warning
+            ? wear >= 50 ? DriveHealth.Bad
+            : wear >= 30 ? DriveHealth.Caution
             : DriveHealth.Good
             : DriveHealth.Unknown;
 
@@ -451,7 +451,7 @@ public sealed partial class DashboardViewModel : PageViewModel
             vm.ValueText = double.IsNaN(f.Value) ? "—" : Fmt.Temp(f.Value);
             vm.Detail = f.Detail;
             vm.Sample(f.Value, DateTime.UtcNow);
-            vm.Severity = double.IsNaN(f.Value) ? CheckSeverity.Unknown :
+            vm.Severity = double.IsNaN(f.Value) ? CheckSeverity.Info :
                 f.Value >= f.Crit ? CheckSeverity.Critical :
                 f.Value >= f.Warn ? CheckSeverity.Warning :
                 CheckSeverity.Ok;

@@ -146,10 +146,10 @@ public sealed partial class EventDoctorViewModel : PageViewModel
                     _navigate(_repairs);
                     if (item.CanRun()) await _repairs.ExecuteAsync(item);
                     break;
-                case FixKind.Driver:
+                case FixKind.Url:
                     Core.Repairs.DriverSources.Open(action.Target);
                     break;
-                case FixKind.Settings:
+                case FixKind.Page:
                     var page = _pageByKey(action.Target);
                     if (page != null) _navigate(page);
                     break;

@@ -99,7 +99,7 @@ public sealed partial class FullCheckViewModel : PageViewModel
                 catch (Exception ex)
                 {
                     App.Log(ex);
-                    step.Severity = MiviRix.Core.Models.CheckSeverity.Error;
+                    step.Severity = MiviRix.Core.Models.CheckSeverity.Critical;
                     step.Result = ex.Message;
                 }
                 step.IsRunning = false;
@@ -154,7 +154,7 @@ public sealed partial class FullCheckViewModel : PageViewModel
                 await _system.LoadAsync();
                 var ev = _system.Latest?.Events;
                 step.Severity = ev is { BlueScreens: > 0 } or { DiskErrors: > 0 }
-                    ? MiviRix.Core.Models.CheckSeverity.Warn
+                    ? MiviRix.Core.Models.CheckSeverity.Warning
                     : MiviRix.Core.Models.CheckSeverity.Ok;
                 step.Result = _system.Summary;
                 break;
@@ -163,7 +163,7 @@ public sealed partial class FullCheckViewModel : PageViewModel
                 await _network.SpeedTestCommand.ExecuteAsync(null);
                 step.Severity = _network.Latest?.SpeedTest?.DownloadMbps is >= 10
                     ? MiviRix.Core.Models.CheckSeverity.Ok
-                    : MiviRix.Core.Models.CheckSeverity.Warn;
+                    : MiviRix.Core.Models.CheckSeverity.Warning;
                 step.Result = $"{_network.PingText} · {_network.DownText} / {_network.UpText}";
                 break;
 
@@ -171,9 +171,9 @@ public sealed partial class FullCheckViewModel : PageViewModel
                 _tools.StressSeconds = 60;
                 await _tools.StartStressCommand.ExecuteAsync(null);
                 var sr = _tools.LastStressResult;
-                step.Severity = sr is null ? MiviRix.Core.Models.CheckSeverity.Warn
-                    : sr.ThermalThrottlingSuspected || sr.MaxTemperature is >= 90 ? MiviRix.Core.Models.CheckSeverity.Warn
-                    : sr.MaxTemperature is null ? MiviRix.Core.Models.CheckSeverity.Neutral
+                step.Severity = sr is null ? MiviRix.Core.Models.CheckSeverity.Warning
+                    : sr.ThermalThrottlingSuspected || sr.MaxTemperature is >= 90 ? MiviRix.Core.Models.CheckSeverity.Warning
+                    : sr.MaxTemperature is null ? MiviRix.Core.Models.CheckSeverity.Info
                     : MiviRix.Core.Models.CheckSeverity.Ok;
                 step.Result = _tools.StressStatus;
                 break;
@@ -181,7 +181,7 @@ public sealed partial class FullCheckViewModel : PageViewModel
             case "gpu":
                 _tools.GpuTestSeconds = 60;
                 await _tools.RunGpuTestAsync();
-                step.Severity = _tools.LastGpuSection?.Severity ?? MiviRix.Core.Models.CheckSeverity.Neutral;
+                step.Severity = _tools.LastGpuSection?.Severity ?? MiviRix.Core.Models.CheckSeverity.Info;
                 step.Result = _tools.GpuTestStatus;
                 break;
 
@@ -190,7 +190,7 @@ public sealed partial class FullCheckViewModel : PageViewModel
                 _tools.SelectedDrive = _tools.Drives.FirstOrDefault(d => d.StartsWith("C:")) ?? _tools.Drives.FirstOrDefault();
                 _tools.DiskTestSizeMb = 1024;
                 await _tools.StartDiskTestCommand.ExecuteAsync(null);
-                step.Severity = _tools.LastDiskResult is null ? MiviRix.Core.Models.CheckSeverity.Warn : MiviRix.Core.Models.CheckSeverity.Ok;
+                step.Severity = _tools.LastDiskResult is null ? MiviRix.Core.Models.CheckSeverity.Warning : MiviRix.Core.Models.CheckSeverity.Ok;
                 step.Result = _tools.LastDiskResult is { } d
                     ? $"{d.SequentialReadMBs:0} / {d.SequentialWriteMBs:0} MB/s · {d.Verdict}"
                     : _tools.DiskTestStatus;
@@ -201,8 +201,8 @@ public sealed partial class FullCheckViewModel : PageViewModel
                 await _tools.StartMemoryTestCommand.ExecuteAsync(null);
                 step.Severity = _tools.LastMemoryResult is { Errors: 0 }
                     ? MiviRix.Core.Models.CheckSeverity.Ok
-                    : _tools.LastMemoryResult is null ? MiviRix.Core.Models.CheckSeverity.Warn
-                    : MiviRix.Core.Models.CheckSeverity.Error;
+                    : _tools.LastMemoryResult is null ? MiviRix.Core.Models.CheckSeverity.Warning
+                    : MiviRix.Core.Models.CheckSeverity.Critical;
                 step.Result = _tools.MemoryTestStatus;
                 break;
 

@@ -13,7 +13,7 @@ public sealed partial class HomeTile : ObservableObject
         Label = label;
         _value = "—";
         _detail = "";
-        _severity = CheckSeverity.Normal;
+        _severity = CheckSeverity.Info;
     }
 
     public string Key { get; }

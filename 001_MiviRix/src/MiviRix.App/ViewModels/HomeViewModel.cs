@@ -5,7 +5,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using MiviRix.Core.Localization;
 using MiviRix.Core.Models;
-using MiviRix.Core.Models.Hardware;
 using MiviRix.Core.Repairs;
 using MiviRix.Core.Tools;
 using MiviRix.Core.Maintenance;
@@ -19,7 +18,7 @@ public sealed partial class HomeViewModel : PageViewModel
     public override string Glyph => "\uE80F";
     public override string Group => "INICIO";
 
-    [ObservableProperty] private CheckSeverity _status = CheckSeverity.Neutral;
+    [ObservableProperty] private CheckSeverity _status = CheckSeverity.Info;
     [ObservableProperty] private string _headline = "Analizando tu equipo...";
     [ObservableProperty] private string _subline = "Tarda unos segundos.";
     [ObservableProperty] private int _score;
@@ -88,20 +87,20 @@ public sealed partial class HomeViewModel : PageViewModel
         if (e.PropertyName != nameof(HealthViewModel.Report)
             || _health.Report is not HealthReport report) return;
 
-        var problems = report.Checks.Where(c => c.Severity is CheckSeverity.Attention or CheckSeverity.Critical)
+        var problems = report.Checks.Where(c => c.Severity is CheckSeverity.Warning or CheckSeverity.Critical)
             .OrderByDescending(c => c.Severity).Take(5)
             .Select(c => new HomeProblem(c.Severity, c.Title, c.Recommendation)).ToList();
-        int critical = report.Checks.Count(c => c.Severity is CheckSeverity.Attention or CheckSeverity.Critical);
+        int critical = report.Checks.Count(c => c.Severity is CheckSeverity.Warning or CheckSeverity.Critical);
         Score = report.Score;
         Problems = problems;
         TopIssues = problems.Take(3).Select(p => p.Title).ToList();
         HasProblems = problems.Count > 0;
         Status = report.Checks.Any(c => c.Severity == CheckSeverity.Critical) ? CheckSeverity.Critical
-            : critical > 0 ? CheckSeverity.Attention : CheckSeverity.Ok;
+            : critical > 0 ? CheckSeverity.Warning : CheckSeverity.Ok;
 
         Headline = Status switch
         {
-            CheckSeverity.Attention => critical == 1 ? "Hay 1 cosa que revisar" : $"Hay {critical} cosas que revisar",
+            CheckSeverity.Warning => critical == 1 ? "Hay 1 cosa que revisar" : $"Hay {critical} cosas que revisar",
             CheckSeverity.Critical => "Tu equipo necesita atención",
             _ => "Tu equipo está bien",
         };
@@ -207,7 +206,7 @@ public sealed partial class HomeViewModel : PageViewModel
         pc.Value = MiviRix.Core.Hardware.VendorNames.Short(specs.SystemManufacturer) is { Length: > 0 } m && !m.Contains("To be filled", System.StringComparison.OrdinalIgnoreCase) ? m : Tr.T("PC montado");
         pc.Detail = string.Join(" ", new[] { specs.SystemFamily, specs.SystemModel }.Where(s => !string.IsNullOrWhiteSpace(s) && !s.Contains("To be filled", System.StringComparison.OrdinalIgnoreCase)).Distinct());
         if (pc.Detail.Length == 0) pc.Detail = $"{MiviRix.Core.Hardware.VendorNames.Short(specs.Motherboard.Manufacturer)} {specs.Motherboard.Model}".Trim();
-        pc.Severity = CheckSeverity.Neutral;
+        pc.Severity = CheckSeverity.Info;
         _lastBoot = specs.Os.LastBoot;
         T("ram").Detail = Tr.F("{0} GB instalados", specs.Memory.TotalGb.ToString("0.#", c));
         UpdateDisk();
@@ -222,33 +221,33 @@ public sealed partial class HomeViewModel : PageViewModel
         var ram = T("ram");
         ram.Value = Tr.F("{0} GB libres", s.Memory.AvailableGb.ToString("0.#", c));
         ram.Detail = Tr.F("{0} % en uso de {1} GB", s.Memory.LoadPercent.ToString("0", c), s.Memory.TotalGb.ToString("0.#", c));
-        ram.Severity = s.Memory.LoadPercent >= 92 ? CheckSeverity.Critical : s.Memory.LoadPercent >= 80 ? CheckSeverity.Attention : CheckSeverity.Ok;
+        ram.Severity = s.Memory.LoadPercent >= 92 ? CheckSeverity.Critical : s.Memory.LoadPercent >= 80 ? CheckSeverity.Warning : CheckSeverity.Ok;
 
         var temp = T("temp");
         if (s.Cpu.PackageTemperature is double v)
         {
             temp.Value = Fmt.Temp(v);
             temp.Detail = s.Cpu.TotalLoad is double load ? Tr.F("Carga {0} %", load.ToString("0", c)) : "";
-            temp.Severity = v >= 90 ? CheckSeverity.Critical : v >= 80 ? CheckSeverity.Attention : CheckSeverity.Ok;
+            temp.Severity = v >= 90 ? CheckSeverity.Critical : v >= 80 ? CheckSeverity.Warning : CheckSeverity.Ok;
         }
         else
         {
             temp.Value = Tr.T("Sin lectura");
             temp.Detail = s.SensorAccess.IsElevated ? Tr.T("Falta el driver de sensores") : Tr.T("Abre MiviRix como administrador");
-            temp.Severity = CheckSeverity.Neutral;
+            temp.Severity = CheckSeverity.Info;
         }
 
         var net = T("net");
         bool up = System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
         net.Value = up ? Tr.T("Conectado") : Tr.T("Sin conexión");
         net.Detail = up ? Tr.T("Red disponible") : Tr.T("Revisa el Wi-Fi o el cable");
-        net.Severity = up ? CheckSeverity.Ok : CheckSeverity.Attention;
+        net.Severity = up ? CheckSeverity.Ok : CheckSeverity.Warning;
 
         var up2 = T("uptime");
         var span = System.TimeSpan.FromMilliseconds(System.Environment.TickCount64);
         up2.Value = span.TotalDays >= 1 ? Tr.F("{0} d {1} h", (int)span.TotalDays, span.Hours) : Tr.F("{0} h {1} min", (int)span.TotalHours, span.Minutes);
         up2.Detail = _lastBoot is { } b ? Tr.F("Desde el {0}", b.LocalDateTime.ToString("dd/MM HH:mm", c)) : "";
-        up2.Severity = span.TotalDays >= 7 ? CheckSeverity.Attention : CheckSeverity.Ok;
+        up2.Severity = span.TotalDays >= 7 ? CheckSeverity.Warning : CheckSeverity.Ok;
 
         UpdateDisk();
     }
@@ -264,7 +263,7 @@ public sealed partial class HomeViewModel : PageViewModel
             disk.Value = Tr.F("{0} GB libres", freeGb.ToString(freeGb >= 100 ? "0" : "0.#", c));
             disk.Detail = Tr.F("de {0} GB · unidad {1}", totalGb.ToString("0", c), sys.Name.TrimEnd('\\'));
             double free = freeGb / totalGb;
-            disk.Severity = free < 0.05 ? CheckSeverity.Critical : free < 0.15 ? CheckSeverity.Attention : CheckSeverity.Ok;
+            disk.Severity = free < 0.05 ? CheckSeverity.Critical : free < 0.15 ? CheckSeverity.Warning : CheckSeverity.Ok;
         }
         catch { }
     }

@@ -17,8 +17,8 @@ public sealed partial class DriverScriptItem : ObservableObject
     public string Explanation => Script.Explanation;
     public string Effect => Script.Effect;
     public bool NeedsAdmin => Script.NeedsAdmin;
-    public string RiskText => Script.Risk switch { RepairRisk.Safe => T("Seguro"), RepairRisk.Moderate => T("Riesgo moderado"), _ => T("Avanzado") };
-    public bool IsSafe => Script.Risk == RepairRisk.Safe;
+    public string RiskText => Script.Risk switch { RepairRisk.Seguro => T("Seguro"), RepairRisk.Moderado => T("Riesgo moderado"), _ => T("Avanzado") };
+    public bool IsSafe => Script.Risk == RepairRisk.Seguro;
     [ObservableProperty] private string _code = "";
     [ObservableProperty] private bool _showCode;
     [ObservableProperty] private bool _isVisible = true;

@@ -65,13 +65,13 @@ public sealed partial class RepairsViewModel : PageViewModel {
         var param = RepairSteps.Validate(d.Parameter, item.Parameter, out var error);
         if (error is not null) {
             item.ResultText = error;
-            item.ResultStatus = RepairStatus.Cancelled;
+            item.ResultStatus = RepairStatus.Atencion;
             return;
         }
         // Sin privilegios estas reparaciones no llegan a hacer nada — mejor no ejecutarlas que pasar por falso éxito.
         if (d.RequiresAdmin && !ActionLog.IsElevated) {
             item.ResultText = "Necesita permisos de administrador: cierra MiviRix y abrelo aceptando el aviso de Windows.";
-            item.ResultStatus = RepairStatus.Cancelled;
+            item.ResultStatus = RepairStatus.Atencion;
             return;
         }
         if ((d.Confirm ?? (d.CutsNetwork ? "La conexión de red se cortara unos segundos. ¿Continuar?" : null)) is { } question
@@ -102,16 +102,16 @@ public sealed partial class RepairsViewModel : PageViewModel {
         try {
             outcome = await Task.Run(() => item.Def.Run(ctx), CancellationToken.None);
         } catch (OperationCanceledException) {
-            outcome = new(RepairStatus.Cancelled, "Cancelado.");
+            outcome = new(RepairStatus.Atencion, "Cancelado.");
         } catch (Exception ex) {
             App.Log(ex);
             // Los fallos inesperados también quedan en el registro de acciones, con el detalle largo aparte.
-            outcome = new(RepairStatus.Failed, "No se ha podido ejecutar: " + ex.Message, ex.ToString());
+            outcome = new(RepairStatus.Problema, "No se ha podido ejecutar: " + ex.Message, ex.ToString());
         }
 
         var logFolder = ActionLog.Write(item.Def, param, outcome, ctx.Results);
         item.End(outcome, logFolder);
-        if (outcome.RequiresRestart || item.Def.RequiresRestart && outcome.Status == RepairStatus.Succeeded)
+        if (outcome.RequiresRestart || item.Def.RequiresRestart && outcome.Status == RepairStatus.Correcto)
             RestartPending = true;
 
         if (!item.Def.IsInfo)
@@ -125,7 +125,7 @@ public sealed partial class RepairsViewModel : PageViewModel {
     async Task RestartNowAsync() {
         if (MessageBox.Show(Tr.T("Windows se reiniciará en 10 segundos. Guarda y cierra todo antes. ¿Reiniciar ahora?"),
             "MiviRix", MessageBoxButton.YesNo, MessageBoxImage.Warning) != MessageBoxResult.Yes) return;
-        await CommandRunner.RunAsync(new CommandSpec("shutdown", ["/r", "/t", "10"], TimeSpan.FromMinutes(1), OutputKind.Ansi));
+        await CommandRunner.RunAsync(new CommandSpec("shutdown", ["/r", "/t", "10"], TimeSpan.FromMinutes(1), OutputKind.Oem));
     }
 
     [RelayCommand]

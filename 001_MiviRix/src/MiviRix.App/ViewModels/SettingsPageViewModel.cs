@@ -30,15 +30,15 @@ public sealed partial class SettingsPageViewModel : ToolsPage
     {
         _history = history;
         _loading = true;
-        _closeToTray = Prefs.CloseBehavior == CloseBehavior.MinimizeToTray;
-        _isFahrenheit = Prefs.TemperatureUnit == TemperatureUnit.Fahrenheit;
-        _historyHours = Prefs.HistoryHours;
-        _notificationsEnabled = Prefs.NotificationsEnabled;
-        _cpuWarn = Prefs.CpuWarnC;
-        _gpuWarn = Prefs.GpuWarnC;
-        _alertReadings = Prefs.AlertPersistenceReadings;
-        _alertCooldown = Prefs.AlertCooldownMinutes;
-        _weeklySummary = Prefs.WeeklySummaryEnabled;
+        CloseToTray = Prefs.CloseBehavior == CloseBehavior.Tray;
+        IsFahrenheit = Prefs.TemperatureUnit == TemperatureUnit.Fahrenheit;
+        HistoryHours = Prefs.HistoryHours;
+        NotificationsEnabled = Prefs.NotificationsEnabled;
+        CpuWarn = Prefs.CpuWarnC;
+        GpuWarn = Prefs.GpuWarnC;
+        AlertReadings = Prefs.AlertPersistenceReadings;
+        AlertCooldown = Prefs.AlertCooldownMinutes;
+        WeeklySummary = Prefs.WeeklySummaryEnabled;
         _loading = false;
     }
 
@@ -109,7 +109,7 @@ public sealed partial class SettingsPageViewModel : ToolsPage
 
     partial void OnCloseToTrayChanged(bool value)
     {
-        if (!_loading) Prefs.CloseBehavior = value ? CloseBehavior.MinimizeToTray : CloseBehavior.Exit;
+        if (!_loading) Prefs.CloseBehavior = value ? CloseBehavior.Tray : CloseBehavior.Exit;
     }
 
     [ObservableProperty] public partial bool StartWithWindows { get; set; }
@@ -259,7 +259,7 @@ public sealed partial class SettingsPageViewModel : ToolsPage
             // Imagen del archivo de ajustes actual, sin las claves sensibles.
             var snapshot = AppSettings.Store.Snapshot(Preferences.SensitiveKeys);
             var sb = new System.Text.StringBuilder();
-            sb.AppendLine($"# {AppInfo.Name} {AppInfo.Version} - preferencias exportadas {DateTime.Now:dd/MM/yyyy HH:mm}");
+            sb.AppendLine($"# {AppInfo.ProductName} {AppInfo.Version} - preferencias exportadas {DateTime.Now:dd/MM/yyyy HH:mm}");
             sb.AppendLine("# Sin licencia, nombres ni rutas de este equipo.");
             foreach ((string key, string value) in snapshot.OrderBy(p => p.Key))
                 sb.AppendLine($"{key}={value}");

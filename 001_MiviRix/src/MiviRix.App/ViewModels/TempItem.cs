@@ -18,7 +18,7 @@ public sealed partial class TempItem : ObservableObject
         Key = key; Label = label; Glyph = glyph;
         _valueText = "—";
         _detail = "";
-        _severity = CheckSeverity.Neutral;
+        _severity = CheckSeverity.Info;
         _history = Array.Empty<double>();
         _sparkMax = 100;
         _trendText = "";

@@ -5,7 +5,7 @@ using CommunityToolkit.Mvvm.Input;
 using MiviRix.App.Controls;
 using MiviRix.Core.Localization;
 using MiviRix.Core.Models;
-using MiviRix.Core.Planning;
+using MiviRix.Core.Hardware;
 using MiviRix.Core.Tools;
 
 namespace MiviRix.App.ViewModels;
@@ -397,7 +397,7 @@ public sealed partial class ToolboxViewModel : PageViewModel, IDisposable
             var r = await UsbTester.CapacityAsync(drive.Root,
                 new Progress<(double, string)>(p => { UsbProgress = p.Item1 * 100; UsbStatus = Tr.F("{0}... {1} %", Tr.T(p.Item2), (int)(p.Item1 * 100)); }),
                 _usbCts.Token);
-            UsbSeverity = r.Genuine ? CheckSeverity.Ok : CheckSeverity.Fail;
+            UsbSeverity = r.Genuine ? CheckSeverity.Ok : CheckSeverity.Critical;
             UsbResult = Tr.T(r.Genuine ? "Unidad auténtica" : "Capacidad falsa");
             UsbStatus = Tr.T(r.Message);
         }

@@ -7,7 +7,6 @@ using MiviRix.Core.Events;
 using MiviRix.Core.Hardware;
 using MiviRix.Core.Localization;
 using MiviRix.Core.Models;
-using MiviRix.Core.Monitoring;
 using MiviRix.Core.Reports;
 using MiviRix.Core.Tools;
 
@@ -776,7 +775,7 @@ public sealed partial class ToolsViewModel : PageViewModel
                         new InfoRow("FPS medios", $"{r.AverageFps:0}"),
                         new InfoRow("Carga media de la GPU", r.AverageLoad is double l ? $"{l:0}%" : "—"),
                         new InfoRow("Temperatura máxima", r.MaxTemperature is double t ? $"{t:0} °C" : "—",
-                            r.MaxTemperature >= 92 ? CheckSeverity.Critical : r.MaxTemperature >= 83 ? CheckSeverity.Warning : CheckSeverity.Good),
+                            r.MaxTemperature >= 92 ? CheckSeverity.Critical : r.MaxTemperature >= 83 ? CheckSeverity.Warning : CheckSeverity.Ok),
                         new InfoRow("Punto caliente máximo", r.MaxHotSpot is double h ? $"{h:0} °C" : "—"),
                         new InfoRow("Resultado", r.Verdict),
                     ],

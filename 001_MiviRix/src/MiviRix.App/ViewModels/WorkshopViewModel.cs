@@ -85,7 +85,7 @@ public sealed partial class WorkshopViewModel : PageViewModel
     {
         WorkStatus.Recibido => "#3B82F6",
         WorkStatus.Diagnostico => "#8B5CF6",
-        WorkStatus.Presupuesto => "#F59E0B",
+        WorkStatus.EsperandoAprobacion => "#F59E0B",
         WorkStatus.Reparando => "#06B6D4",
         WorkStatus.Listo => "#10B981",
         WorkStatus.Entregado => "#64748B",
@@ -328,7 +328,7 @@ public sealed partial class WorkshopViewModel : PageViewModel
     private static string StatusKey(WorkStatus s) => s switch
     {
         WorkStatus.Recibido => "recibido", WorkStatus.Diagnostico => "diagnostico",
-        WorkStatus.Presupuesto => "presupuesto", WorkStatus.Reparando => "reparando",
+        WorkStatus.EsperandoAprobacion => "presupuesto", WorkStatus.Reparando => "reparando",
         WorkStatus.Listo => "listo", WorkStatus.Entregado => "entregado", _ => "cancelado"
     };
 
@@ -545,7 +545,7 @@ public sealed partial class WorkshopViewModel : PageViewModel
             if (_health.Report is { } rep)
             {
                 var checks = DiagLevel == "Básico"
-                    ? rep.Checks.Where(c => c.Category == CheckCategory.Hardware || c.Severity == CheckSeverity.Bad)
+                    ? rep.Checks.Where(c => c.Category == CheckCategory.Hardware || c.Severity == CheckSeverity.Critical)
                     : rep.Checks;
                 findings.AddRange(checks.Select(c => new DiagFinding
                 {
@@ -571,7 +571,7 @@ public sealed partial class WorkshopViewModel : PageViewModel
             o.Findings = findings.OrderByDescending(f => f.Severity).ToList();
             Findings.Clear();
             foreach (var f in o.Findings) Findings.Add(new FindingRow(f));
-            var bad = o.Findings.Count(f => f.Severity is CheckSeverity.Warn or CheckSeverity.Bad);
+            var bad = o.Findings.Count(f => f.Severity is CheckSeverity.Warning or CheckSeverity.Critical);
             Status = F("Diagnóstico {0} terminado: {1} punto(s) a revisar. Anade el presupuesto abajo.", T(DiagLevel).ToLower(Tr.Culture), bad);
             Changed(nameof(DiagSummary));
         }
@@ -593,7 +593,7 @@ public sealed partial class WorkshopViewModel : PageViewModel
         {
             "presupuesto" => RepairDocKind.Presupuesto,
             "entrega" => RepairDocKind.Entrega,
-            _ => RepairDocKind.OrdenServicio
+            _ => RepairDocKind.Entrada
         };
         try
         {

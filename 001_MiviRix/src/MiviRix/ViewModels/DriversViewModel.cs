@@ -351,7 +351,7 @@ public sealed partial class DriversViewModel : PageViewModel
         ScriptOutput = "";
         _cts = new CancellationTokenSource();
         Progress.Start(Tr.F("Ejecutando: {0}", title),
-            s.Risk == RepairRisk.Safe ? "5-20 s" : "20 s - 1 min");
+            s.Risk == RepairRisk.Seguro ? "5-20 s" : "20 s - 1 min");
         try
         {
             var (_, text) = await Task.Run(() => DriverScripts.RunAsync(s, SelectedGroup,

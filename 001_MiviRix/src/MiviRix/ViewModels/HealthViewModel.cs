@@ -135,16 +135,16 @@ public sealed partial class CheckGroupViewModel : ObservableObject
     public string Title => Category switch
     {
         CheckCategory.Hardware => "HARDWARE",
-        CheckCategory.Security => "SEGURIDAD",
-        CheckCategory.Network => "RED E INTERNET",
+        CheckCategory.Seguridad => "SEGURIDAD",
+        CheckCategory.Red => "RED E INTERNET",
         _ => "SISTEMA, DRIVERS Y LICENCIAS",
     };
 
     public string Glyph => Category switch
     {
         CheckCategory.Hardware => "\uE950",
-        CheckCategory.Security => "\uEA18",
-        CheckCategory.Network => "\uE701",
+        CheckCategory.Seguridad => "\uEA18",
+        CheckCategory.Red => "\uE701",
         _ => "\uE770",
     };
 

@@ -1,15 +1,9 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Win32;
-using MiviRix.Core.Formatting;
-using MiviRix.Core.History;
 using MiviRix.Core.Localization;
 using MiviRix.Core.Models;
-using MiviRix.Core.Platform;
-using MiviRix.Core.Sensors;
 using MiviRix.Core.Settings;
-using MiviRix.Core.Sharing;
-using MiviRix.Core.Windows;
 
 namespace MiviRix.App.ViewModels;
 

@@ -3,6 +3,7 @@ using CommunityToolkit.Mvvm.Input;
 using MiviRix.Core;
 using MiviRix.Core.Localization;
 using MiviRix.Core.Repairs;
+using MiviRix.Core.Usb;
 
 namespace MiviRix.App.ViewModels;
 
@@ -88,7 +89,7 @@ public sealed partial class RepairItemViewModel : ObservableObject
     public RepairRisk Risk => Def.Risk;
     public string RiskText => Def.Risk switch
     {
-        RepairRisk.Safe => "Seguro", RepairRisk.Moderate => "Moderado", RepairRisk.Advanced => "Avanzado", _ => "Requiere confirmación",
+        RepairRisk.Seguro => "Seguro", RepairRisk.Moderado => "Moderado", RepairRisk.Avanzado => "Avanzado", _ => "Requiere confirmación",
     };
     public bool HasHost => Def.Parameter == RepairParameterKind.Host;
     public bool HasDrive => Def.Parameter == RepairParameterKind.Drive;
@@ -181,7 +182,7 @@ public sealed partial class RepairItemViewModel : ObservableObject
         IsRunning = false;
         // Un mantenimiento que devuelve datos (diagnóstico, punto de restauración) deja la salida
         // abierta; uno que falla también.
-        if (Def.IsInfo || outcome.Status >= RepairStatus.ActionNeeded) ShowLog = true;
+        if (Def.IsInfo || outcome.Status >= RepairStatus.Atencion) ShowLog = true;
     }
 
     internal void Refresh() => RunCommand.NotifyCanExecuteChanged();

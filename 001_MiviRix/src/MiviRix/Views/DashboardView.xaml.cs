@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using MiviRix.App.Services;
 
 namespace MiviRix.App.Views;
 

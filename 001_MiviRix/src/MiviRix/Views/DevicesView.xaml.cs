@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using MiviRix.App.Models;
-using MiviRix.App.Services;
 using MiviRix.App.ViewModels;
 using MiviRix.Core;
 

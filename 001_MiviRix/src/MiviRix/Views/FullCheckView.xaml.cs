@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using MiviRix.App.Services;
 using MiviRix.Core;
 
 namespace MiviRix.App.Views;

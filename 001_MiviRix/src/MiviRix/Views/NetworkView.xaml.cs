@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using MiviRix.App.Models;
 using MiviRix.Core;
 
 namespace MiviRix.App.Views;

@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using MiviRix.App.Models;
 using System.Windows.Media.Animation;
-using MiviRix.App.Services;
 
 namespace MiviRix.App.Views;
 

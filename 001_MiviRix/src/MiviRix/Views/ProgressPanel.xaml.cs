@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using MiviRix.App.Services;
 
 namespace MiviRix.App.Views;
 

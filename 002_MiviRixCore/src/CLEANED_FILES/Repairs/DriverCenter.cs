@@ -256,7 +256,7 @@ public static class DriverCenter
     /// <summary>
     /// Checks for hardware changes, the same as right-clicking Device Manager and choosing scan for hardware changes.
     /// </summary>
-    public static async Task<string> ScanAllAsync(CancellationToken ct)
+    public static async Task<string> ScanAllAsync(CancellationToken ct = default)
     {
         if (!ActionLog.IsElevated) return "Para buscar cambios de hardware hay que abrir MiviRix como administrador.";
         var run = await CommandRunner.RunAsync(

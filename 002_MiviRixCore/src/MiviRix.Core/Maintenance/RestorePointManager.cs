@@ -23,7 +23,7 @@ public static class RestorePointManager
         return $"MiviRix - {(clean.Length == 0 ? "Punto manual" : clean)} - {DateTime.Now:dd/MM/yyyy HH:mm}";
     }
 
-    public static async Task<(bool ok, string message)> CreateAsync(string name, CancellationToken ct)
+    public static async Task<(bool ok, string message)> CreateAsync(string name, CancellationToken ct = default)
     {
         var full = FullName(name);
         var ps = "[Console]::OutputEncoding=[Text.Encoding]::UTF8; $w=$null; try { " +

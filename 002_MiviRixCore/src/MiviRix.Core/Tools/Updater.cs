@@ -28,7 +28,7 @@ public static class Updater
 
     /// <summary>Comprueba la última versión. Devuelve null si no hay nada nuevo; lanza una excepción si el
     /// manifiesto no supera la comprobación de seguridad.</summary>
-    public static async Task<UpdateInfo?> CheckAsync(string manifestUrl, Version current, CancellationToken ct)
+    public static async Task<UpdateInfo?> CheckAsync(string manifestUrl, Version current, CancellationToken ct = default)
     {
         using var http = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
         http.DefaultRequestHeaders.UserAgent.ParseAdd($"MiviRix/{current}");
@@ -62,7 +62,7 @@ public static class Updater
     }
 
     /// <summary>Descarga la actualización y la deja lista para instalar.</summary>
-    public static async Task<string> DownloadAsync(UpdateInfo info, string folder, IProgress<double>? progress, CancellationToken ct)
+    public static async Task<string> DownloadAsync(UpdateInfo info, string folder, IProgress<double>? progress, CancellationToken ct = default)
     {
         Directory.CreateDirectory(folder);
         if (!Version.TryParse(info.Version, out _))

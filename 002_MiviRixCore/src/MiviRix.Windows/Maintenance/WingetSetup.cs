@@ -15,7 +15,7 @@ namespace MiviRix.Core.Maintenance;
 /// recortado), se instala el propio paquete oficial de Microsoft. 100% legal y sin desactivar
 /// la protección: es la misma operación que hace Microsoft, solo que desde PowerShell.
 /// </summary>
-public sealed record WingetCheck(WingetState State, Version? Version)
+public sealed record WingetCheck(WingetState State, Version? Version = null)
 {
     public bool IsOk    => State == WingetState.Ok;
     public string Message => State switch
@@ -74,7 +74,7 @@ public static class WingetSetup
             : null;
     }
 
-    public static async Task<WingetCheck> CheckAsync(CancellationToken ct)
+    public static async Task<WingetCheck> CheckAsync(CancellationToken ct = default)
     {
         if (!WindowsSupportsWinget)
             return new WingetCheck(WingetState.WindowsTooOld, null);
@@ -132,7 +132,7 @@ public static class WingetSetup
     ///
     /// No toca programas, controladores ni servicios.
     /// </summary>
-    public static async Task<bool> RegisterAsync(CancellationToken ct)
+    public static async Task<bool> RegisterAsync(CancellationToken ct = default)
     {
         var log = new StringBuilder();
         Log(log, $"Activar winget · Windows {Environment.OSVersion.Version} · {WingetManager.ArchText}");
@@ -188,7 +188,7 @@ public static class WingetSetup
     /// publicación oficial de Microsoft) y se registra para este usuario.
     /// </summary>
     public static async Task<string?> InstallFromMicrosoftAsync(
-        IProgress<(string Status, double Fraction)>? progress, CancellationToken ct)
+        IProgress<(string Status, double Fraction)>? progress, CancellationToken ct = default)
     {
         var dir = Path.Combine(Path.GetTempPath(), "MiviRix", "winget");
         var log = new StringBuilder();
@@ -358,7 +358,7 @@ public static class WingetSetup
     /// Diferencia entre la hora del equipo y la de un servidor de Microsoft, según la cabecera
     /// Date de su respuesta. Null si no se ha podido saber.
     /// </summary>
-    public static async Task<TimeSpan?> ClockSkewAsync(CancellationToken ct)
+    public static async Task<TimeSpan?> ClockSkewAsync(CancellationToken ct = default)
     {
         try
         {

@@ -1,3 +1,5 @@
+using MiviRix.Core;
+
 namespace MiviRix.App.Guide;
 
 /// <summary>Una pagina de la guia rapida.</summary>
@@ -21,29 +23,29 @@ public static class GuideContent
     public static string Terms => @$"CONDICIONES DE USO DE MIVIRIX (versión {LegalVersion})
 
 1. Titular
-MiviRix es un programa de {Tienda.Negocio}{(Tienda.IdFiscal.Length > 0 ? $" ({Tienda.IdFiscal})" : "")}, Barcelona (España). Contacto: {Tienda.EmailPublico} · {Tienda.Telefono}.
+MiviRix es un programa de {CompanyInfo.Name}{(CompanyInfo.TaxId.Length > 0 ? $" ({CompanyInfo.TaxId})" : "")}, Barcelona (España). Contacto: {CompanyInfo.Email} · {CompanyInfo.Phone}.
 
 2. Licencia
-Se concede una licencia gratuita, personal e intransferible para instalar y usar MiviRix en tus equipos. No está permitido vender, alquilar, modificar, descompilar ni distribuir el programa como propio. MiviRix, su nombre y su logotipo pertenecen a {Tienda.Negocio}.
+Se concede una licencia gratuita, personal e intransferible para instalar y usar MiviRix en tus equipos. No está permitido vender, alquilar, modificar, descompilar ni distribuir el programa como propio. MiviRix, su nombre y su logotipo pertenecen a {CompanyInfo.Name}.
 
 3. Uso del programa
 MiviRix muestra información del equipo y ofrece herramientas de mantenimiento y reparación (limpieza, drivers, programas, copias, reparaciones de Windows). Cada acción que cambia algo se explica y se pide confirmación antes de hacerla. El usuario decide qué acciones ejecuta.
 
 4. Responsabilidad
-MiviRix se ofrece ""tal cual"", sin garantía de que resuelva todos los problemas. Antes de cambios importantes crea un punto de restauración, pero recomendamos tener siempre una copia de seguridad de los archivos. En la medida que permita la ley, {Tienda.Negocio} no responde de pérdidas de datos, averías o daños derivados del uso del programa, salvo dolo o negligencia grave.
+MiviRix se ofrece ""tal cual"", sin garantía de que resuelva todos los problemas. Antes de cambios importantes crea un punto de restauración, pero recomendamos tener siempre una copia de seguridad de los archivos. En la medida que permita la ley, {CompanyInfo.Name} no responde de pérdidas de datos, averías o daños derivados del uso del programa, salvo dolo o negligencia grave.
 
 5. Programas de terceros
 Algunas funciones descargan programas de sus webs oficiales (por ejemplo con winget, AnyDesk, Supremo o Snappy Driver Installer Origin). Cada uno tiene su propia licencia, que acepta el usuario al usarlo. Algunos son gratuitos solo para uso personal; MiviRix lo indica cuando lo sabe.
 
 6. Actualizaciones
-MiviRix comprueba si hay una versión nueva en la web de {Tienda.Negocio} y avisa; la actualización se instala solo si el usuario la acepta.
+MiviRix comprueba si hay una versión nueva en la web de {CompanyInfo.Name} y avisa; la actualización se instala solo si el usuario la acepta.
 
 7. Ley aplicable
 Estas condiciones se rigen por la ley española. Para cualquier conflicto serán competentes los juzgados que correspondan según la normativa de consumidores; si no, los de Barcelona.";
 
     public static string Privacy => @$"POLÍTICA DE PRIVACIDAD DE MIVIRIX (versión {LegalVersion})
 
-Responsable: {Tienda.Negocio}{(Tienda.IdFiscal.Length > 0 ? $" ({Tienda.IdFiscal})" : "")}, Barcelona (España). Contacto: {Tienda.EmailPublico}.
+Responsable: {CompanyInfo.Name}{(CompanyInfo.TaxId.Length > 0 ? $" ({CompanyInfo.TaxId})" : "")}, Barcelona (España). Contacto: {CompanyInfo.Email}.
 
 Qué datos usa MiviRix
 Lee en tu equipo información técnica: modelo, piezas, número de serie, estado de discos y batería, errores de Windows, programas instalados y redes. Esa información se guarda solo en tu ordenador (carpeta de datos de MiviRix) y no se envía automáticamente a ningún servidor.
@@ -52,18 +54,18 @@ Cuando se envian datos
 Solo cuando tú lo decides: al pulsar WhatsApp o correo (se abre tu aplicación con el mensaje para que lo revises antes de enviarlo), al enviar un informe o un informe de fallo, o al dar el código de soporte remoto a un técnico. En esos casos tratamos los datos para darte soporte técnico, con tu consentimiento y por la relacion de servicio contigo. Los guardamos el tiempo necesario para atenderte y cumplir obligaciones legales.
 
 Otros servicios
-Para comprobar actualizaciones se consulta la web de {Tienda.Negocio}. Para mostrar los logotipos de los programas se pide el icono de su web a un servicio de iconos (solo se envía el nombre de la web del programa, nada de tu equipo). WhatsApp, Gmail, Outlook, AnyDesk, Supremo y demás servicios tienen sus propias políticas de privacidad.
+Para comprobar actualizaciones se consulta la web de {CompanyInfo.Name}. Para mostrar los logotipos de los programas se pide el icono de su web a un servicio de iconos (solo se envía el nombre de la web del programa, nada de tu equipo). WhatsApp, Gmail, Outlook, AnyDesk, Supremo y demás servicios tienen sus propias políticas de privacidad.
 
 Cookies
 MiviRix es un programa de escritorio y no usa cookies.
 
 Tus derechos
-Puedes pedir acceso, rectificación, supresión, oposición, limitación y portabilidad escribiendo a {Tienda.EmailPublico}. También puedes reclamar ante la Agencia Española de Protección de Datos (www.aepd.es). Para borrar los datos locales, borra la carpeta de datos de MiviRix o desinstala el programa.";
+Puedes pedir acceso, rectificación, supresión, oposición, limitación y portabilidad escribiendo a {CompanyInfo.Email}. También puedes reclamar ante la Agencia Española de Protección de Datos (www.aepd.es). Para borrar los datos locales, borra la carpeta de datos de MiviRix o desinstala el programa.";
 
     public static readonly GuidePage[] Pages =
     [
         new("bienvenida", "1.0.0", "\uE95E", "#22D3EE", "Bienvenido a MiviRix",
-            $"La herramienta gratuita de {Tienda.Negocio} para saber como esta tu ordenador, arreglar lo habitual y pedir ayuda cuando haga falta. Esta guía dura dos minutos: puedes saltarla y verla cuando quieras en Guía rápida.",
+            $"La herramienta gratuita de {CompanyInfo.Name} para saber como esta tu ordenador, arreglar lo habitual y pedir ayuda cuando haga falta. Esta guía dura dos minutos: puedes saltarla y verla cuando quieras en Guía rápida.",
             ["Todo lo que cambia se explica antes y se puede deshacer.", "No envia nada a nadie sin que tu lo pidas.", "Modo cliente (lo esencial) y modo técnico (todas las herramientas), abajo en el menú."]),
 
         new("panel", "1.0.0", "\uE9D9", "#38BDF8", "Panel en tiempo real",

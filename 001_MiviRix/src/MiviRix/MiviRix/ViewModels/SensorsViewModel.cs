@@ -66,6 +66,32 @@ public sealed partial class SensorsViewModel : PageViewModel
         ApplyFilter();
     }
 
+    /// <summary>Muestra los sensores que casan con el texto (nombre, tipo o dispositivo) y el tipo elegidos;
+    /// con HideEmpty, oculta los que no dan lectura y los cuenta en HiddenCount.</summary>
+    private void ApplyFilter()
+    {
+        var text = Filter.Trim();
+        int hidden = 0;
+        foreach (var group in Groups)
+        {
+            bool groupMatches = text.Length > 0 && group.Name.Contains(text, StringComparison.OrdinalIgnoreCase);
+            bool any = false;
+            foreach (var s in group.Sensors)
+            {
+                bool matches = (text.Length == 0 || groupMatches
+                                || s.Name.Contains(text, StringComparison.OrdinalIgnoreCase)
+                                || s.TypeLabel.Contains(text, StringComparison.OrdinalIgnoreCase))
+                               && (TypeFilter.Length == 0 || s.Type == TypeFilter);
+                bool empty = HideEmpty && s.Value is null;
+                if (matches && empty) hidden++;
+                s.IsVisible = matches && !empty;
+                any |= s.IsVisible;
+            }
+            group.IsVisible = any;
+        }
+        HiddenCount = hidden;
+    }
+
     [RelayCommand]
     private void SetTypeFilter(string? type) => TypeFilter = type ?? "";
 

@@ -32,7 +32,7 @@ public sealed partial class BackupViewModel : PageViewModel
         new(BackupSchedule.Weekly, "Cada semana"),
         new(BackupSchedule.Daily, "Cada día"),
         new(BackupSchedule.AtLogon, "Al encender el equipo"),
-        new(BackupSchedule.None, "Solo cuando yo lo pida"),
+        new(BackupSchedule.Manual, "Solo cuando yo lo pida"),
     };
     [ObservableProperty] private Choice<BackupSchedule> _newSchedule;
     public IReadOnlyList<Choice<DayOfWeek>> Days { get; } = new[]
@@ -225,7 +225,7 @@ public sealed partial class BackupViewModel : PageViewModel
         {
             int code = await Task.Run(() => BackupManager.RunNowAsync(
                 item.Job, (pct, step) => item.Tracker.Report(pct, step), CancellationToken.None));
-            item.Progress = Tr.T(BackupManager.Describe(code).Text);
+            item.Progress = Tr.T(BackupManager.Describe(code).text);
             BackupManager.Save(Jobs.Select(j => j.Job));
         }
         catch (Exception ex)

@@ -92,9 +92,22 @@ public sealed class Preferences
             var order = Store.GetList("panel_orden", DashboardBlocks);
             return order.Concat(DashboardBlocks.Except(order)).ToList();
         }
+        set
+        {
+            Store.Set("panel_orden", string.Join(",", value));
+            Raise("panel");
+        }
     }
 
-    public IReadOnlyList<string> DashboardHidden => Store.GetList("panel_ocultos", DashboardBlocks);
+    public IReadOnlyList<string> DashboardHidden
+    {
+        get => Store.GetList("panel_ocultos", DashboardBlocks);
+        set
+        {
+            Store.Set("panel_ocultos", string.Join(",", value));
+            Raise("panel");
+        }
+    }
 
     public bool ShowSecondarySensors
     {

@@ -111,7 +111,7 @@ public static partial class PrinterInventory
   // Vacía la cola de impresión: para el spooler, borra los archivos pendientes y lo vuelve a
   // arrancar. Es lo que se hace cuando una cola atascada tiene trabajos huérfanos que no se pueden
   // borrar del modo normal.
-  public static async Task<(bool ok, int removed)> ClearQueueAsync(CancellationToken ct)
+  public static async Task<(bool ok, int removed)> ClearQueueAsync(CancellationToken ct = default)
   {
     await ConsoleTool.RunAsync("net", "stop spooler /y", ct: ct);
     int removed = 0;

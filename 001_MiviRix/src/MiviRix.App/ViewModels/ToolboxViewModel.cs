@@ -6,7 +6,6 @@ using MiviRix.App.Controls;
 using MiviRix.Core.Hardware;
 using MiviRix.Core.Localization;
 using MiviRix.Core.Models;
-using MiviRix.Core.Hardware;
 using MiviRix.Core.Tools;
 
 namespace MiviRix.App.ViewModels;

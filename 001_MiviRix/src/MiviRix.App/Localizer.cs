@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
@@ -73,9 +72,11 @@ public static class Localizer
     {
         switch (d)
         {
-            case TextBlock tb when !BindingOperations.IsDataBound(tb, TextBlock.TextProperty):
-                if (tb.Inlines.Count <= 1) Apply(tb, TextBlock.TextProperty, tb.Text);
-                else TranslateInlines(tb.Inlines);
+            case TextBlock tb:
+                // Sin Text puesto, el texto va escrito como contenido (Run, Bold…): se traduce cada trozo.
+                if (DependencyPropertyHelper.GetValueSource(tb, TextBlock.TextProperty).BaseValueSource == BaseValueSource.Default)
+                    TranslateInlines(tb.Inlines);
+                else Apply(tb, TextBlock.TextProperty, tb.Text);
                 break;
             // El contenido que es el propio dato (filas de una lista de textos) no es texto de la interfaz.
             case HeaderedContentControl h when h.Header is string header && !ReferenceEquals(h.Header, h.DataContext):
@@ -102,9 +103,17 @@ public static class Localizer
         }
     }
 
+    /// <summary>Texto fijo: escrito en la ventana o en una plantilla, no un binding ni lo que pone la
+    /// plantilla de un control con el contenido que le llega (eso ya viene traducido).</summary>
+    private static bool IsFixedText(DependencyObject d, DependencyProperty property)
+    {
+        var source = DependencyPropertyHelper.GetValueSource(d, property);
+        return !source.IsExpression && source.BaseValueSource is BaseValueSource.Local or BaseValueSource.ParentTemplate;
+    }
+
     private static void Apply(DependencyObject d, DependencyProperty property, string? current)
     {
-        if (string.IsNullOrWhiteSpace(current) || BindingOperations.IsDataBound(d, property)) return;
+        if (string.IsNullOrWhiteSpace(current) || !IsFixedText(d, property)) return;
         var texts = Texts.GetOrCreateValue(d);
         // Si el texto ya no es el que se pintó, lo ha cambiado el código: ese es el nuevo original.
         var original = texts.TryGetValue(property, out var known) && known.Shown == current ? known.Original : current;

@@ -915,7 +915,7 @@ public sealed partial class ToolsViewModel : PageViewModel
         var extras = Extras();
         report = report with { Network = extras?.Network, System = extras?.System, Office = extras?.Office };
         var current = EquipmentHistory.FromReport(report);
-        InfoSectionViewModel.Sync(Comparison, [.. EquipmentHistory.Compare(SelectedHistory.Record, current)]);
+        InfoSectionViewModel.Sync(Comparison, [EquipmentHistory.Compare(SelectedHistory.Record, current)]);
     }
 
     /// <summary>Etiqueta para pegar en el equipo con los datos y la puntuación.</summary>

@@ -291,9 +291,9 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
     private static CheckSeverity SeverityOf(RepairStatus status) => status switch
     {
-        RepairStatus.Succeeded => CheckSeverity.Ok,
-        RepairStatus.Failed => CheckSeverity.Critical,
-        RepairStatus.ActionNeeded => CheckSeverity.Warning,
+        RepairStatus.Correcto => CheckSeverity.Ok,
+        RepairStatus.Atencion => CheckSeverity.Warning,
+        RepairStatus.Problema or RepairStatus.Critico => CheckSeverity.Critical,
         _ => CheckSeverity.Info,
     };
 

@@ -181,19 +181,8 @@ public static partial class WingetManager
     public static bool IsSourceError(CommandResult r)
     {
         if (unchecked((uint)r.ExitCode) is SourcesInvalid or SourceDataMissing) return true;
-        var text = Norm(r.Output);
+        var text = ResultInterpreter.Norm(r.Output); // winget habla en el idioma de Windows
         return text.Contains("searching source") || text.Contains("buscar en el origen") || text.Contains("0x8a15000f");
-    }
-
-    // Minúsculas y sin tildes: winget habla en el idioma de Windows.
-    private static string Norm(string s)
-    {
-        var d = s.Normalize(NormalizationForm.FormD);
-        var sb = new StringBuilder(d.Length);
-        foreach (var c in d)
-            if (CharUnicodeInfo.GetUnicodeCategory(c) != UnicodeCategory.NonSpacingMark)
-                sb.Append(char.ToLowerInvariant(c));
-        return sb.ToString();
     }
 
     /// <summary>
@@ -235,7 +224,7 @@ public static partial class WingetManager
     /// </summary>
     public static double? PhaseOf(string line)
     {
-        var t = Norm(line.Trim());
+        var t = ResultInterpreter.Norm(line.Trim());
         if (t.StartsWith("found ") || t.StartsWith("encontrado ") || t.StartsWith("se encontro ")) return 0.05;
         if (t.StartsWith("downloading ") || t.StartsWith("descargando ")) return 0.1;
         if (t.Contains("installer hash") || t.Contains("hash del instalador")) return 0.6;

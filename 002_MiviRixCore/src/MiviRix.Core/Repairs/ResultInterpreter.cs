@@ -37,7 +37,7 @@ public static partial class ResultInterpreter
     private static string Tech(CommandResult r) => $"{r.Command} {r.Arguments} · código {r.ExitCode} (0x{r.ExitCode:X8})";
 
     // Minúsculas y sin tildes, para comparar la salida igual en español y en inglés.
-    private static string Norm(string s)
+    internal static string Norm(string s)
     {
         var d = s.Normalize(NormalizationForm.FormD);
         var sb = new StringBuilder(d.Length);

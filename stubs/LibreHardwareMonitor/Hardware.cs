@@ -47,7 +47,6 @@ public sealed class Computer
     public bool IsMemoryEnabled { get; set; }
     public bool IsMotherboardEnabled { get; set; }
     public bool IsControllerEnabled { get; set; }
-    public bool IsNetworkEnabled { get; set; }
     public bool IsStorageEnabled { get; set; }
     public bool IsBatteryEnabled { get; set; }
     public bool IsPsuEnabled { get; set; }

@@ -20,17 +20,17 @@ internal static class Fonts
 {
     static readonly string? Family = new[] { "Segoe UI", "Arial", "Helvetica", "DejaVu Sans", "Liberation Sans", "Noto Sans" }
         .FirstOrDefault(f => SKFontManager.Default.MatchFamily(f) != null);
-    static readonly Dictionary<(int, int), SKTypeface> Cache = [];
+    static readonly Dictionary<int, SKTypeface> Cache = [];
 
     static SKTypeface Get(int weight)
     {
         lock (Cache)
         {
-            if (Cache.TryGetValue((weight, 0), out var tf)) return tf;
+            if (Cache.TryGetValue(weight, out var tf)) return tf;
             var style = new SKFontStyle(weight, (int)SKFontStyleWidth.Normal, SKFontStyleSlant.Upright);
             tf = (Family is null ? null : SKFontManager.Default.MatchFamily(Family, style))
                  ?? SKTypeface.FromFamilyName(null, style) ?? SKTypeface.Default;
-            return Cache[(weight, 0)] = tf;
+            return Cache[weight] = tf;
         }
     }
 

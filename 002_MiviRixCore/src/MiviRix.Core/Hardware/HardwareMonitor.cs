@@ -37,11 +37,10 @@ public sealed class HardwareMonitor : IDisposable
     public void Open()
     {
         // El driver de núcleo (PawnIO) es el que da temperaturas, voltajes y frecuencias de CPU y placa.
-        var driver = SystemInventory.QueryFirst("SELECT State FROM Win32_SystemDriver WHERE Name = 'PawnIO'");
         _access = new SensorAccess
         {
             IsElevated = ActionLog.IsElevated,
-            KernelDriverAvailable = SystemInventory.Str(driver, "State") == "Running",
+            KernelDriverAvailable = DriverSupport.IsPawnIoInstalled(),
         };
         _computer.Open();
     }

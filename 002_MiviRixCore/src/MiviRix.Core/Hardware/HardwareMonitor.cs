@@ -302,7 +302,7 @@ public sealed class HardwareMonitor : IDisposable
                 nameof(HardwareType.GpuAmd) => "AMD",
                 _ => "Intel",
             },
-            IsDiscrete = IsDiscrete(g),
+            IsDiscrete = !Reports.PcSheet.IsIntegrated(g.Name),
             CoreLoad = Find(g, "Load", "GPU Core", "D3D 3D"),
             Temperature = Find(g, "Temperature", "GPU Core"),
             HotSpotTemperature = Find(g, "Temperature", "GPU Hot Spot"),
@@ -313,19 +313,6 @@ public sealed class HardwareMonitor : IDisposable
             MemoryUsedMb = Find(g, "SmallData", "GPU Memory Used", "D3D Dedicated Memory Used"),
             MemoryTotalMb = Find(g, "SmallData", "GPU Memory Total"),
         }).ToList();
-
-    /// <summary>Dedicada salvo las integradas en el procesador (Intel UHD/Iris/Xe, AMD Radeon Graphics/Vega, Radeon 6x0M–8x0M).</summary>
-    private static bool IsDiscrete(SensorGroup g)
-    {
-        var n = g.Name.ToLowerInvariant();
-        return g.HardwareType switch
-        {
-            nameof(HardwareType.GpuNvidia) => true,
-            nameof(HardwareType.GpuIntel) => n.Contains("arc "),
-            _ => !(n.Contains("radeon graphics") || n.Contains("radeon(tm) graphics") || n.Contains("vega")
-                   || Regex.IsMatch(n, @"radeon [678][0-9]0m")),
-        };
-    }
 
     // ---------------------------------------------------------------------
     //  Discos

@@ -105,8 +105,6 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
     [ObservableProperty] private LanguageOption? _selectedLanguage;
 
-    public string VersionText => "MiviRix " + AppInfo.Version;
-
     // ---------- Paleta (Ctrl+K) ----------
 
     public IReadOnlyList<PaletteItem> PaletteItems { get; }

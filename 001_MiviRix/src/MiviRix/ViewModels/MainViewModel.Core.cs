@@ -492,25 +492,14 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         if (PageByKey(viewModelName) is { } page) Navigate(page);
     }
 
-    /// <summary>Página por su clase ("DriversViewModel" o "Drivers") o por su título.</summary>
-    public PageViewModel? PageByKey(string key)
-    {
-        static string Short(string name) => name.Replace("PageViewModel", "").Replace("ViewModel", "");
-        return _allPages.FirstOrDefault(p => p.GetType().Name == key)
-            ?? _allPages.FirstOrDefault(p => Short(p.GetType().Name).Equals(Short(key), StringComparison.OrdinalIgnoreCase))
-            ?? _allPages.FirstOrDefault(p => p.Title.Equals(key, StringComparison.OrdinalIgnoreCase));
-    }
+    /// <summary>Página por el nombre de su clase ("DriversViewModel"), como la guía y Errores del equipo.</summary>
+    public PageViewModel? PageByKey(string key) => _allPages.FirstOrDefault(p => p.GetType().Name == key);
 
-    /// <summary>Del menú (NavItem) o de cualquier botón que lleve a una página.</summary>
+    /// <summary>Una entrada del menú.</summary>
     [RelayCommand]
-    private void NavigateTo(object? target)
+    private void NavigateTo(NavItem? item)
     {
-        switch (target)
-        {
-            case NavItem item: Navigate(item.Page); break;
-            case PageViewModel page: Navigate(page); break;
-            case string name: NavigateByName(name); break;
-        }
+        if (item is not null) Navigate(item.Page);
     }
 
     [RelayCommand]

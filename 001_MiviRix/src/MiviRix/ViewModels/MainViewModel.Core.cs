@@ -556,7 +556,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     {
         if (value is null) return;
         Tr.SetLanguage(value.Language);
-        AppSettings.Set("idioma", value.Language.ToString().ToLowerInvariant());
+        AppSettings.Set("idioma", Tr.Code);
     }
 
     // ======================================================================

@@ -90,7 +90,7 @@ public static partial class SoftwareInventory
     private const string Uninstall = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
 
     /// <summary>Los programas de Agregar o quitar programas (64 y 32 bits, de todos y de este usuario), sin parches ni componentes.</summary>
-    private static IReadOnlyList<InstalledProgram> ReadPrograms()
+    internal static IReadOnlyList<InstalledProgram> ReadPrograms()
     {
         var found = new Dictionary<string, InstalledProgram>(StringComparer.OrdinalIgnoreCase);
         void From(RegistryKey hive, string path)

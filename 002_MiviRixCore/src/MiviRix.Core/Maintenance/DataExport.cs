@@ -1,4 +1,4 @@
-using Microsoft.Win32;
+using MiviRix.Core.Hardware;
 using MiviRix.Core.Localization;
 using MiviRix.Core.Repairs;
 
@@ -152,30 +152,15 @@ public static class DataExport
 
     // ---- Programas ----
 
-    private const string UninstallKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
-
     /// <summary>
-    /// La lista de programas de «Aplicaciones instaladas» (las claves Uninstall del registro, de 64 y
-    /// 32 bits y del usuario) en un texto, y el <c>winget export</c> para reinstalarlos.
+    /// La lista de programas de «Aplicaciones instaladas» (la misma que lee el informe de software) en
+    /// un texto, y el <c>winget export</c> para reinstalarlos.
     /// </summary>
     private static async Task<string> ProgramsAsync(string dir, CancellationToken ct)
     {
-        var programs = new SortedSet<string>(StringComparer.OrdinalIgnoreCase);
-        foreach (var (hive, view) in new[] { (RegistryHive.LocalMachine, RegistryView.Registry64),
-                     (RegistryHive.LocalMachine, RegistryView.Registry32), (RegistryHive.CurrentUser, RegistryView.Default) })
-        {
-            using var root = RegistryKey.OpenBaseKey(hive, view).OpenSubKey(UninstallKey);
-            if (root is null) continue;
-            foreach (var name in root.GetSubKeyNames())
-            {
-                using var app = root.OpenSubKey(name);
-                if (app?.GetValue("DisplayName") is not string display || display.Trim().Length == 0) continue;
-                if (app.GetValue("SystemComponent") is 1 || app.GetValue("ParentKeyName") is not null) continue;
-                var version = app.GetValue("DisplayVersion") as string;
-                var publisher = app.GetValue("Publisher") as string;
-                programs.Add(string.Join(" · ", new[] { display.Trim(), version, publisher }.Where(s => !string.IsNullOrWhiteSpace(s))));
-            }
-        }
+        var programs = SoftwareInventory.ReadPrograms()
+            .Select(p => string.Join(" · ", new[] { p.Name, p.Version, p.Publisher }.Where(s => s.Length > 0)))
+            .ToList();
         Directory.CreateDirectory(dir);
         await File.WriteAllLinesAsync(Path.Combine(dir, "Programas instalados.txt"),
             new[] { $"{Environment.MachineName} · {DateTime.Now:dd/MM/yyyy HH:mm}", "" }.Concat(programs), ct);

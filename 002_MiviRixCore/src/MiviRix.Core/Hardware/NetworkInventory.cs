@@ -96,10 +96,10 @@ public static class NetworkInventory
     private static WifiInfo ReadWifi(bool hasWifiAdapter)
     {
         var iface = Netsh("wlan show interfaces");
-        var drivers = Netsh("wlan show drivers");
         var name = Field(iface, "Description", "Descripción");
         if (!hasWifiAdapter && name.Length == 0) return new WifiInfo();
 
+        var drivers = Netsh("wlan show drivers");
         var state = Field(iface, "State", "Estado");
         var connected = state.StartsWith("connected", StringComparison.OrdinalIgnoreCase) || state.StartsWith("conectado", StringComparison.OrdinalIgnoreCase);
         var standards = Field(drivers, "Radio types supported", "Tipos de radio admitidos");

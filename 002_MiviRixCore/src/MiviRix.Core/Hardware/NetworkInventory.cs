@@ -152,7 +152,7 @@ public static class NetworkInventory
         return fields;
     }
 
-    private static string Field(Dictionary<string, string> fields, params string[] labels) =>
+    internal static string Field(Dictionary<string, string> fields, params string[] labels) =>
         labels.Select(l => fields.GetValueOrDefault(l)).FirstOrDefault(v => v is not null) ?? "";
 
     // ----------------------------------------------------------- Bluetooth ---

@@ -26,8 +26,8 @@ public static class WifiPasswords
             var detail = new List<string>();
             await ConsoleTool.RunAsync("netsh", $"wlan show profile name=\"{name.Replace("\"", "")}\" key=clear", detail.Add);
             var fields = Hardware.NetworkInventory.ParseFields(detail);
-            var auth = fields.GetValueOrDefault("Authentication") ?? fields.GetValueOrDefault("Autenticación") ?? "";
-            var key = fields.GetValueOrDefault("Key Content") ?? fields.GetValueOrDefault("Contenido de la clave") ?? "";
+            var auth = Hardware.NetworkInventory.Field(fields, "Authentication", "Autenticación");
+            var key = Hardware.NetworkInventory.Field(fields, "Key Content", "Contenido de la clave");
             list.Add(new WifiProfile(name, auth.Equals("Open", StringComparison.OrdinalIgnoreCase) ? "Abierta" : auth, key));
         }
         return (true, list, "");

@@ -79,13 +79,7 @@ public static class OfficeInventory
                     // "Office 19, Office19ProPlus2019VL_MAK_AE edition" → "Office19ProPlus2019VL_MAK_AE"
                     Product = SystemInventory.Str(o, "Name").Split(',').Last().Replace(" edition", "").Trim(),
                     Activated = status == 1,
-                    StatusText = status switch
-                    {
-                        0 => "Sin licencia", 1 => "Activado", 2 => "Período de gracia inicial",
-                        3 => "Período de gracia (cambio de hardware)", 4 => "Período de gracia (no original)",
-                        5 => "Notificación: Office no activado", 6 => "Período de gracia extendido",
-                        _ => $"Estado {status}",
-                    },
+                    StatusText = SecurityInventory.LicenseStatusText(status, "Office"),
                     Channel = desc switch
                     {
                         _ when desc.Contains("KMS") => "Volumen (KMS)",

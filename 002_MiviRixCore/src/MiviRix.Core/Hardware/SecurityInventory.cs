@@ -91,13 +91,7 @@ public static class SecurityInventory
         {
             Product = SystemInventory.Str(o, "Name").Replace("Windows(R), ", "Windows ").Trim(),
             Activated = status == 1,
-            StatusText = status switch
-            {
-                0 => "Sin licencia", 1 => "Activado", 2 => "Período de gracia inicial",
-                3 => "Período de gracia (cambio de hardware)", 4 => "Período de gracia (no original)",
-                5 => "Notificación: Windows no activado", 6 => "Período de gracia extendido",
-                _ => $"Estado {status}",
-            },
+            StatusText = LicenseStatusText(status, "Windows"),
             Channel = desc switch
             {
                 _ when desc.Contains("KMSCLIENT") || desc.Contains("VOLUME_KMS") => "Volumen (KMS)",
@@ -110,6 +104,15 @@ public static class SecurityInventory
         };
         return license;
     }
+
+    /// <summary>El LicenseStatus de SoftwareLicensingProduct en palabras (<paramref name="product"/>: «Windows», «Office»).</summary>
+    internal static string LicenseStatusText(int status, string product) => status switch
+    {
+        0 => "Sin licencia", 1 => "Activado", 2 => "Período de gracia inicial",
+        3 => "Período de gracia (cambio de hardware)", 4 => "Período de gracia (no original)",
+        5 => $"Notificación: {product} no activado", 6 => "Período de gracia extendido",
+        _ => $"Estado {status}",
+    };
 
     private static int? ReadDword(string path, string value)
     {

@@ -39,10 +39,7 @@ public static class DriverSupport
     {
         if (IsPawnIoInstalled())
             return (true, "El driver de sensores ya está instalado.");
-        bool winget;
-        try { winget = WingetManager.IsAvailable; }
-        catch (TypeInitializationException) { winget = false; }
-        if (!winget)
+        if (!WingetManager.IsAvailable)
             return (false, "Para instalarlo hace falta winget (el Instalador de aplicaciones de Microsoft). Instálalo desde la web de PawnIO.");
 
         var r = await WingetManager.InstallAsync(PawnIo, null, ct);

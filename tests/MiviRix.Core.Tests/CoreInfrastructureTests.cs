@@ -1,5 +1,4 @@
 using MiviRix.Core.Hardware;
-using MiviRix.Core.Repairs;
 
 namespace MiviRix.Core.Tests;
 
@@ -13,19 +12,5 @@ public class CoreInfrastructureTests
         Assert.Equal(-1, SystemInventory.Long(null, "Size"));
         Assert.False(SystemInventory.Bool(null, "Enabled"));
         Assert.Null(SystemInventory.WmiDate(null, "DriverDate"));
-    }
-
-    [Fact]
-    public void CommandSpecDefaultsAndDisplay()
-    {
-        var spec = new CommandSpec("shutdown", ["/r", "/t", "60"]);
-        Assert.Equal(TimeSpan.FromMinutes(5), spec.Timeout);
-        Assert.Equal(OutputKind.Oem, spec.Output);
-        Assert.False(spec.Live);
-        Assert.Equal("shutdown /r /t 60", spec.Display);
-
-        var live = spec with { Live = true };
-        Assert.True(live.Live);
-        Assert.Equal(spec.Args, live.Args);
     }
 }

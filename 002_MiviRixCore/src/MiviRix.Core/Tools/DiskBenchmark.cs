@@ -35,7 +35,7 @@ public sealed record DiskBenchmarkProgress(string Phase, double Fraction);
 
 public sealed partial class DiskBenchmark
 {
-    internal const FileOptions NoBuffering = (FileOptions)0x20000000;
+    private const FileOptions NoBuffering = (FileOptions)0x20000000;
     // 1 MB blocks for the sequential test, 4 KB blocks for the random test.
     private const int SeqBlock = 1024 * 1024;
     private const int RandBlock = 4096;
@@ -158,7 +158,7 @@ public sealed partial class DiskBenchmark
     };
 
     // No-buffering + write-through, so the OS write cache doesn't distort results.
-    private static FileStream Open(string path, FileMode mode, FileAccess access) =>
+    internal static FileStream Open(string path, FileMode mode, FileAccess access) =>
         new(File.OpenHandle(path, mode, access, FileShare.None,
             FileOptions.WriteThrough | NoBuffering), access, 0, false);
 }

@@ -48,7 +48,7 @@ public static class UsbTester
         {
             long written = 0;
             var clock = Stopwatch.StartNew();
-            using (var fs = Open(path, FileMode.Create, FileAccess.Write))
+            using (var fs = DiskBenchmark.Open(path, FileMode.Create, FileAccess.Write))
             {
                 while (written < target && (written == 0 || clock.Elapsed < SpeedLimit))
                 {
@@ -62,7 +62,7 @@ public static class UsbTester
             var write = written / Mb / clock.Elapsed.TotalSeconds;
 
             clock.Restart();
-            using (var fs = Open(path, FileMode.Open, FileAccess.Read))
+            using (var fs = DiskBenchmark.Open(path, FileMode.Open, FileAccess.Read))
             {
                 for (long read = 0; read < written; read += Block)
                 {
@@ -108,7 +108,7 @@ public static class UsbTester
                 {
                     var file = Path.Combine(folder, $"{files.Count:D5}.dat");
                     files.Add(file);
-                    using var fs = Open(file, FileMode.Create, FileAccess.Write);
+                    using var fs = DiskBenchmark.Open(file, FileMode.Create, FileAccess.Write);
                     for (long b = 0; b < blocksPerFile && written < target; b++)
                     {
                         ct.ThrowIfCancellationRequested();
@@ -127,7 +127,7 @@ public static class UsbTester
             {
                 try
                 {
-                    using var fs = Open(files[f], FileMode.Open, FileAccess.Read);
+                    using var fs = DiskBenchmark.Open(files[f], FileMode.Open, FileAccess.Read);
                     for (long b = 0; b < blocksPerFile && checkedBytes < written; b++)
                     {
                         ct.ThrowIfCancellationRequested();
@@ -167,7 +167,4 @@ public static class UsbTester
         try { return new DriveInfo(Path.GetPathRoot(Path.GetFullPath(root))!).AvailableFreeSpace; }
         catch { return 0; }
     }
-
-    private static FileStream Open(string path, FileMode mode, FileAccess access) =>
-        new(File.OpenHandle(path, mode, access, FileShare.None, FileOptions.WriteThrough | DiskBenchmark.NoBuffering), access, 0, false);
 }

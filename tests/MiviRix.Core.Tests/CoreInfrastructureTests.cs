@@ -1,4 +1,5 @@
 using MiviRix.Core.Hardware;
+using MiviRix.Core.Repairs;
 
 namespace MiviRix.Core.Tests;
 
@@ -12,5 +13,14 @@ public class CoreInfrastructureTests
         Assert.Equal(-1, SystemInventory.Long(null, "Size"));
         Assert.False(SystemInventory.Bool(null, "Enabled"));
         Assert.Null(SystemInventory.WmiDate(null, "DriverDate"));
+    }
+
+    [Fact]
+    public void CommandWithoutTimeoutGetsFiveMinutesAndOemOutput()
+    {
+        var spec = new CommandSpec("shutdown", ["/r", "/t", "60"]);
+        Assert.Equal(TimeSpan.FromMinutes(5), spec.Timeout);
+        Assert.Equal(OutputKind.Oem, spec.Output);
+        Assert.Equal("shutdown /r /t 60", spec.Display);
     }
 }

@@ -237,7 +237,7 @@ public sealed class PcSheet
     /// <summary>Detecta gráficos integradas (Intel UHD/Iris/Xe, AMD Radeon Graphics/Vega/iGPU) frente a tarjetas dedicadas.</summary>
     public static bool IsIntegrated(string gpu)
     {
-        var n = gpu.ToLowerInvariant();
+        var n = gpu.ToLowerInvariant().Replace("(tm)", "").Replace("(r)", "");
         if (n.Contains("intel")) return !n.Contains("arc a") && !n.Contains("arc b");
         if (n.Contains("radeon(tm) graphics") || n.Contains("radeon graphics")) return true;
         if (n.Contains("vega") && !n.Contains("frontier") && !n.Contains("radeon vii")) return true;

@@ -1,6 +1,8 @@
 using System.Runtime.CompilerServices;
 using System.Windows;
+using System.Globalization;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
@@ -12,7 +14,8 @@ namespace MiviRix.App;
 /// Traducción en vivo de las ventanas. Los textos fijos de la interfaz (los que no vienen de un
 /// binding: TextBlock, contenido de botones y etiquetas, cabeceras y tooltips) se pasan por Tr al
 /// cargarse cada elemento, y al cambiar de idioma se vuelven a traducir desde el original en español.
-/// Lo que llega por binding ya lo traduce su ViewModel.
+/// Lo que llega por binding (títulos, estados) se traduce al pintarse: el binding se vuelve a poner igual,
+/// con Tr como último paso, así que cada valor nuevo llega traducido; en español vuelve el binding original.
 /// </summary>
 public static class Localizer
 {
@@ -20,6 +23,9 @@ public static class Localizer
 
     /// <summary>Por elemento y propiedad: el texto original en español y el que se ha pintado.</summary>
     private static readonly ConditionalWeakTable<DependencyObject, Dictionary<DependencyProperty, (string Original, string Shown)>> Texts = new();
+
+    /// <summary>Por elemento y propiedad: el binding original y el idioma con el que se ha vuelto a poner.</summary>
+    private static readonly ConditionalWeakTable<DependencyObject, Dictionary<DependencyProperty, (Binding Original, AppLanguage Language)>> Bound = new();
 
     private static bool _initialized;
 
@@ -113,6 +119,11 @@ public static class Localizer
 
     private static void Apply(DependencyObject d, DependencyProperty property, string? current)
     {
+        if (BindingOperations.GetBinding(d, property) is { } binding)
+        {
+            ApplyBound(d, property, binding);
+            return;
+        }
         if (string.IsNullOrWhiteSpace(current) || !IsFixedText(d, property)) return;
         var texts = Texts.GetOrCreateValue(d);
         // Si el texto ya no es el que se pintó, lo ha cambiado el código: ese es el nuevo original.
@@ -120,5 +131,48 @@ public static class Localizer
         var shown = Tr.T(original);
         texts[property] = (original, shown);
         if (shown != current) d.SetValue(property, shown);
+    }
+
+    /// <summary>Texto que llega por binding: sin tocar la fuente ni el camino, se pinta traducido.</summary>
+    private static void ApplyBound(DependencyObject d, DependencyProperty property, Binding current)
+    {
+        var bound = Bound.GetOrCreateValue(d);
+        var known = bound.TryGetValue(property, out var k) ? k : ((Binding Original, AppLanguage Language)?)null;
+        // En español, lo que nunca se ha tocado se queda como está.
+        if (known is null ? !Tr.IsTranslated : known.Value.Language == Tr.Language) return;
+        var original = known?.Original ?? current;
+        bound[property] = (original, Tr.Language);
+        BindingOperations.SetBinding(d, property, Tr.IsTranslated ? Translated(original) : original);
+    }
+
+    /// <summary>El mismo binding, con la traducción detrás de su conversor y el formato traducido.</summary>
+    private static Binding Translated(Binding b)
+    {
+        var t = new Binding
+        {
+            Path = b.Path, Mode = b.Mode, UpdateSourceTrigger = b.UpdateSourceTrigger, IsAsync = b.IsAsync,
+            FallbackValue = b.FallbackValue, TargetNullValue = b.TargetNullValue, Delay = b.Delay,
+            Converter = new TrConverter(b.Converter), ConverterParameter = b.ConverterParameter,
+            ConverterCulture = b.ConverterCulture,
+            StringFormat = b.StringFormat is null ? null : Tr.T(b.StringFormat)
+        };
+        // Solo uno de los tres puede ponerse.
+        if (b.ElementName is not null) t.ElementName = b.ElementName;
+        else if (b.RelativeSource is not null) t.RelativeSource = b.RelativeSource;
+        else if (b.Source is not null) t.Source = b.Source;
+        return t;
+    }
+
+    /// <summary>Pasa por Tr lo que sale del conversor original (o el valor tal cual) si es texto.</summary>
+    private sealed class TrConverter(IValueConverter? inner) : IValueConverter
+    {
+        public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
+        {
+            var v = inner is null ? value : inner.Convert(value, targetType, parameter, culture);
+            return v is string s ? Tr.T(s) : v;
+        }
+
+        public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) =>
+            inner is null ? value : inner.ConvertBack(value, targetType, parameter, culture);
     }
 }

@@ -92,7 +92,7 @@ public sealed partial class ToolboxViewModel : PageViewModel, IDisposable
     private FolderNode? _current;
     private CancellationTokenSource? _scanCts;
 
-    [RelayCommand]
+    [RelayCommand(AllowConcurrentExecutions = true)]
     private async Task ScanDiskAsync()
     {
         if (IsScanning) { _scanCts?.Cancel(); return; }

@@ -79,7 +79,8 @@ public sealed partial class RepairsViewModel : PageViewModel {
                 Tr.T(d.Name), MessageBoxButton.YesNo, MessageBoxImage.Warning) != MessageBoxResult.Yes)
             return;
 
-        if (d.OffersRestorePoint && RepairCatalog.Find("restore-point") is { } rp
+        // Solo si en Restaurar está marcado «Sugerir un punto antes de cambios importantes».
+        if (d.OffersRestorePoint && AppSettings.Get("punto_sugerir", "1") == "1" && RepairCatalog.Find("restore-point") is { } rp
             && MessageBox.Show(Tr.T("Antes de esta reparación conviene crear un punto de restauración para poder volver atrás. ¿Crearlo ahora?"),
                 Tr.T(d.Name), MessageBoxButton.YesNoCancel, MessageBoxImage.Question) is var created) {
             if (created == MessageBoxResult.Cancel) return;

@@ -212,7 +212,11 @@ public sealed partial class GuideViewModel : ObservableObject
     }
 
     [RelayCommand]
-    private void Decline() => System.Windows.Application.Current.Shutdown();
+    private void Decline()
+    {
+        App.ExitRequested = true;   // cierre de verdad, no a la bandeja
+        System.Windows.Application.Current.Shutdown();
+    }
 
     [RelayCommand]
     private void Next()

@@ -111,17 +111,23 @@ internal sealed class TextBlock : Element
 
         var lines = new List<Line> { new() };
         var x = 0f;
-        var pending = 0f;      // espacio entre palabras aún sin colocar
+        Frag? pending = null;  // espacios entre palabras aún sin colocar
         var wrapped = false;   // la línea actual empezó por un salto automático
 
-        void NewLine(bool auto) { lines[^1].Width = x; lines.Add(new()); x = 0; pending = 0; wrapped = auto; }
+        void NewLine(bool auto) { lines[^1].Width = x; lines.Add(new()); x = 0; pending = null; wrapped = auto; }
 
         void Place(string word, SKFont f, Res s, string? url)
         {
             var ww = Measure(f, s, word);
-            if (lines[^1].Frags.Count > 0 && x + pending + ww > width + Eps) NewLine(true);
-            else x += pending;
-            pending = 0;
+            var gap = pending?.W ?? 0;
+            if (lines[^1].Frags.Count > 0 && x + gap + ww > width + Eps) NewLine(true);
+            else
+            {
+                // Los espacios entre palabras también se dibujan: así el texto del PDF los lleva.
+                if (pending != null && lines[^1].Frags.Count > 0) lines[^1].Frags.Add(pending with { X = x });
+                x += gap;
+            }
+            pending = null;
             if (ww > width + Eps && lines[^1].Frags.Count == 0)
             {
                 // Palabra más ancha que la línea: se corta por caracteres.
@@ -166,7 +172,8 @@ internal sealed class TextBlock : Element
                     if (!(wrapped && lines[^1].Frags.Count == 0))
                     {
                         var f = Fonts.For(s, " ");
-                        pending += Measure(f, s, text[i..j]);
+                        var sp = text[i..j];
+                        pending = new Frag((pending?.Text ?? "") + sp, f, s, 0, (pending?.W ?? 0) + Measure(f, s, sp), null);
                         lines[^1].Grow(s, f);
                     }
                 }

@@ -337,12 +337,14 @@ internal sealed class TableCell : Slot, Fluent.ITableCellContainer
     public int Span = 1;
 }
 
-/// <summary>Tabla de columnas fijas y relativas; las filas no se parten y la cabecera se repite en cada página.</summary>
+/// <summary>Tabla de columnas fijas y relativas; una fila que no cabe sigue en la página siguiente (sus celdas
+/// se parten como una columna) y la cabecera se repite en cada página.</summary>
 internal sealed class Table : Element
 {
     public readonly List<(bool Constant, float Size)> Columns = [];
     public readonly List<TableCell> HeaderCells = [];
     public readonly List<TableCell> Cells = [];
+    readonly HashSet<TableCell> done = [];   // celdas ya acabadas de la fila que sigue en otra página
     int index;
 
     public float[] ColumnWidths(float w)
@@ -366,17 +368,20 @@ internal sealed class Table : Element
         return rows;
     }
 
-    // Alto de una fila, o null si alguna celda no cabe entera.
-    static float? RowHeight(Ctx c, List<(TableCell Cell, int Col)> row, float[] widths, float h)
+    // Cómo cabe lo que queda de una fila (entera, en parte o nada) y su alto.
+    Plan RowPlan(Ctx c, List<(TableCell Cell, int Col)> row, float[] widths, float h)
     {
         float rh = 0;
+        var partial = false;
         foreach (var (cell, col) in row)
         {
+            if (done.Contains(cell)) continue;
             var p = cell.Measure(c, widths.Skip(col).Take(cell.Span).Sum(), h);
-            if (p.Type != Fit.Full) return null;
+            if (!p.Fits) return Plan.Wrap;
+            partial |= p.Type == Fit.Partial;
             rh = Math.Max(rh, p.H);
         }
-        return rh;
+        return new Plan(partial ? Fit.Partial : Fit.Full, 0, rh);
     }
 
     Plan Walk(Ctx c, float w, float h, bool draw)
@@ -386,18 +391,23 @@ internal sealed class Table : Element
         var width = Columns.Any(x => !x.Constant) ? w : widths.Sum();
         float y = 0;
 
-        void DrawRow(List<(TableCell Cell, int Col)> row, float top, float rh)
+        // Dibuja lo que queda de la fila; devuelve las celdas que acaban en esta página.
+        List<TableCell> DrawRow(List<(TableCell Cell, int Col)> row, float top, float rh)
         {
+            var ended = new List<TableCell>();
             foreach (var (cell, col) in row)
             {
+                if (done.Contains(cell)) continue;
                 var cw = widths.Skip(col).Take(cell.Span).Sum();
+                if (cell.Measure(c, cw, rh).Type == Fit.Full) ended.Add(cell);
                 c.At(lefts[col], top, () => cell.Draw(c, cw, rh));
             }
+            return ended;
         }
 
         foreach (var row in Rows(HeaderCells))
         {
-            if (RowHeight(c, row, widths, h - y) is not { } rh) return Plan.Wrap;
+            if (RowPlan(c, row, widths, h - y) is not { Type: Fit.Full, H: var rh }) return Plan.Wrap;
             if (draw) { DrawRow(row, y, rh); row.ForEach(x => x.Cell.Reset()); }
             y += rh;
         }
@@ -406,11 +416,16 @@ internal sealed class Table : Element
         var any = false;
         for (var i = index; i < rows.Count; i++)
         {
-            if (RowHeight(c, rows[i], widths, h - y) is not { } rh)
-                return any ? new Plan(Fit.Partial, width, y) : Plan.Wrap;
-            if (draw) { DrawRow(rows[i], y, rh); index = i + 1; }
-            y += rh;
+            var p = RowPlan(c, rows[i], widths, h - y);
+            if (!p.Fits) return any ? new Plan(Fit.Partial, width, y) : Plan.Wrap;
+            if (draw)
+            {
+                var ended = DrawRow(rows[i], y, p.H);
+                if (p.Type == Fit.Full) { index = i + 1; done.Clear(); } else done.UnionWith(ended);
+            }
+            y += p.H;
             any = true;
+            if (p.Type == Fit.Partial) return new Plan(Fit.Partial, width, y);
         }
         return Plan.Full(width, y);
     }
@@ -421,6 +436,7 @@ internal sealed class Table : Element
     public override void Reset()
     {
         index = 0;
+        done.Clear();
         HeaderCells.ForEach(x => x.Reset());
         Cells.ForEach(x => x.Reset());
     }

@@ -1,6 +1,7 @@
 using MiviRix.Core.Models;
 using MiviRix.Core.Reports;
 using MiviRix.Core.Workshop;
+using System.Text.RegularExpressions;
 using UglyToad.PdfPig;
 
 namespace MiviRix.Core.Tests;
@@ -73,16 +74,31 @@ public class ReportPdfTests
     [Fact]
     public void TechnicalReportFlowsOntoExtraPagesWithAnnex()
     {
-        var pages = Pages(PdfReportGenerator.Generate(Report(basic: false)));
+        // Notas del técnico de unos 4.000 caracteres: su fila del resumen sigue en la página siguiente.
+        var notes = Enumerable.Range(1, 520).Select(i => $"nota{i}").ToList();
+        var pdf = PdfReportGenerator.Generate(Report(basic: false) with { Notes = string.Join(" ", notes) });
+        var pages = Pages(pdf);
 
         // Seis apartados con página propia; el análisis por componentes no cabe en una.
         Assert.True(pages.Count > 6, $"{pages.Count} páginas");
-        Assert.All(pages, p => Assert.Contains($"de {pages.Count}", p));
+        Assert.All(pages.Select((p, i) => (p, i)), x => Assert.Contains($"Página {x.i + 1} de {pages.Count}", x.p));
+        Assert.DoesNotContain("nota520", pages[0]);
         var all = string.Join("\n", pages);
         Assert.Contains("ST1000LM035-1RK172", all);
         Assert.Contains("Limpieza de archivos temporales", all);
         Assert.Contains("Todas las comprobaciones", all);
         Assert.Contains("Qué hemos encontrado y qué conviene hacer ahora", all);
+
+        // Cada palabra de las notas, en orden, en el resumen y en las observaciones de la conclusión. En el resumen,
+        // dentro de su columna: 105 puntos fijos tras el margen y el relleno (26 + 12) y hasta el borde del recuadro,
+        // que ocupa 1,15 partes de lo que deja el hueco de 10 entre los dos.
+        using var doc = PdfDocument.Open(pdf);
+        Assert.Contains("nota1 nota2 nota3", doc.GetPage(1).Text);   // con los espacios en el texto del PDF
+        var words = doc.GetPages().SelectMany(p => p.GetWords()).Where(w => Regex.IsMatch(w.Text, @"^nota\d+$")).ToList();
+        Assert.Equal(notes.Concat(notes), words.Select(w => w.Text));
+        words = words[..notes.Count];
+        Assert.Equal(143, words.Min(w => w.BoundingBox.Left), 0);
+        Assert.All(words, w => Assert.True(w.BoundingBox.Right <= 26 + (595.3 - 52 - 10) * 1.15 / 2.15 - 12));
     }
 
     [Fact]

@@ -93,6 +93,21 @@ public class WingetManagerTests
     }
 
     [Fact]
+    public void UpdatesEndAtTheSummaryAndSayWhyWingetFailed()
+    {
+        // Nombre e identificador cortos: la línea del resumen pasa de la tercera columna.
+        const string output = "Name Id      Version Available Source\n" +
+                              "-------------------------------------\n" +
+                              "Git  Git.Git 2.45.1  2.46.0    winget\n" +
+                              "1 upgrades available.\n";
+        Assert.Equal([new WingetUpdate("Git", "Git.Git", "2.45.1", "2.46.0")], WingetManager.Updates(Result(0, output)));
+
+        var broken = Result(0x8A15000F, "Failed when searching source: winget");
+        Assert.Equal(WingetManager.Describe(broken), Assert.Throws<InvalidOperationException>(() => WingetManager.Updates(broken)).Message);
+        Assert.Empty(WingetManager.Updates(Result(0x8A15002B, "No available upgrade found.")));
+    }
+
+    [Fact]
     public void PackHasUniqueIdsProfilesPointIntoItAndDriverToolsAreThere()
     {
         Assert.Equal(WingetManager.Pack.Count, WingetManager.Pack.Select(a => a.Id).Distinct().Count());

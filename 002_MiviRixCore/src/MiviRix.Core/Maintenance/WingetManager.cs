@@ -86,13 +86,18 @@ public static partial class WingetManager
         RunAsync(["export", "-o", file, "--accept-source-agreements"], TimeSpan.FromMinutes(3), null, ct);
 
     /// <summary>Los programas instalados que tienen versión nueva en el catálogo (<c>winget upgrade</c>).</summary>
-    public static async Task<IReadOnlyList<WingetUpdate>> UpdatesAsync(CancellationToken ct = default)
+    public static async Task<IReadOnlyList<WingetUpdate>> UpdatesAsync(CancellationToken ct = default) =>
+        Updates(await RunAsync(["upgrade", "--accept-source-agreements"], TimeSpan.FromMinutes(3), null, ct));
+
+    /// <summary>Las filas de la salida de <c>winget upgrade</c>; si winget ha fallado sin dar ninguna, el motivo (<see cref="Describe"/>) como excepción.</summary>
+    public static IReadOnlyList<WingetUpdate> Updates(CommandResult r)
     {
-        var r = await RunAsync(["upgrade", "--accept-source-agreements"], TimeSpan.FromMinutes(3), null, ct);
-        return ParseTable(r.StandardOutput)
+        var list = ParseTable(r.StandardOutput)
             .Where(row => row.Length >= 4 && row[1].Length > 0 && !row[1].EndsWith('…'))
             .Select(row => new WingetUpdate(row[0], row[1], row[2], row[3]))
             .ToList();
+        if (list.Count == 0 && !r.Success && unchecked((uint)r.ExitCode) != NoUpdate) throw new InvalidOperationException(Describe(r));
+        return list;
     }
 
     /// <summary>
@@ -114,7 +119,7 @@ public static partial class WingetManager
         if (starts.Count < 3) return rows;
         foreach (var line in lines.Skip(dashes + 1))
         {
-            if (line.Length <= starts[2]) break;
+            if (line.Length <= starts[2] || (char.IsDigit(line[0]) && line.TrimEnd().EndsWith('.'))) break;
             rows.Add(starts.Select((start, c) => start >= line.Length ? ""
                 : line[start..(c + 1 < starts.Count ? Math.Min(starts[c + 1], line.Length) : line.Length)].Trim()).ToArray());
         }

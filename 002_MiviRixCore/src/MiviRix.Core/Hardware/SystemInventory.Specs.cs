@@ -326,8 +326,9 @@ public static partial class SystemInventory
         if (list.Count == 0) return ("", null);
         var preferred = list[Math.Clamp(Int(o, "PreferredMonitorSourceModeIndex"), 0, list.Count - 1)];
         var native = $"{Int(preferred, "HorizontalActivePixels")} x {Int(preferred, "VerticalActivePixels")}";
+        // Sin decimales, como la frecuencia actual que da Windows (59,94 Hz → 59).
         var max = list.Select(x => Long(x, "VerticalRefreshRateDenominator") is > 0 and var d
-            ? (int)Math.Round((double)Long(x, "VerticalRefreshRateNumerator") / d) : 0).DefaultIfEmpty().Max();
+            ? (int)(Long(x, "VerticalRefreshRateNumerator") / d) : 0).DefaultIfEmpty().Max();
         return (native, max > 0 ? max : null);
     }
 

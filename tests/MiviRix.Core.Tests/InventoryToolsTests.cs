@@ -232,6 +232,7 @@ public sealed class InventoryToolsTests : IDisposable
         var report = SoftwareInventory.Collect();
         Assert.False(report.Events.Available);
         Assert.Empty(report.Programs);
+        Assert.Null(report.RestorePoints);   // sin leer no es «ningún punto»
 
         Assert.False(OfficeInventory.Collect().Installed);
         Assert.False(NetworkInventory.Collect(withPings: false).Wifi.HasAdapter);

@@ -19,7 +19,7 @@ public static partial class SoftwareInventory
     {
         var programs = Safe("programas", ReadPrograms, []);
         var (lastUpdate, lastTitle) = Safe("ultima actualizacion", ReadLastUpdate, (null, ""));
-        var points = Safe("puntos de restauracion", RestorePointManager.List, []);
+        var points = Safe("puntos de restauracion", RestorePointManager.List, null);
         var unsigned = Safe("drivers sin firmar", () => Query("SELECT DeviceName FROM Win32_PnPSignedDriver WHERE IsSigned=FALSE")
             .Select(o => SystemInventory.Str(o, "DeviceName")).Where(n => n.Length > 0).Distinct().ToList(), []);
         return new SystemReport
@@ -29,8 +29,8 @@ public static partial class SoftwareInventory
                 .Select(e => new StartupItem(e.Name, e.Command, e.Location, e.Enabled)).ToList(), []),
             LastUpdate = lastUpdate,
             LastUpdateTitle = lastTitle,
-            RestorePoints = points.Count,
-            LastRestorePoint = points.Count > 0 ? new DateTimeOffset(points[0].Created) : null,
+            RestorePoints = points?.Count,
+            LastRestorePoint = points is { Count: > 0 } ? new DateTimeOffset(points[0].Created) : null,
             ProblemDrivers = Safe("drivers con error", () => Query("SELECT Name, ConfigManagerErrorCode FROM Win32_PnPEntity WHERE ConfigManagerErrorCode <> 0")
                 .Select(o => (Name: SystemInventory.Str(o, "Name"), Code: SystemInventory.Int(o, "ConfigManagerErrorCode")))
                 .Where(d => d.Code > 0)

@@ -48,7 +48,8 @@ public static class RestorePointManager
         return (false, "No se ha podido crear el punto de restauración. " + o.Replace("TP_ERR:", "").Trim());
     }
 
-    public static IReadOnlyList<RestorePointInfo> List()
+    /// <summary>Los puntos de restauración, más recientes primero; null si no se pueden leer (hace falta ser administrador).</summary>
+    public static IReadOnlyList<RestorePointInfo>? List()
     {
         var list = new System.Collections.Generic.List<RestorePointInfo>();
         try
@@ -64,7 +65,7 @@ public static class RestorePointManager
                     o["Description"]?.ToString() ?? "", created));
             }
         }
-        catch { }
+        catch { return null; }
         // Más recientes primero, que es lo que interesa al decidir cuál usar.
         return list.OrderByDescending(p => p.Created).ToList();
     }
@@ -74,7 +75,7 @@ public static class RestorePointManager
     public static async Task<string?> AutoIfDueAsync(CancellationToken ct)
     {
         if (!Repairs.ActionLog.IsElevated) return null;
-        var last = List().FirstOrDefault();
+        var last = List()?.FirstOrDefault();
         if (last != null && last.Created > DateTime.Now.AddDays(-7)) return null;
         var (ok, msg) = await CreateAsync("Automático semanal", ct);
         Repairs.ActionLog.Note("Punto de restauración automático: " + msg);

@@ -53,7 +53,7 @@ public sealed partial class RestoreViewModel : PageViewModel
     {
         var points = await Task.Run(RestorePointManager.List);
         RestorePoints.Clear();
-        foreach (var p in points.Take(8))
+        foreach (var p in (points ?? []).Take(8))
             RestorePoints.Add(new RestorePointRow(p.Description, p.Created.ToString("dd/MM/yyyy HH:mm"),
                 p.Description.StartsWith("MiviRix", StringComparison.OrdinalIgnoreCase)));
         OnPropertyChanged(nameof(HasRestorePoints));

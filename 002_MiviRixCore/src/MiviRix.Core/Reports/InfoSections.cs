@@ -241,10 +241,11 @@ public static class InfoSections
             updates.Add(new("Actualizaciones pendientes", pending == 0 ? "Ninguna, el equipo esta al día" :
                 $"{pending}: {string.Join("; ", r.PendingUpdateTitles.Take(4))}",
                 pending == 0 ? CheckSeverity.Ok : CheckSeverity.Warning));
-        updates.Add(new("Puntos de restauración",
-            r.RestorePoints is > 0 ? $"{r.RestorePoints} · último el {r.LastRestorePoint:dd/MM/yyyy}" :
-            "Ninguno (protección del sistema desactivada o sin puntos)",
-            r.RestorePoints is > 0 ? CheckSeverity.Ok : CheckSeverity.Warning));
+        if (r.RestorePoints is not null)
+            updates.Add(new("Puntos de restauración",
+                r.RestorePoints is > 0 ? $"{r.RestorePoints} · último el {r.LastRestorePoint:dd/MM/yyyy}" :
+                "Ninguno (protección del sistema desactivada o sin puntos)",
+                r.RestorePoints is > 0 ? CheckSeverity.Ok : CheckSeverity.Warning));
         sections.Add(new InfoSection { Title = "ACTUALIZACIONES Y RESTAURACIÓN", Rows = updates });
 
         var backup = r.Backup;

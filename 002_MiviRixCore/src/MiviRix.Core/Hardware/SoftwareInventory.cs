@@ -28,8 +28,10 @@ public static partial class SoftwareInventory
             {
                 using (e)
                 {
+                    // Un evento sin hora queda fuera: no se puede situar en el tiempo ni ordenar.
+                    if (e.TimeCreated is not { } time) continue;
                     var data = e.Properties.Select(p => Convert.ToString(p.Value, System.Globalization.CultureInfo.InvariantCulture) ?? "").ToList();
-                    list.Add(new EventLine(e.Id, e.TimeCreated ?? DateTime.MinValue, data,
+                    list.Add(new EventLine(e.Id, time, data,
                         e.ProviderName ?? "", e.Level ?? 0, Describe(e) ?? string.Join(" · ", data)));
                 }
             }

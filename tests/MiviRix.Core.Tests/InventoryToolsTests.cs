@@ -212,6 +212,7 @@ public sealed class InventoryToolsTests : IDisposable
 
         Assert.DoesNotContain(rows, r => r.Label == "Referencia (SKU)" || r.Label == "Licencia de Windows" || r.Label.Contains("atería"));
         Assert.All(rows, r => Assert.False(string.IsNullOrWhiteSpace(r.Value)));
+        Assert.Contains(("Modelo", "ThinkPad T14 Gen 1"), WarrantySheet.Build(Laptop with { SystemModel = "" }, Oem, null));
 
         var text = WarrantySheet.ToText([("Fabricante", "Lenovo"), ("N.º de serie de la placa", "X1")]).Split(Environment.NewLine);
         Assert.Equal("Ficha del equipo para la garantía", text[0]);

@@ -19,7 +19,8 @@ public static class WarrantySheet
         var rows = new List<(string, string)>
         {
             ("Fabricante", VendorNames.Short(specs.SystemManufacturer.Length > 0 ? specs.SystemManufacturer : b.Manufacturer)),
-            ("Modelo", specs.SystemFamily.Length > 0 && !specs.SystemFamily.Equals(specs.SystemModel, StringComparison.OrdinalIgnoreCase)
+            ("Modelo", specs.SystemModel.Length == 0 ? specs.SystemFamily
+                : specs.SystemFamily.Length > 0 && !specs.SystemFamily.Equals(specs.SystemModel, StringComparison.OrdinalIgnoreCase)
                 ? $"{specs.SystemFamily} ({specs.SystemModel})" : specs.SystemModel),
             ("Número de serie", specs.SystemSerial),
             ("Referencia (SKU)", specs.SystemSku),

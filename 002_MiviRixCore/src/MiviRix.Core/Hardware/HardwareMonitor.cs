@@ -164,16 +164,20 @@ public sealed class HardwareMonitor : IDisposable
         }
 
         // Núcleos: "CPU Core #1" (carga, temperatura) y "Core #1" (frecuencia); con SMT la carga
-        // viene por hilo ("CPU Core #1 Thread #2") y se promedia. Los híbridos dan "P-Core #1" y "E-Core #1".
+        // viene por hilo ("CPU Core #1 Thread #2") y se promedia. Los híbridos dan la carga por
+        // "CPU Core #n" y la temperatura y la frecuencia por "P-Core #k" y "E-Core #k": los P son los
+        // primeros núcleos y los E los siguientes. "Core #1 (Effective)" no es la frecuencia del núcleo.
         var cores = new List<CoreReading>();
         if (g is not null)
         {
-            var byCore = g.Sensors
-                .Where(s => !s.Name.Contains("TjMax", StringComparison.OrdinalIgnoreCase))
+            var sensors = g.Sensors
+                .Where(s => !s.Name.Contains("TjMax", StringComparison.OrdinalIgnoreCase) && !s.Name.Contains("(Effective)", StringComparison.OrdinalIgnoreCase))
                 .Select(s => (Sensor: s, Match: Regex.Match(s.Name, @"(?:(?<kind>[PE])-)?Core #(?<n>\d+)")))
                 .Where(x => x.Match.Success)
-                .GroupBy(x => (Kind: x.Match.Groups["kind"].Value, N: int.Parse(x.Match.Groups["n"].Value)))
-                .OrderBy(x => x.Key.Kind).ThenBy(x => x.Key.N);
+                .Select(x => (x.Sensor, Kind: x.Match.Groups["kind"].Value, N: int.Parse(x.Match.Groups["n"].Value)))
+                .ToList();
+            var pCores = sensors.Where(x => x.Kind == "P").Select(x => x.N).DefaultIfEmpty().Max();
+            var byCore = sensors.GroupBy(x => x.Kind == "E" ? pCores + x.N : x.N).OrderBy(x => x.Key);
             foreach (var core in byCore)
             {
                 double? Avg(string type)
@@ -181,10 +185,11 @@ public sealed class HardwareMonitor : IDisposable
                     var values = core.Where(x => x.Sensor.Type == type && x.Sensor.Value is not null).Select(x => x.Sensor.Value!.Value).ToList();
                     return values.Count > 0 ? values.Average() : null;
                 }
+                var label = core.MaxBy(x => x.Kind);   // "P-Core #k"/"E-Core #k" si lo hay
                 cores.Add(new CoreReading
                 {
                     Index = cores.Count,
-                    Name = $"Núcleo {core.Key.Kind}{core.Key.N}",
+                    Name = $"Núcleo {label.Kind}{label.N}",
                     Load = Avg("Load"),
                     Temperature = Avg("Temperature"),
                     ClockMhz = Avg("Clock"),
@@ -222,7 +227,8 @@ public sealed class HardwareMonitor : IDisposable
 
     private static MemoryTelemetry Memory(IReadOnlyList<SensorGroup> tree)
     {
-        var g = All(tree).FirstOrDefault(x => x.HardwareType == nameof(HardwareType.Memory));
+        // La física: puede haber también un nodo "Virtual Memory", con la memoria comprometida.
+        var g = All(tree).FirstOrDefault(x => x.HardwareType == nameof(HardwareType.Memory) && !x.Name.Contains("Virtual", StringComparison.OrdinalIgnoreCase));
         if (Find(g, "Data", "Memory Used") is { } used && Find(g, "Data", "Memory Available") is { } free)
         {
             var vUsed = Find(g, "Data", "Virtual Memory Used");

@@ -220,6 +220,6 @@ public static class DriverScripts
                  "Get-WindowsDriver -Online |\n" +
                  "  # 2) Ordenados por fabricante\n" +
                  "  Sort-Object ProviderName |\n" +
-                 "  Format-Table Driver,ProviderName,ClassName,Versión,Date -AutoSize | Out-String -Width 250"),
+                 "  Format-Table Driver,ProviderName,ClassName,Version,Date -AutoSize | Out-String -Width 250"),
     ];
 }

@@ -48,8 +48,6 @@ public static class Tr
 
     public static void SetLanguage(AppLanguage language)
     {
-        if (language == Language) return;
-
         // Los diccionarios de cada idioma se cargan una sola vez y se guardan; al
         // cambiar de idioma se sustituyen de una vez los activos por los del nuevo.
         lock (Gate)

@@ -170,6 +170,21 @@ public sealed class InventoryToolsTests : IDisposable
         Assert.Contains("Informe de diagnóstico", html);
     }
 
+    // ------------------------------------------------------ prueba de CPU ---
+
+    [Fact]
+    public async Task CpuStressTestCancelledSaysSo()
+    {
+        using var cts = new CancellationTokenSource();
+        cts.Cancel();
+        var snapshot = new HardwareSnapshot { Cpu = new CpuTelemetry { PackageTemperature = 60 } };
+
+        var r = await new CpuStressTest().RunAsync(TimeSpan.FromMinutes(1), () => snapshot, null, cts.Token);
+
+        Assert.False(r.Completed);
+        Assert.Equal("Prueba cancelada antes de terminar.", r.Verdict);
+    }
+
     // ------------------------------------------------------------ garantía ---
 
     private static readonly SystemSpecs Laptop = new()

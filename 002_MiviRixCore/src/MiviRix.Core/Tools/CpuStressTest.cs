@@ -122,7 +122,7 @@ public sealed class CpuStressTest
             AverageClockMhz = avgMhz is null ? null : Math.Round(avgMhz.Value),
             MinClockUnderLoadMhz = troughMhz is null ? null : Math.Round(troughMhz.Value),
             ThermalThrottlingSuspected = throttling,
-            Verdict = BuildVerdict(abortedForHeat, throttling, maxTemp)
+            Verdict = ct.IsCancellationRequested && !abortedForHeat ? "Prueba cancelada antes de terminar." : BuildVerdict(abortedForHeat, throttling, maxTemp)
         };
     }
 

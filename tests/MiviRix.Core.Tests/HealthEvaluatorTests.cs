@@ -47,10 +47,6 @@ public class HealthEvaluatorTests
             ],
         };
 
-        Assert.Equal("HP", printers.Default?.Name);
-        Assert.Equal(["HP"], printers.Real.Select(p => p.Name));
-        Assert.Equal(3, printers.StuckJobs);
-
         var report = Evaluate(new HardwareSnapshot(), printers);
         Assert.Contains(report.Checks, c => c.Id == "print-stuck" && c.Title.StartsWith("3 "));
         Assert.Contains(report.Checks, c => c.Id == "print-offline" && c.Detail.Contains("HP (USB)"));

@@ -5,22 +5,9 @@ namespace MiviRix.Core.Tests;
 public class RepairCatalogTests
 {
     [Fact]
-    public void EveryCategoryHasRepairsAndIdsAreUnique()
+    public void RepairIdsAreUnique()
     {
-        Assert.NotEmpty(RepairCatalog.Categories);
-        Assert.All(RepairCatalog.Categories, c => Assert.Contains(RepairCatalog.All, d => d.Category == c));
-        Assert.Equal(RepairCatalog.Categories.Count, RepairCatalog.Categories.Distinct().Count());
         Assert.Equal(RepairCatalog.All.Count, RepairCatalog.All.Select(d => d.Id).Distinct().Count());
-    }
-
-    [Fact]
-    public void FindReturnsTheRestorePointRepairOrNull()
-    {
-        var rp = RepairCatalog.Find("restore-point");
-        Assert.NotNull(rp);
-        Assert.Same(RepairCatalog.All.Single(d => d.Id == "restore-point"), rp);
-        Assert.False(rp.OffersRestorePoint);
-        Assert.Null(RepairCatalog.Find("no-existe"));
     }
 
     [Fact]

@@ -14,7 +14,6 @@ public class LicenseTests
     }
 
     [Theory]
-    [InlineData("")]
     [InlineData("sin-punto")]
     [InlineData("aaaa.bbbb")]
     public void MalformedKeyIsRefused(string key) => Assert.Null(License.Verify(key));

@@ -30,9 +30,9 @@ public class TelemetryServiceTests
         lock (snapshots)
             foreach (var s in snapshots)
             {
-                // Aquí no hay sensores: las partes llegan vacías, pero llegan.
+                // Aquí no hay sensores: las partes llegan vacías.
                 Assert.Equal(ActionLog.IsElevated, s.SensorAccess.IsElevated);
-                Assert.True(s.Memory.TotalGb > 0);   // la memoria la da el sistema cuando faltan sensores
+                Assert.Equal(OperatingSystem.IsWindows(), s.Memory.TotalGb > 0);   // sin sensores, la da Windows
             }
     }
 

@@ -265,15 +265,7 @@ public sealed class HardwareMonitor : IDisposable
                 VirtualTotalGb = m.TotalPageFile / Gb,
             };
         }
-
-        // Fuera de Windows, lo que ve el recolector: el total y el uso en la última recolección.
-        var gc = GC.GetGCMemoryInfo();
-        var total = gc.TotalAvailableMemoryBytes;
-        var load = gc.MemoryLoadBytes;
-        if (total <= 0) return new MemoryTelemetry();
-        return load > 0
-            ? new MemoryTelemetry { TotalGb = total / Gb, UsedGb = load / Gb, AvailableGb = (total - load) / Gb, LoadPercent = load * 100.0 / total }
-            : new MemoryTelemetry { TotalGb = total / Gb };
+        return new MemoryTelemetry();
     }
 
     [StructLayout(LayoutKind.Sequential)]

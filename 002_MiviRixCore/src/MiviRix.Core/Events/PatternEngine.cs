@@ -23,16 +23,15 @@ public sealed record EventIssue(
     IReadOnlyList<string> Examples);
 
 /// <summary>
-/// Reconoce en los eventos del registro de Windows los fallos que se repiten y los explica:
-/// cada regla dice qué proveedor e identificadores la forman, cuánto importa, qué quiere decir,
-/// qué hacer y qué arreglos ofrecer. Los eventos que no encajan en ninguna regla no se cuentan
-/// como problema.
+/// Recognises the recurring faults in the Windows event logs and explains them: each rule
+/// names the providers and event ids that make it up, how much it matters, what it means,
+/// what to do and which fixes to offer. Events that match no rule don't count as a problem.
 /// </summary>
 public static class PatternEngine
 {
     /// <summary>
-    /// Una regla. <paramref name="Ids"/> vacío = cualquier evento del proveedor.
-    /// <paramref name="EscalateFrom"/>: a partir de cuántas veces sube un nivel (0 = nunca).
+    /// A rule. Empty <paramref name="Ids"/> = any event of the provider.
+    /// <paramref name="EscalateFrom"/>: how many occurrences raise it one level (0 = never).
     /// </summary>
     private sealed record Pattern(string Key, string[] Providers, int[] Ids, CheckSeverity Severity, int EscalateFrom,
         string Title, string Category, string Explanation, string WhatToDo, FixAction[] Fixes);
@@ -133,8 +132,8 @@ public static class PatternEngine
         p.Providers.Contains(e.Provider, StringComparer.OrdinalIgnoreCase) && (p.Ids.Length == 0 || p.Ids.Contains(e.Id)));
 
     /// <summary>
-    /// Agrupa los eventos por regla: cuántas veces, la última, ejemplos del mensaje y la gravedad
-    /// (que sube un nivel si se repite mucho). Primero los más graves y los más repetidos.
+    /// Groups the events by rule: how many, the latest, sample messages and the severity
+    /// (one level up when it repeats a lot). Most severe and most repeated first.
     /// </summary>
     public static IReadOnlyList<EventIssue> Group(IEnumerable<SoftwareInventory.EventLine> events) => events
         .Select(e => (Event: e, Pattern: Match(e)))

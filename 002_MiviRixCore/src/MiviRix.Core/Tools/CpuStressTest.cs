@@ -168,7 +168,7 @@ public sealed class CpuStressTest
         a is null ? b : b is null ? a : Math.Max(a.Value, b.Value);
 }
 
-/// <summary>Resultado de la prueba de estrés de CPU.</summary>
+/// <summary>Result of the CPU stress test.</summary>
 public sealed record StressTestResult
 {
     public DateTimeOffset StartedAt { get; init; }
@@ -186,5 +186,5 @@ public sealed record StressTestResult
     public string Verdict { get; init; } = "";
 }
 
-/// <summary>Avance de la prueba de estrés: fracción 0‥1, tiempo y puntuación actual (Gops/s).</summary>
+/// <summary>Stress test progress: fraction 0‥1, elapsed time and current score (Gops/s).</summary>
 public sealed record StressProgress(double Fraction, TimeSpan Elapsed, double CurrentScore);

@@ -4,10 +4,10 @@ namespace MiviRix.Core.Tools;
 
 public sealed partial class DiskBenchmark
 {
-    // Sin caché (FILE_FLAG_NO_BUFFERING) Windows exige búferes alineados al sector: se alinean a 4 KB.
+    // Without caching (FILE_FLAG_NO_BUFFERING) Windows requires sector-aligned buffers: these align to 4 KB.
     private const int Alignment = 4096;
 
-    /// <summary>Búfer fijo en memoria de <paramref name="size"/> bytes que empieza en una dirección múltiplo de 4 KB.</summary>
+    /// <summary>A pinned buffer of <paramref name="size"/> bytes that starts at an address that is a multiple of 4 KB.</summary>
     internal static Memory<byte> AlignedBuffer(int size)
     {
         var array = GC.AllocateUninitializedArray<byte>(size + Alignment, pinned: true);

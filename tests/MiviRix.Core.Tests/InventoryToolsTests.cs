@@ -170,6 +170,21 @@ public sealed class InventoryToolsTests : IDisposable
         Assert.Contains("Informe de diagnóstico", html);
     }
 
+    // ------------------------------------------------------ prueba de CPU ---
+
+    [Fact]
+    public async Task CpuStressTestCancelledSaysSo()
+    {
+        using var cts = new CancellationTokenSource();
+        cts.Cancel();
+        var snapshot = new HardwareSnapshot { Cpu = new CpuTelemetry { PackageTemperature = 60 } };
+
+        var r = await new CpuStressTest().RunAsync(TimeSpan.FromMinutes(1), () => snapshot, null, cts.Token);
+
+        Assert.False(r.Completed);
+        Assert.Equal("Prueba cancelada antes de terminar.", r.Verdict);
+    }
+
     // ------------------------------------------------------------ garantía ---
 
     private static readonly SystemSpecs Laptop = new()
@@ -212,6 +227,7 @@ public sealed class InventoryToolsTests : IDisposable
 
         Assert.DoesNotContain(rows, r => r.Label == "Referencia (SKU)" || r.Label == "Licencia de Windows" || r.Label.Contains("atería"));
         Assert.All(rows, r => Assert.False(string.IsNullOrWhiteSpace(r.Value)));
+        Assert.Contains(("Modelo", "ThinkPad T14 Gen 1"), WarrantySheet.Build(Laptop with { SystemModel = "" }, Oem, null));
 
         var text = WarrantySheet.ToText([("Fabricante", "Lenovo"), ("N.º de serie de la placa", "X1")]).Split(Environment.NewLine);
         Assert.Equal("Ficha del equipo para la garantía", text[0]);
@@ -232,6 +248,7 @@ public sealed class InventoryToolsTests : IDisposable
         var report = SoftwareInventory.Collect();
         Assert.False(report.Events.Available);
         Assert.Empty(report.Programs);
+        Assert.Null(report.RestorePoints);   // sin leer no es «ningún punto»
 
         Assert.False(OfficeInventory.Collect().Installed);
         Assert.False(NetworkInventory.Collect(withPings: false).Wifi.HasAdapter);

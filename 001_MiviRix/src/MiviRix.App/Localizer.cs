@@ -1,6 +1,6 @@
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Windows;
-using System.Globalization;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Documents;
@@ -137,10 +137,9 @@ public static class Localizer
     private static void ApplyBound(DependencyObject d, DependencyProperty property, Binding current)
     {
         var bound = Bound.GetOrCreateValue(d);
-        var known = bound.TryGetValue(property, out var k) ? k : ((Binding Original, AppLanguage Language)?)null;
         // En español, lo que nunca se ha tocado se queda como está.
-        if (known is null ? !Tr.IsTranslated : known.Value.Language == Tr.Language) return;
-        var original = known?.Original ?? current;
+        if (bound.TryGetValue(property, out var known) ? known.Language == Tr.Language : !Tr.IsTranslated) return;
+        var original = known.Original ?? current;
         bound[property] = (original, Tr.Language);
         BindingOperations.SetBinding(d, property, Tr.IsTranslated ? Translated(original) : original);
     }

@@ -119,6 +119,8 @@ public static class Localizer
 
     private static void Apply(DependencyObject d, DependencyProperty property, string? current)
     {
+        // En español, lo que nunca se ha traducido se queda como está: no se apunta nada.
+        if (!Tr.IsTranslated && !Texts.TryGetValue(d, out _) && !Bound.TryGetValue(d, out _)) return;
         if (BindingOperations.GetBinding(d, property) is { } binding)
         {
             ApplyBound(d, property, binding);

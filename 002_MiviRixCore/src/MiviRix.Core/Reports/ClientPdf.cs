@@ -250,7 +250,7 @@ internal static class ClientPdf
                 row.ConstantItem(130).AlignRight().AlignMiddle().Column(x =>
                 {
                     x.Item().AlignRight().Text("Generado el").FontSize(8).FontColor(Muted);
-                    x.Item().AlignRight().Text(r.GeneratedAt.ToString("d 'de' MMMM 'de' yyyy", Es)).SemiBold();
+                    x.Item().AlignRight().Text(r.GeneratedAt.ToString(T("d 'de' MMMM 'de' yyyy"), Es)).SemiBold();
                     x.Item().AlignRight().Text(r.GeneratedAt.ToString("HH:mm", Es)).FontColor(Muted);
                 });
             });

@@ -496,13 +496,13 @@ internal static class ClientPdf
                 if (cpu.Count > 0) row.AutoItem().PaddingRight(16).Row(k =>
                 {
                     k.ConstantItem(10).PaddingTop(3).Height(3).Background("#F59E0B");
-                    k.AutoItem().PaddingLeft(5).Text($"{T("Procesador")}: {T("media")} {cpu.Average():0} °C · {T("máxima")} {cpu.Max():0} °C")
+                    k.AutoItem().PaddingLeft(5).Text(Tr.F("{0}: media {1:0} °C · máxima {2:0} °C", T("Procesador"), cpu.Average(), cpu.Max()))
                      .FontSize(8.5f);
                 });
                 if (gpu.Count > 0) row.AutoItem().Row(k =>
                 {
                     k.ConstantItem(10).PaddingTop(3).Height(3).Background("#8B5CF6");
-                    k.AutoItem().PaddingLeft(5).Text($"{T("Gráfica")}: {T("media")} {gpu.Average():0} °C · {T("máxima")} {gpu.Max():0} °C")
+                    k.AutoItem().PaddingLeft(5).Text(Tr.F("{0}: media {1:0} °C · máxima {2:0} °C", T("Gráfica"), gpu.Average(), gpu.Max()))
                      .FontSize(8.5f);
                 });
             });

@@ -644,7 +644,8 @@ public sealed partial class DriversViewModel : PageViewModel
         }
         var folder = PickFolder("Carpeta o USB con drivers (.inf)");
         if (folder is null) return;
-        if (!Directory.EnumerateFiles(folder, "*.inf", SearchOption.AllDirectories).Any())
+        if (!Directory.EnumerateFiles(folder, "*.inf",
+                new EnumerationOptions { RecurseSubdirectories = true, IgnoreInaccessible = true }).Any())
         {
             OfflineStatus = Tr.T("Esa carpeta no tiene drivers (.inf). Si son instaladores .exe, ejecutalos directamente.");
             return;

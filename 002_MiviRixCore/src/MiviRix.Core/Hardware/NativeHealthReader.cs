@@ -15,7 +15,7 @@ public sealed class NativeHealthReader
     private const int ProtocolAta = 2, ProtocolNvme = 3;
     private const int AtaDataIdentify = 1, AtaDataLogPage = 2, NvmeDataLogPage = 2;
     private const int StorageDeviceProtocolSpecificProperty = 50; // 0x32
-    private const int StorageDeviceTemperatureProperty = 51;       // 0x33
+    private const int StorageDeviceTemperatureProperty = 52;       // 0x34
     private const uint IoctlStorageQueryProperty = 0x002D1400;
     private const uint FileShareRead = 1, FileShareWrite = 2, OpenExisting = 3;
     private static readonly TimeSpan CacheTime = TimeSpan.FromSeconds(60);

@@ -72,4 +72,19 @@ public class TelemetryServiceTests
         service.Interval = TimeSpan.FromSeconds(2);
         Assert.Equal(TimeSpan.FromSeconds(2), service.Interval);
     }
+
+    [Fact]
+    public void DisposeDuringASlowReadLeavesTheThreadRunning()
+    {
+        var service = new TelemetryService(TimeSpan.FromMinutes(10));
+        using var reading = new ManualResetEventSlim();
+        using var release = new ManualResetEventSlim();
+        service.SnapshotAvailable += (_, _) => { reading.Set(); release.Wait(Timeout); };
+        service.Start();
+        Assert.True(reading.Wait(Timeout));
+
+        service.Dispose();                           // la lectura dura más de los 3 s que espera
+        release.Set();
+        Thread.Sleep(300);                           // el hilo acaba su vuelta sin caerse el proceso
+    }
 }

@@ -100,7 +100,7 @@ public sealed class TelemetryService : IDisposable
     {
         _running = false;
         _wake.Set();
-        if (_thread.IsAlive) _thread.Join(TimeSpan.FromSeconds(3));
-        _wake.Dispose();
+        if (!_thread.IsAlive || _thread.Join(TimeSpan.FromSeconds(3)))
+            _wake.Dispose();
     }
 }

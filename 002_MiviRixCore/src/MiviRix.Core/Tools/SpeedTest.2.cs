@@ -172,9 +172,9 @@ public sealed class SpeedTest
         bool warmed = false;
         Exception? failure = null;
 
-        while (clock.Elapsed < duration)
+        while (clock.Elapsed < duration && !phase.IsCancellationRequested)
         {
-            await Task.Delay(250);
+            try { await Task.Delay(250, phase.Token); } catch (OperationCanceledException) { break; }
             if (workers.All(w => w.IsFaulted))
             {
                 failure = workers[0].Exception?.InnerException;
@@ -194,8 +194,13 @@ public sealed class SpeedTest
             progress?.Report(new SpeedSample(phaseKind, mbps, Math.Min(1.0, now / duration.TotalSeconds)));
         }
 
+        bool canceled = phase.IsCancellationRequested;
         phase.Cancel();
         try { await Task.WhenAll(workers); } catch { /* cancelado */ }
+        if (canceled)
+        {
+            throw new OperationCanceledException(phase.Token);
+        }
 
         if (failure is not null && bytes() == 0)
         {

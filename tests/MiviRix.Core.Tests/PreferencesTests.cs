@@ -26,4 +26,22 @@ public class PreferencesTests
         }
         finally { dir.Delete(true); }
     }
+
+    [Fact]
+    public void ChangeWhileTheFileIsLockedKeepsTheStoredSettings()
+    {
+        var dir = Directory.CreateTempSubdirectory("mivirix-prefs-");
+        try
+        {
+            var file = Path.Combine(dir.FullName, "ajustes.txt");
+            File.WriteAllText(file, "tema=claro\nescala=125\n");
+            using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                new Preferences(new SettingsStore(file)).Density = Density.Compact;
+
+            var reread = new Preferences(new SettingsStore(file));
+            Assert.Equal(125, reread.Scale);
+            Assert.Equal("claro", reread.Store.Get("tema"));
+        }
+        finally { dir.Delete(true); }
+    }
 }

@@ -19,6 +19,7 @@ public sealed partial class SettingsStore
 
     private readonly object _lock = new();
     private Dictionary<string, string>? _values;
+    private bool _loadFailed;
 
     public SettingsStore(string path) => Path = path;
 
@@ -40,7 +41,9 @@ public sealed partial class SettingsStore
         {
             lock (_lock)
             {
-                return _values ??= Load();
+                var values = _values ??= Load();
+                if (_loadFailed) _values = null;
+                return values;
             }
         }
     }
@@ -49,6 +52,7 @@ public sealed partial class SettingsStore
     {
         var map = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         IgnoredLines = 0;
+        _loadFailed = false;
         try
         {
             var fi = new FileInfo(Path);
@@ -81,6 +85,7 @@ public sealed partial class SettingsStore
         }
         catch (Exception ex)
         {
+            _loadFailed = true;
             Diagnostics.Report("ajustes", ex);
         }
         return map;
@@ -145,6 +150,7 @@ public sealed partial class SettingsStore
         lock (_lock)
         {
             var map = _values ?? (_values = Load());
+            if (_loadFailed) { _values = null; return; }
             if (map.TryGetValue(key, out var current) && current == value) return;
             map[key] = value;
             Save(map);
@@ -158,6 +164,7 @@ public sealed partial class SettingsStore
         lock (_lock)
         {
             var map = _values ?? (_values = Load());
+            if (_loadFailed) { _values = null; return; }
             var changed = false;
             foreach (var k in keys) changed |= map.Remove(k);
             if (changed) Save(map);

@@ -154,7 +154,9 @@ public static class DriverUpdates
 
         using var proceso = Process.Start(psi)!;
         proceso.OutputDataReceived += (_, e) => { if (!string.IsNullOrWhiteSpace(e.Data)) onLine?.Invoke(e.Data.Trim()); };
+        proceso.ErrorDataReceived += (_, e) => { if (!string.IsNullOrWhiteSpace(e.Data)) onLine?.Invoke(e.Data.Trim()); };
         proceso.BeginOutputReadLine();
+        proceso.BeginErrorReadLine();
         try { await proceso.WaitForExitAsync(ct); }
         catch (OperationCanceledException) { try { proceso.Kill(true); } catch { } throw; }
 

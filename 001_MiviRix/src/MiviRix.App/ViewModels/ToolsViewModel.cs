@@ -176,12 +176,12 @@ public sealed partial class ToolsViewModel : PageViewModel
         ReportStatus = html ? "Generando el informe HTML..." : "Generando el PDF...";
         try
         {
-            var (path, asHtml, knownIssue) = await ReportSender.SaveAsync(report, html);
+            var (path, isPdf, pdfError) = await ReportSender.SaveAsync(report, html);
             LastPdfPath = path;
             var chosen = ReportSender.FolderOf(ReportSender.Destination);
             var note = "";
-            if (!html && !asHtml)
-                note += "No se pudo crear el PDF (" + knownIssue + "); se ha generado el informe en HTML." + "\n\n";
+            if (!html && !isPdf)
+                note += "No se pudo crear el PDF (" + pdfError + "); se ha generado el informe en HTML." + "\n\n";
             if (!path.StartsWith(chosen, StringComparison.OrdinalIgnoreCase))
                 note += "Windows no ha permitido guardar en la carpeta elegida (protección contra ransomware); se ha guardado en otra.\n\n";
 

@@ -382,7 +382,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         var prefs = AppSettings.Prefs;
         _alerts.CpuWarn = prefs.CpuWarnC;
         _alerts.GpuWarn = prefs.GpuWarnC;
-        _alerts.TriggerSeconds = prefs.AlertPersistenceReadings;
+        _alerts.TriggerReadings = prefs.AlertPersistenceReadings;
     }
 
     /// <summary>Al pulsar un aviso: la página donde se ve lo avisado.</summary>

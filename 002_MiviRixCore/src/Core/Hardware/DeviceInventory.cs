@@ -177,7 +177,7 @@ public static class DeviceInventory
             p.Add("Pantalla", "Resolución nativa", m.NativeResolution);
             p.Add("Pantalla", "Resolución actual", m.CurrentResolution);
             p.Add("Pantalla", "Frecuencia actual", m.CurrentRefreshHz is { } hz ? $"{hz} Hz" : "");
-            p.Add("Pantalla", "Frecuencia máxima", m.MaxRefreshHz is { } mhz ? $"{mhz} Hz" : "");
+            p.Add("Pantalla", "Frecuencia máxima", m.MaxRefreshHz is { } maxHz ? $"{maxHz} Hz" : "");
             p.Add("Pantalla", "Profundidad de color", m.BitsPerColor is { } bits ? $"{bits} bits por canal" : "");
             p.Add("Conexión", "Tipo de conexión", m.Connection);
             p.Add("Conexión", "Conectado a", m.AdapterName);
@@ -216,7 +216,7 @@ public static class DeviceInventory
             p.Add("Salud", "Temperatura", Num(d.Temperature, " °C", "0"));
             p.Add("Salud", "Horas encendido", d.PowerOnHours is { } h ? $"{h:N0} h" : "");
             p.Add("Salud", "Encendidos", d.PowerCycles is { } c ? $"{c:N0}" : "");
-            p.Add("Salud", "Total escrito", d.DataWrittenGb is { } tb ? $"{tb / 1000.0:0.00} TB" : "");
+            p.Add("Salud", "Total escrito", d.DataWrittenGb is { } writtenGb ? $"{writtenGb / 1000.0:0.00} TB" : "");
             p.Add("Salud", "Diagnóstico", d.HealthReason);
             return new DeviceNode { Name = d.Model, Subtitle = string.Join(" ", d.DriveLetters), Properties = p.List };
         }).ToList();

@@ -270,8 +270,8 @@ public sealed class AtaSmartReader
         int gen = (majorVer & 0x8) != 0 ? 3 : (majorVer & 0x4) != 0 ? 2 : (majorVer & 0x2) != 0 ? 1 : 0;
         int cur = (W(77) >> 1) & 0x7;
         string xfer = gen == 0 ? "" : cur is > 0 and <= 3 ? $"{Gen(cur)} | {Gen(gen)}" : Gen(gen);
-        ulong total28 = (ulong)W(100) | ((ulong)W(101) << 16) | ((ulong)W(102) << 32) | ((ulong)W(103) << 48);
-        if (total28 == 0) total28 = (ulong)W(60) | ((ulong)W(61) << 16);
+        ulong totalSectors = (ulong)W(100) | ((ulong)W(101) << 16) | ((ulong)W(102) << 32) | ((ulong)W(103) << 48);
+        if (totalSectors == 0) totalSectors = (ulong)W(60) | ((ulong)W(61) << 16);
 
         // --- atributos SMART + umbrales ---
         var list = new List<SmartAttribute>();
@@ -330,7 +330,7 @@ public sealed class AtaSmartReader
             Firmware = AtaString(id, 23, 4),
             Interface = "SATA",
             MediaType = nominalSsd ? "SSD" : rpm is not null ? "HDD" : "",
-            CapacityGb = total28 > 0 ? Math.Round(total28 * 512.0 / 1e9, 1) : null,
+            CapacityGb = totalSectors > 0 ? Math.Round(totalSectors * 512.0 / 1e9, 1) : null,
             Temperature = nTemp is { } t && t > 0 && t < 120 ? t : null,
             PowerOnHours = nPOH is > 0 ? nPOH : null,
             PowerCycles = nStarts is > 0 ? nStarts : null,

@@ -58,11 +58,11 @@ public sealed class NativeHealthReader
         var available = log[3];
         var threshold = log[4];
         var used = log[5];
-        var unitsRead = U64(32) * 512000.0 / 1e9;
-        var unitsWritten = U64(48) * 512000.0 / 1e9;
+        var readGb = U64(32) * 512000.0 / 1e9;
+        var writtenGb = U64(48) * 512000.0 / 1e9;
         var cycles = U64(112);
         var hours = U64(128);
-        var unsafe_ = U64(144);
+        var unsafeShutdowns = U64(144);
         var integrity = U64(160);
         var errors = U64(176);
 
@@ -73,11 +73,11 @@ public sealed class NativeHealthReader
             Attr("03", "Reserva disponible", $"{available} %", threshold > 0 && available < threshold),
             Attr("04", "Umbral de reserva", $"{threshold} %"),
             Attr("05", "Porcentaje de vida usado", $"{used} %"),
-            Attr("06", "Datos leídos", $"{unitsRead:N0} GB"),
-            Attr("07", "Datos escritos", $"{unitsWritten:N0} GB"),
+            Attr("06", "Datos leídos", $"{readGb:N0} GB"),
+            Attr("07", "Datos escritos", $"{writtenGb:N0} GB"),
             Attr("0B", "Ciclos de encendido", cycles.ToString("N0")),
             Attr("0C", "Horas de encendido", hours.ToString("N0")),
-            Attr("0D", "Apagados inesperados", unsafe_.ToString("N0")),
+            Attr("0D", "Apagados inesperados", unsafeShutdowns.ToString("N0")),
             Attr("0E", "Errores de medio y de integridad de datos", integrity.ToString("N0"), integrity != 0),
             Attr("0F", "Entradas en el registro de errores", errors.ToString("N0")),
         };
@@ -89,8 +89,8 @@ public sealed class NativeHealthReader
             HealthPercent = Math.Max(0, 100 - Math.Min((int)used, 100)),
             PowerOnHours = hours > 0 ? hours : null,
             PowerCycles = cycles > 0 ? cycles : null,
-            DataReadGb = unitsRead > 0 ? Math.Round(unitsRead) : null,
-            DataWrittenGb = unitsWritten > 0 ? Math.Round(unitsWritten) : null,
+            DataReadGb = readGb > 0 ? Math.Round(readGb) : null,
+            DataWrittenGb = writtenGb > 0 ? Math.Round(writtenGb) : null,
             Health = critical != 0 || (threshold > 0 && available < threshold) ? DriveHealth.Bad : DriveHealth.Good,
             SmartAttributes = attrs,
         };
@@ -136,9 +136,9 @@ public sealed class NativeHealthReader
         var sectorsWritten = B(1, 24);
         var sectorsRead = B(1, 40);
         var reallocated = B(3, 32, 32);
-        var starts = B(3, 48, 32);
+        var startFailures = B(3, 48, 32);
         var pending = B(3, 56, 32);
-        var firmwareReallocs = B(4, 8, 32);
+        var reportedUncorrectable = B(4, 8, 32);
         var tempC = B(5, 8, 8);
         var tempMax = B(5, 32, 8);
         var percentUsed = isSsd ? B(7, 8, 8) : null;
@@ -153,12 +153,12 @@ public sealed class NativeHealthReader
 
         Add("05", "Sectores reasignados", reallocated, true);
         Add("C5", "Sectores pendientes de reasignar", pending, true);
-        Add("BB", "Errores no corregibles reportados", firmwareReallocs, true);
+        Add("BB", "Errores no corregibles reportados", reportedUncorrectable, true);
         Add("09", "Horas de encendido", hours);
         Add("0C", "Ciclos de encendido", cycles);
         if (tempC is > 0 and < 120) attrs.Add(Attr("C2", "Temperatura", $"{tempC} °C"));
         if (tempMax is > 0 and < 120) attrs.Add(Attr("C2", "Temperatura máxima registrada", $"{tempMax} °C"));
-        Add("0A", "Fallos de arranque del motor", starts);
+        Add("0A", "Fallos de arranque del motor", startFailures);
         Add("F1", "Sectores escritos", sectorsWritten);
         Add("F2", "Sectores leídos", sectorsRead);
         if (percentUsed is { } pu) attrs.Add(Attr("E9", "Porcentaje de vida usado", $"{pu} %"));

@@ -14,7 +14,7 @@ public sealed class LiveAlertMonitor
     private readonly Dictionary<string, LiveAlert> _active = new();
 
     /// <summary>Ciclos consecutivos por encima del umbral antes de avisar.</summary>
-    public int TriggerSeconds { get; set; } = 5;
+    public int TriggerReadings { get; set; } = 5;
     /// <summary>Desactivar al bajar de umbral − <see cref="HysteresisC"/>.</summary>
     public const double HysteresisC = 3.0;
 
@@ -55,7 +55,7 @@ public sealed class LiveAlertMonitor
             }
 
             _streak[id] = _streak.GetValueOrDefault(id) + 1;
-            if (_streak[id] < TriggerSeconds && !wasActive) return;
+            if (_streak[id] < TriggerReadings && !wasActive) return;
 
             var alert = new LiveAlert
             {

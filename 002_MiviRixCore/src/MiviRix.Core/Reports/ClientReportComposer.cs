@@ -414,13 +414,13 @@ public static class ClientReportComposer
                 ("Arranque seguro", r.Security is null ? null : (HealthOf("secureboot") is { Severity: CheckSeverity.Ok } ? "Activado" : "Desactivado"))
             );
 
-            bool bios = board.BiosDate is { } bd && (DateTimeOffset.Now - bd) > TimeSpan.FromDays(365 * 5);
+            bool biosIsOld = board.BiosDate is { } bd && (DateTimeOffset.Now - bd) > TimeSpan.FromDays(365 * 5);
 
             sections.Add(new ClientSection("board", "Placa base y BIOS",
                 "La placa base conecta todas las piezas entre si. La BIOS es el programa que la pone en marcha al encender.",
                 new[] { Device($"{MiviRix.Core.Hardware.VendorNames.Short(board.Manufacturer)} {board.Model}".Trim(), "", CheckSeverity.Ok, br,
-                    bios ? $"La BIOS es de {board.BiosDate:yyyy}: es antigua, pero funciona." : "La placa base funciona y Windows la reconoce correctamente.",
-                    bios ? "Valorar actualizar la BIOS desde la web del fabricante (solo lo hace un técnico)."
+                    biosIsOld ? $"La BIOS es de {board.BiosDate:yyyy}: es antigua, pero funciona." : "La placa base funciona y Windows la reconoce correctamente.",
+                    biosIsOld ? "Valorar actualizar la BIOS desde la web del fabricante (solo lo hace un técnico)."
                          : "No se ha detectado ningún problema: no hace falta hacer nada.") }));
         }
 
@@ -586,7 +586,7 @@ public static class ClientReportComposer
     {
         // Traduce la categoria tecnica del hallazgo a un dispositivo o
         // concepto que el cliente reconoce.
-        var (area, talking, how) = k.Id switch
+        var (area, consequence, pendingTests) = k.Id switch
         {
             "cpu-temp" => ("Procesador", "El equipo puede volverse lento, hacer ruido o apagarse solo por el calor.", "Prueba de esfuerzo del procesador para ver la temperatura en carga."),
             "ram" => ("Memoria RAM", "El equipo puede ir lento con varios programas abiertos.", "Prueba de memoria RAM."),
@@ -602,7 +602,7 @@ public static class ClientReportComposer
             _ => ("Windows", "Windows puede ir más lento o dar errores.", "")
         };
 
-        return new ClientProblem(k.Severity, k.Title, area, k.Detail, talking, how, k.Recommendation,
+        return new ClientProblem(k.Severity, k.Title, area, k.Detail, consequence, pendingTests, k.Recommendation,
             k.Severity == CheckSeverity.Critical ? "Alta" : "Media");
     }
 

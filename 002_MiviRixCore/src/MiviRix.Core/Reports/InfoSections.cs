@@ -32,14 +32,14 @@ public static class InfoSections
                 new("Estado", a.Connected ? "Conectada" : "Desconectada",
                     a.Connected ? CheckSeverity.Ok : CheckSeverity.Info),
             };
-            if (a.LinkSpeedMbps is double bits)
+            if (a.LinkSpeedMbps is double mbps)
             {
                 // Una tarjeta Gigabit por debajo de 1000 Mbps suele ser el cable o el conector.
-                bool slow = a.Kind == "Ethernet" && bits < 1000
+                bool slow = a.Kind == "Ethernet" && mbps < 1000
                     && a.Description.Contains("Gb", StringComparison.OrdinalIgnoreCase)
                     && !a.Description.Contains("Fast", StringComparison.OrdinalIgnoreCase);
                 rows.Add(new("Velocidad del enlace",
-                             Speed(bits) + (slow ? "  (tarjeta Gigabit funcionando a menos: revisar cable o router)" : ""),
+                             Speed(mbps) + (slow ? "  (tarjeta Gigabit funcionando a menos: revisar cable o router)" : ""),
                              slow ? CheckSeverity.Warning : CheckSeverity.Ok));
             }
             rows.Add(new("Dirección MAC", a.Mac));

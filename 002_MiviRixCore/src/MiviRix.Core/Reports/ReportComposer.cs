@@ -93,8 +93,8 @@ public static class ReportComposer
 
         if (r.StressTest is { } st)
         {
-            var throttled = st.ThermalThrottlingSuspected ? CheckSeverity.Warning : CheckSeverity.Ok;
-            Add(cpu, "Prueba de estrés", st.Verdict, throttled);
+            var stressSeverity = st.ThermalThrottlingSuspected ? CheckSeverity.Warning : CheckSeverity.Ok;
+            Add(cpu, "Prueba de estrés", st.Verdict, stressSeverity);
             Add(cpu, "Temperatura máxima en la prueba", Temp(st.MaxTemperature),
                 Level(st.MaxTemperature, 85, 95));
             Add(cpu, "Frecuencia media / mínima en carga",
@@ -118,9 +118,9 @@ public static class ReportComposer
             snap.Memory.LoadPercent >= 90 ? CheckSeverity.Warning : CheckSeverity.Ok);
         if (r.MemoryTest is { } mt)
         {
-            var memOk = mt.Errors == 0 ? CheckSeverity.Ok : CheckSeverity.Critical;
-            Add(mem, "Prueba de memoria", mt.Verdict, memOk);
-            Add(mem, "Probado", $"{mt.TestedGb:0.0} GB · {mt.Passes} pasada(s) · {mt.Errors:N0} errores", memOk);
+            var memSeverity = mt.Errors == 0 ? CheckSeverity.Ok : CheckSeverity.Critical;
+            Add(mem, "Prueba de memoria", mt.Verdict, memSeverity);
+            Add(mem, "Probado", $"{mt.TestedGb:0.0} GB · {mt.Passes} pasada(s) · {mt.Errors:N0} errores", memSeverity);
         }
         components.Add(Component("Memoria RAM", $"{s.Memory.TotalGb:0.#} GB {s.Memory.Type}".Trim(),
             $"{s.Memory.SlotsUsed} de {s.Memory.SlotsTotal} ranuras ocupadas" +
@@ -219,8 +219,8 @@ public static class ReportComposer
             Add(rows, "Carga ahora", Num(b.ChargePercent, "%", "0"));
             Add(rows, "Tipo", b.Chemistry);
             Add(rows, "N.º de serie", b.Serial);
-            var bcat = string.Join(" ", new[] { b.Manufacturer, b.Model }.Where(x => !string.IsNullOrWhiteSpace(x)));
-            components.Add(Component("Batería", bcat.Length > 0 ? bcat : b.Name, "", rows));
+            var batteryName = string.Join(" ", new[] { b.Manufacturer, b.Model }.Where(x => !string.IsNullOrWhiteSpace(x)));
+            components.Add(Component("Batería", batteryName.Length > 0 ? batteryName : b.Name, "", rows));
         }
 
         // --- Placa base, BIOS y monitor(es) ---

@@ -82,11 +82,11 @@ public sealed class CpuStressTest
                     }
                 }
 
-                var gops = ops.Sum() / sw.Elapsed.TotalSeconds / 1e6;
+                var mops = ops.Sum() / sw.Elapsed.TotalSeconds / 1e6;
                 progress?.Report(new StressProgress(
                     Math.Min(1, sw.Elapsed / duration),
                     sw.Elapsed,
-                    gops));
+                    mops));
             }
         }
         catch (OperationCanceledException) { }
@@ -186,5 +186,5 @@ public sealed record StressTestResult
     public string Verdict { get; init; } = "";
 }
 
-/// <summary>Stress test progress: fraction 0‥1, elapsed time and current score (Gops/s).</summary>
+/// <summary>Stress test progress: fraction 0‥1, elapsed time and current score (Mops/s).</summary>
 public sealed record StressProgress(double Fraction, TimeSpan Elapsed, double CurrentScore);

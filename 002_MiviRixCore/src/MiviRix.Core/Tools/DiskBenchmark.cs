@@ -95,7 +95,7 @@ public sealed partial class DiskBenchmark
 
         // ---------------- Random 4K read / write ----------------
         // How long each random phase runs — long enough to be honest, not ages.
-        var randBytes = fileBytes / RandBlock;
+        var randBlocks = fileBytes / RandBlock;
         var small = sequential.Slice(0, RandBlock);
         var rng = new Random(1234);
         double rand4kR, rand4kRIops, rand4kW;
@@ -108,7 +108,7 @@ public sealed partial class DiskBenchmark
             while (sw.Elapsed < phase)
             {
                 ct.ThrowIfCancellationRequested();
-                fs.Position = rng.NextInt64(randBytes) * RandBlock;
+                fs.Position = rng.NextInt64(randBlocks) * RandBlock;
                 fs.ReadExactly(small.Span);
                 if (++ops % 256 == 0) progress?.Report(new DiskBenchmarkProgress("Lectura aleatoria 4K", 0.6 + 0.2 * sw.Elapsed / phase));
             }
@@ -120,7 +120,7 @@ public sealed partial class DiskBenchmark
             while (sw.Elapsed < phase)
             {
                 ct.ThrowIfCancellationRequested();
-                fs.Position = rng.NextInt64(randBytes) * RandBlock;
+                fs.Position = rng.NextInt64(randBlocks) * RandBlock;
                 fs.Write(small.Span);
                 if (++ops % 256 == 0) progress?.Report(new DiskBenchmarkProgress("Escritura aleatoria 4K", 0.80 + 0.20 * sw.Elapsed / phase));
             }

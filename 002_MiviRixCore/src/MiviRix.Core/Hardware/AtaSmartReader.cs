@@ -105,7 +105,7 @@ public sealed class AtaSmartReader
 
         // Marca/modelo/serie/firmware, interfaz, capacidad, TRIM y modo de transferencia no llegan
         // por este canal: se dejan en blanco.
-        var t = Build(new byte[512], dataBuf, thrBuf) with
+        return Build(new byte[512], dataBuf, thrBuf) with
         {
             Name = "",
             Model = "",
@@ -116,8 +116,6 @@ public sealed class AtaSmartReader
             TrimSupported = null,
             TransferMode = "",
         };
-
-        return t;
     }
 
     /// <summary>

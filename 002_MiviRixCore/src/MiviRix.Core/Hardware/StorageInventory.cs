@@ -106,7 +106,7 @@ public sealed class StorageInventory
             result.Add(new StorageTelemetry
             {
                 Name = SystemInventory.Str(disk, "FriendlyName"),
-                Model = ((string?)SystemInventory.Str(disk, "Model")) is { Length: > 0 } m ? m : SystemInventory.Str(disk, "FriendlyName"),
+                Model = SystemInventory.Str(disk, "Model") is { Length: > 0 } m ? m : SystemInventory.Str(disk, "FriendlyName"),
                 Serial = SystemInventory.Str(disk, "SerialNumber").Trim().TrimEnd('.'),
                 Firmware = SystemInventory.Str(disk, "FirmwareVersion"),
                 Interface = SystemInventory.Int(disk, "BusType") switch

@@ -314,14 +314,12 @@ public static class Tr
         var pattern = new StringBuilder("^");
         int slots = 0, literal = 0;
         var literals = new List<string>();
-        var gi = new List<int>();
         foreach (var part in parts)
         {
             var m = Regex.Match(part, @"^\{(\d+)\}$");
             if (m.Success)
             {
                 var i = int.Parse(m.Groups[1].Value);
-                gi.Add(i);
                 pattern.Append($"(?<s{i}>.*?)");
                 slots = Math.Max(slots, i + 1);
             }

@@ -92,7 +92,7 @@ public static class CommandRunner
         }
 
         var encoding = spec.Output == OutputKind.Unicode ? Encoding.Unicode
-            : spec.Output == OutputKind.Utf8 ? (Encoding)new UTF8Encoding(false) : ConsoleTool.OemEncoding();
+            : spec.Output == OutputKind.Utf8 ? new UTF8Encoding(false) : ConsoleTool.OemEncoding();
 
         var psi = new ProcessStartInfo(exe)
         {

@@ -99,7 +99,7 @@ public static class HealthEvaluator
     private static void Hardware(HardwareSnapshot s, List<HealthCheck> checks)
     {
         if (s.Cpu.PackageTemperature is { } cpuT)
-            checks.Add(TempCheck("cpu-temp", "Temperatura del procesador", cpuT, 85, 95,
+            checks.Add(TempCheck("cpu-temp", "Temperatura del procesador", cpuT, Thresholds.CpuWarn, Thresholds.CpuCrit,
                 "Limpiar el polvo de disipador y ventiladores; si persiste, cambiar la pasta térmica."));
         else
             checks.Add(new HealthCheck
@@ -116,10 +116,10 @@ public static class HealthEvaluator
         foreach (var g in s.Gpus.Where(x => x.IsDiscrete && x.Temperature is not null))
         {
             checks.Add(TempCheck("gpu-temp-" + g.Name, "Temperatura de " + g.Name,
-                g.Temperature!.Value, 83, 92,
+                g.Temperature!.Value, Thresholds.GpuWarn, Thresholds.GpuCrit,
                 "Revisar el flujo de aire de la caja y limpiar los ventiladores de la gráfica."));
-            if (g.HotSpotTemperature is { } hot && hot >= 95)
-                checks.Add(TempCheck("gpu-hotspot-" + g.Name, "Punto caliente de " + g.Name, hot, 95, 105,
+            if (g.HotSpotTemperature is { } hot && hot >= Thresholds.GpuHotSpotWarn)
+                checks.Add(TempCheck("gpu-hotspot-" + g.Name, "Punto caliente de " + g.Name, hot, Thresholds.GpuHotSpotWarn, Thresholds.GpuHotSpotCrit,
                     "Diferencia alta entre núcleo y punto caliente: posible pasta térmica seca."));
         }
 
@@ -139,7 +139,7 @@ public static class HealthEvaluator
                 });
         }
 
-        if (s.Memory.LoadPercent >= 90)
+        if (s.Memory.LoadPercent >= Thresholds.RamWarn)
             checks.Add(new HealthCheck
             {
                 Id = "ram", Category = CheckCategory.Hardware, Severity = CheckSeverity.Warning,
@@ -190,12 +190,12 @@ public static class HealthEvaluator
             if (d.DriveLetters.Contains("C:") && d.UsedSpacePercent is { } used)
             {
                 double freePct = 100 - used;
-                if (freePct <= 15)
+                if (freePct <= Thresholds.SystemDriveFreeWarn)
                     checks.Add(new HealthCheck
                     {
                         Id = "c-free",
                         Category = CheckCategory.Sistema,
-                        Severity = freePct <= 5 ? CheckSeverity.Critical : CheckSeverity.Warning,
+                        Severity = freePct <= Thresholds.SystemDriveFreeCrit ? CheckSeverity.Critical : CheckSeverity.Warning,
                         Title = "Disco del sistema (C:) casi lleno",
                         Detail = $"Solo queda un {freePct:0}% libre.",
                         Recommendation = "Liberar espacio (Liberador de espacio, descargas, temporales) o ampliar la unidad."
@@ -207,7 +207,7 @@ public static class HealthEvaluator
         {
             if (b.WearPercent is { } wear)
             {
-                var sev = wear >= 50 ? CheckSeverity.Critical : wear >= 30 ? CheckSeverity.Warning : CheckSeverity.Ok;
+                var sev = wear >= Thresholds.BatteryWearCrit ? CheckSeverity.Critical : wear >= Thresholds.BatteryWearWarn ? CheckSeverity.Warning : CheckSeverity.Ok;
                 checks.Add(new HealthCheck
                 {
                     Id = "battery", Category = CheckCategory.Hardware, Severity = sev,
@@ -261,7 +261,7 @@ public static class HealthEvaluator
                 Recommendation = off ? "Activar la protección en tiempo real en Seguridad de Windows." : ""
             });
 
-            if (!off && sec.SignatureAgeDays is { } age && age > 7)
+            if (!off && sec.SignatureAgeDays is { } age && age > Thresholds.SignatureAgeWarnDays)
                 checks.Add(new HealthCheck
                 {
                     Id = "av-sig", Category = CheckCategory.Seguridad, Severity = CheckSeverity.Warning,
@@ -378,7 +378,7 @@ public static class HealthEvaluator
                 Recommendation = "Reiniciar el equipo al terminar la jornada."
             });
 
-        if (specs?.Os.LastBoot is { } boot && (DateTimeOffset.Now - boot).TotalDays >= 14)
+        if (specs?.Os.LastBoot is { } boot && (DateTimeOffset.Now - boot).TotalDays >= Thresholds.UptimeWarnDays)
             checks.Add(new HealthCheck
             {
                 Id = "uptime", Category = CheckCategory.Sistema, Severity = CheckSeverity.Info,

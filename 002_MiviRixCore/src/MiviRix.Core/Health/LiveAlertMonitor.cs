@@ -78,7 +78,7 @@ public sealed class LiveAlertMonitor
         {
             Temp("gpu-" + g.Name, g.Name, g.Temperature, GpuWarn, GpuCrit);
             Temp("gpuhs-" + g.Name, g.Name + " (punto caliente)",
-                 g.HotSpotTemperature, 95, 105);
+                 g.HotSpotTemperature, Thresholds.GpuHotSpotWarn, Thresholds.GpuHotSpotCrit);
         }
 
         foreach (var d in s.Storage)

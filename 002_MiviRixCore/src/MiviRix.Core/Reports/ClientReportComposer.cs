@@ -250,7 +250,7 @@ public static class ClientReportComposer
         if (thermal is { } temp)
         {
             cpuMeaning = $"El procesador estaba a {temp:0} °C con un uso del {snap.Cpu.TotalLoad:0}% durante la revisión. " +
-                (temp >= 95 ? "Es una temperatura demasiado alta." : temp >= 85 ? "Es una temperatura algo elevada." : "Es una temperatura normal.");
+                (temp >= Thresholds.CpuCrit ? "Es una temperatura demasiado alta." : temp >= Thresholds.CpuWarn ? "Es una temperatura algo elevada." : "Es una temperatura normal.");
         }
         else
         {
@@ -331,7 +331,7 @@ public static class ClientReportComposer
                 );
 
                 double? gt = telemetry?.Temperature;
-                var gpuSev = gt is >= 92 ? CheckSeverity.Critical : gt is >= 83 ? CheckSeverity.Warning : CheckSeverity.Ok;
+                var gpuSev = gt is >= Thresholds.GpuCrit ? CheckSeverity.Critical : gt is >= Thresholds.GpuWarn ? CheckSeverity.Warning : CheckSeverity.Ok;
                 var gpuMsg = gt is null ? "La tarjeta gráfica funciona y Windows la reconoce correctamente."
                     : $"La gráfica estaba a {gt:0} °C. " + (gpuSev == CheckSeverity.Ok ? "Es una temperatura normal." : "Es una temperatura elevada.");
 

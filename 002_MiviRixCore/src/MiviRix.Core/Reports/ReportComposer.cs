@@ -86,7 +86,7 @@ public static class ReportComposer
         // --- CPU: térmica en carga + prueba de estrés (si se ejecutó) ---
         var cpu = new List<ReportRow>();
         Add(cpu, "Temperatura ahora", Temp(snap.Cpu.PackageTemperature),
-            Level(snap.Cpu.PackageTemperature, 85, 95));
+            Level(snap.Cpu.PackageTemperature, Thresholds.CpuWarn, Thresholds.CpuCrit));
         Add(cpu, "Carga ahora", Num(snap.Cpu.TotalLoad, "%"));
         Add(cpu, "Frecuencia ahora", Num(snap.Cpu.AverageClockMhz, " MHz", "0"));
         Add(cpu, "Consumo", Num(snap.Cpu.PackagePower, " W"));
@@ -96,7 +96,7 @@ public static class ReportComposer
             var stressSeverity = st.ThermalThrottlingSuspected ? CheckSeverity.Warning : CheckSeverity.Ok;
             Add(cpu, "Prueba de estrés", st.Verdict, stressSeverity);
             Add(cpu, "Temperatura máxima en la prueba", Temp(st.MaxTemperature),
-                Level(st.MaxTemperature, 85, 95));
+                Level(st.MaxTemperature, Thresholds.CpuWarn, Thresholds.CpuCrit));
             Add(cpu, "Frecuencia media / mínima en carga",
                 Num(st.AverageClockMhz, " MHz", "0") + " / " + Num(st.MinClockUnderLoadMhz, " MHz", "0"));
             Add(cpu, "Puntuación", $"{st.Score:0.0} Mops/s ({st.ScorePerThread:0.00} por hilo)");
@@ -135,7 +135,7 @@ public static class ReportComposer
             var rows = new List<ReportRow>();
             Add(rows, "Driver", g.DriverVersion + (g.DriverDate is { } d ? $" ({d:dd/MM/yyyy})" : ""));
             Add(rows, "Temperatura ahora", Temp(live?.Temperature),
-                Level(live?.Temperature, 83, 92));
+                Level(live?.Temperature, Thresholds.GpuWarn, Thresholds.GpuCrit));
             Add(rows, "Carga ahora", Num(live?.CoreLoad, "%"));
 
             // Prueba de estrés, si se ejecutó: solo se vuelca cuando el equipo

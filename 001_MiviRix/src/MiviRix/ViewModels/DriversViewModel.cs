@@ -295,7 +295,7 @@ public sealed partial class DriversViewModel : PageViewModel
     public bool NoSdio => SdioExe is null;
     public string SdioState => HasSdio
         ? Tr.F("Listo en {0}", SdioFolder)
-        : Tr.F("No descargado · versión {0}", "2.0.6.889");
+        : Tr.F("No descargado · versión {0}", DriverUpdates.SdioVersion);
 
     public DriversViewModel() => RefreshScripts();
 
@@ -607,7 +607,7 @@ public sealed partial class DriversViewModel : PageViewModel
                 _updCts.Token);
             OfflineStatus = Tr.T("SDIO descargado. Al abrirlo, la primera vez descarga los paquetes de drivers que elijas " +
                                  "(pueden ser muchos GB): después funciona sin internet.");
-            ActionLog.Note("Drivers: SDIO 2.0.6.889 descargado en " + SdioFolder);
+            ActionLog.Note($"Drivers: SDIO {DriverUpdates.SdioVersion} descargado en " + SdioFolder);
         }
         catch (OperationCanceledException) { OfflineStatus = Tr.T("Descarga cancelada."); }
         catch (Exception ex) { App.Log(ex); OfflineStatus = Tr.F("No se ha podido descargar SDIO: {0}", ex.Message); }

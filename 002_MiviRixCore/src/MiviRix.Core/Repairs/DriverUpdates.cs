@@ -196,7 +196,7 @@ public static class DriverUpdates
     public static async Task<string> DownloadSdioAsync(string folder, IProgress<double>? progress, CancellationToken ct)
     {
         Directory.CreateDirectory(folder);
-        var zip = Path.Combine(folder, "SDIO_2.0.6.889.zip.part");
+        var zip = Path.Combine(folder, $"SDIO_{SdioVersion}.zip.part");
 
         using (var http = new HttpClient { Timeout = TimeSpan.FromMinutes(10) })
         using (var resp = await http.GetAsync(SdioUrl, HttpCompletionOption.ResponseHeadersRead, ct))

@@ -9,7 +9,7 @@ namespace MiviRix.App.ViewModels;
 
 /// <summary>
 /// Arranque: los programas que Windows abre solos. Menos cosas al encender
-/// (filosofía 3, “no hacerle perder el tiempo al usuario”). Desactivar no borra
+/// (“no hacerle perder el tiempo al usuario”). Desactivar no borra
 /// nada: el programa sigue instalado y se puede volver a activar desde aquí.
 /// </summary>
 public sealed partial class StartupViewModel : PageViewModel

@@ -5,10 +5,10 @@ namespace MiviRix.Core.Repairs;
 /// <summary>
 /// Una reparación es una PIEZA de datos: no-op, resultado e impacto son conmutables por
 /// referencia como en 1.x, y aun así el catálogo gana filtro, ordenación, extensión sin
-/// tocar el Shell y pruebas de todas a la vez (auditoría 1.17.0 §9, FINDING-095).
+/// tocar el Shell y pruebas de todas a la vez.
 ///
-/// <para>Antirregresión (MES-004, FINDING-121): el catálogo va en POSICIONES (ADR-0011
-/// §5.6), así que añadir una reparación al final NO mueve a ninguna existente, pero
+/// <para>Antirregresión: el catálogo va en POSICIONES, así que
+/// añadir una reparación al final NO mueve a ninguna existente, pero
 /// REORDENAR o INSERTAR por el MEDIO sí: cada <see cref="Id"/> es una llave ESTABLE con
 /// la que vuelven la lista de protegidos, la puntuación de «Sugeridas» y el histórico.
 /// Renombrar uno olvida al usuario en silencio, y <c>DisabledRepairsTest.Every_disabled_id_names_a_repair_that_exists</c>
@@ -25,10 +25,10 @@ public sealed record RepairDefinition
     /// <summary>En qué toca la reparación, en una frase.</summary>
     public required string Modifies { get; init; }
 
-    /// <summary>La orden que se ejecutará, tal cual, para mostrarla al técnico (Ley de Oro #5).</summary>
+    /// <summary>La orden que se ejecutará, tal cual, para mostrarla al técnico.</summary>
     public required string CommandText { get; init; }
 
-    /// <summary>Glifo de la cuadrícula (ADR-0002 §3.1); por omisión el de reparación.</summary>
+    /// <summary>Glifo de la cuadrícula; por omisión el de reparación.</summary>
     public string Glyph { get; init; } = "\uE90F";
     public RepairRisk Risk { get; init; }
     public bool RequiresAdmin { get; init; } = true;
@@ -42,8 +42,8 @@ public sealed record RepairDefinition
     public bool IsInfo { get; init; }
 
     /// <summary>
-    /// Texto de confirmación específico (Ley de Oro #2). Cuando una reparación reinicia el PC,
-    /// genérico no basta: el usuario tiene que oírlo explícitamente — FINDING-142.
+    /// Texto de confirmación específico. Cuando una reparación reinicia el PC,
+    /// genérico no basta: el usuario tiene que oírlo explícitamente.
     /// </summary>
     public string? Confirm { get; init; }
 
@@ -66,15 +66,15 @@ public sealed record RepairDefinition
 /// delegados son los del visor o los del protocolo; ni una línea de UI, así que las
 /// reparaciones se prueban con <c>_ =&gt; { }</c> y sin ventana alguna.
 ///
-/// <para>MEDIO (FINDING-084): lleva el parámetro que el usuario ha tecleado, porque el
-/// reparador corre aparte y <c>Argv()</c> no transportaba valores. Ver el ADR-0011.</para>
+/// <para>Lleva el parámetro que el usuario ha tecleado, porque el
+/// reparador corre aparte y <c>Argv()</c> no transportaba valores.</para>
 ///
-/// <para><b>Las salidas a nivel de reparación también se acumulan</b> (auditoría 1.22.1,
-/// FINDING-105). El <see cref="RepairOutcome"/> solo conserva un resumen de 300 caracteres
+/// <para><b>Las salidas a nivel de reparación también se acumulan</b>. El
+/// <see cref="RepairOutcome"/> solo conserva un resumen de 300 caracteres
 /// (<c>Shorten</c>): el detalle de las acciones que muestra el visor NO se llevaba al
 /// informe, y colgar un <c>Detail</c> de cada llamada en cada sitio habría duplicado buena
 /// parte de las reparaciones. Así que cada ejecución se acumula aquí y el native ADJUNTA
-/// su transcripción al registro de reparación (ADR-0002 §3.3: la confirmación del
+/// su transcripción al registro de reparación (la confirmación del
 /// reparador y la del código salen en el mismo informe).</para>
 /// </summary>
 public sealed class RepairContext(
@@ -83,7 +83,7 @@ public sealed class RepairContext(
     public string Parameter { get; } = parameter;
     public CancellationToken Token { get; } = ct;
 
-    /// <summary>Todo lo ejecutado en esta reparación, en orden (ADR-0002 §3.3).</summary>
+    /// <summary>Todo lo ejecutado en esta reparación, en orden.</summary>
     public List<CommandResult> Results { get; } = [];
 
     public void Log(string line) => log(line);
@@ -112,12 +112,12 @@ public sealed class RepairContext(
             }
         }, Token);
 
-        // Sin este aviso un corte por tiempo se leería como un fallo corriente (auditoría 1.22.1).
+        // Sin este aviso un corte por tiempo se leería como un fallo corriente.
         if (result.TimedOut) Log("[MiviRix] Tiempo máximo superado: comando detenido.");
 
         // El visor ocultaba los dos códigos y el HRESULT: junto a un histórico de reparaciones
-        // o SFC había que decodificarlos a mano. Y quedaba fuera del EXPORTADO (ADR-0002 §3.3:
-        // «solo se registran las reparaciones», sin su confirmación).
+        // o SFC había que decodificarlos a mano. Y quedaba fuera del EXPORTADO
+        // («solo se registran las reparaciones», sin su confirmación).
         Log($"[MiviRix] Código de salida: {result.ExitCode} (0x{result.ExitCode:X8})");
         Results.Add(result);
         return result;

@@ -132,10 +132,10 @@ public sealed partial class PrintersViewModel : PageViewModel
     public async Task PingAsync(PrinterItemViewModel p)
     {
         Status = "Comprobando si " + p.Info.Ip + " responde en la red...";
-        var (sent, avgMs) = await PrinterInventory.PingAsync(p.Info.Ip);
-        Status = sent == 0
+        var (replies, avgMs) = await PrinterInventory.PingAsync(p.Info.Ip);
+        Status = replies == 0
             ? p.Info.Ip + " no responde: la impresora está apagada, desconectada de la red o ha cambiado de IP."
-            : $"{p.Info.Ip} responde ({sent}/4, {avgMs:0} ms): la conexión de red con la impresora es correcta.";
+            : $"{p.Info.Ip} responde ({replies}/4, {avgMs:0} ms): la conexión de red con la impresora es correcta.";
     }
 
     public void MakeDefault(PrinterItemViewModel p)

@@ -276,10 +276,10 @@ public sealed partial class DashboardViewModel : PageViewModel
         // --- Ventiladores y voltajes de la placa expuestos por los sensores ---
         var readings = Flatten(s.SensorTree).ToList();
         var fans = readings
-            .Where(x => x.Sensors.Type == "Fan" && x.Sensors.Value is > 0)
+            .Where(x => x.Sensor.Type == "Fan" && x.Sensor.Value is > 0)
             .Take(8).ToList();
         var voltages = readings
-            .Where(x => x.Sensors.Type == "Voltage"
+            .Where(x => x.Sensor.Type == "Voltage"
                      && x.Group.HardwareType is "SuperIO" or "Motherboard")
             .Take(8).ToList();
 
@@ -385,13 +385,13 @@ public sealed partial class DashboardViewModel : PageViewModel
 
     private static void SyncSensors(
         ObservableCollection<SensorItemViewModel> target,
-        IReadOnlyList<(SensorGroup Group, SensorReading Sensors)> source)
+        IReadOnlyList<(SensorGroup Group, SensorReading Sensor)> source)
         => CollectionSync.Sync(target, source,
-            x => x.Sensors.Id, vm => vm.Id,
-            x => new SensorItemViewModel(x.Sensors.Id, x.Sensors.Name, x.Sensors.Type, x.Sensors.Unit),
-            (vm, x) => vm.Update(x.Sensors));
+            x => x.Sensor.Id, vm => vm.Id,
+            x => new SensorItemViewModel(x.Sensor.Id, x.Sensor.Name, x.Sensor.Type, x.Sensor.Unit),
+            (vm, x) => vm.Update(x.Sensor));
 
-    private static IEnumerable<(SensorGroup Group, SensorReading Sensors)> Flatten(IEnumerable<SensorGroup> groups)
+    private static IEnumerable<(SensorGroup Group, SensorReading Sensor)> Flatten(IEnumerable<SensorGroup> groups)
     {
         foreach (var g in groups)
         {

@@ -31,7 +31,7 @@ namespace MiviRix.App.ViewModels
         private TimeSpan Window => TimeSpan.FromHours(Hours);
 
         private readonly List<HistorySample> _samples = new();
-        private readonly List<(double? Cl, double? Ct, double? Gl, double? Gt, double Ram)> _minute = new();
+        private readonly List<(double? CpuLoad, double? CpuTemp, double? GpuLoad, double? GpuTemp, double Ram)> _minute = new();
         private DateTime _minuteStart = DateTime.UtcNow;
         private DateTime _lastSave = DateTime.UtcNow;
         private static string FilePath
@@ -81,8 +81,8 @@ namespace MiviRix.App.ViewModels
                 return l.Count > 0 ? l.Average() : null;
             }
             _samples.Add(new HistorySample(DateTimeOffset.Now,
-                Avg(_minute.Select(m => m.Cl)), Avg(_minute.Select(m => m.Ct)),
-                Avg(_minute.Select(m => m.Gl)), Avg(_minute.Select(m => m.Gt)),
+                Avg(_minute.Select(m => m.CpuLoad)), Avg(_minute.Select(m => m.CpuTemp)),
+                Avg(_minute.Select(m => m.GpuLoad)), Avg(_minute.Select(m => m.GpuTemp)),
                 _minute.Average(m => m.Ram)));
             _minute.Clear();
             _minuteStart = DateTime.UtcNow;
@@ -144,8 +144,8 @@ namespace MiviRix.App.ViewModels
 
             CpuStats = Stats(_samples.Select(s => (s.T, s.CpuLoad)), _samples.Select(s => (s.T, s.CpuTemp)));
             GpuStats = Stats(_samples.Select(s => (s.T, s.GpuLoad)), _samples.Select(s => (s.T, s.GpuTemp)));
-            var ram = _samples.MaxBy(s => s.Ram)!;
-            RamStats = $"Media {_samples.Average(s => s.Ram):0}% · máximo {ram.Ram:0}% a las {ram.T:HH:mm}";
+            var peak = _samples.MaxBy(s => s.Ram)!;
+            RamStats = $"Media {_samples.Average(s => s.Ram):0}% · máximo {peak.Ram:0}% a las {peak.T:HH:mm}";
         }
 
         /// <summary>Cambia la ventana guardada. Las muestras que quedan fuera

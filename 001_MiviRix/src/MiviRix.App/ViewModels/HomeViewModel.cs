@@ -73,14 +73,12 @@ public sealed partial class HomeViewModel : PageViewModel
     {
         _health = health; _navigate = navigate;
         _fullCheck = fullCheck; _repairs = repairs; _support = support;
-        _health2 = () => health;
         health.PropertyChanged += OnHealthChanged;
     }
 
     private readonly HealthViewModel _health;
     private readonly Action<PageViewModel> _navigate;
     private readonly Func<PageViewModel> _fullCheck, _repairs, _support;
-    private readonly Func<PageViewModel> _health2;
 
     private void OnHealthChanged(object? sender, PropertyChangedEventArgs e)
     {
@@ -90,17 +88,17 @@ public sealed partial class HomeViewModel : PageViewModel
         var problems = report.Checks.Where(c => c.Severity is CheckSeverity.Warning or CheckSeverity.Critical)
             .OrderByDescending(c => c.Severity).Take(5)
             .Select(c => new HomeProblem(c.Severity, c.Title, c.Recommendation)).ToList();
-        int critical = report.Checks.Count(c => c.Severity is CheckSeverity.Warning or CheckSeverity.Critical);
+        int toReview = report.Checks.Count(c => c.Severity is CheckSeverity.Warning or CheckSeverity.Critical);
         Score = report.Score;
         Problems = problems;
         TopIssues = problems.Take(3).Select(p => p.Title).ToList();
         HasProblems = problems.Count > 0;
         Status = report.Checks.Any(c => c.Severity == CheckSeverity.Critical) ? CheckSeverity.Critical
-            : critical > 0 ? CheckSeverity.Warning : CheckSeverity.Ok;
+            : toReview > 0 ? CheckSeverity.Warning : CheckSeverity.Ok;
 
         Headline = Status switch
         {
-            CheckSeverity.Warning => critical == 1 ? "Hay 1 cosa que revisar" : $"Hay {critical} cosas que revisar",
+            CheckSeverity.Warning => toReview == 1 ? "Hay 1 cosa que revisar" : $"Hay {toReview} cosas que revisar",
             CheckSeverity.Critical => "Tu equipo necesita atención",
             _ => "Tu equipo está bien",
         };
@@ -112,7 +110,7 @@ public sealed partial class HomeViewModel : PageViewModel
     [RelayCommand] private void Check() => _navigate(_fullCheck());
     [RelayCommand] private void Fix() => _navigate(_repairs());
     [RelayCommand] private void Help() => _navigate(_support());
-    [RelayCommand] private void Details() => _navigate(_health2());
+    [RelayCommand] private void Details() => _navigate(_health);
 
     /// <summary>Comprueba ahora si conviene reiniciar y luego cada hora.</summary>
     public void StartRebootCheck()
@@ -192,23 +190,23 @@ public sealed partial class HomeViewModel : PageViewModel
     private DispatcherTimer? _rebootTimer;
     private DateTimeOffset? _lastBoot;
 
-    private HomeTile T(string key) => Tiles.First(t => t.Key == key);
+    private HomeTile Tile(string key) => Tiles.First(t => t.Key == key);
     private System.DateTime _lastTiles = System.DateTime.MinValue;
 
     public override void OnSpecs(SystemSpecs specs)
     {
         var c = Tr.Culture;
-        var os = T("os"); os.Value = specs.Os.Name.Replace("Microsoft ", "");
+        var os = Tile("os"); os.Value = specs.Os.Name.Replace("Microsoft ", "");
         os.Detail = Tr.F("Compilación {0} · {1}", specs.Os.Build, WingetManager.ArchText);
-        var cpu = T("cpu"); cpu.Value = MiviRix.Core.Hardware.VendorNames.CpuShortName(specs.Cpu.Name);
+        var cpu = Tile("cpu"); cpu.Value = MiviRix.Core.Hardware.VendorNames.CpuShortName(specs.Cpu.Name);
         cpu.Detail = Tr.F("{0} núcleos · {1} hilos", specs.Cpu.PhysicalCores, specs.Cpu.LogicalProcessors);
-        var pc = T("pc");
+        var pc = Tile("pc");
         pc.Value = MiviRix.Core.Hardware.VendorNames.Short(specs.SystemManufacturer) is { Length: > 0 } m && !m.Contains("To be filled", System.StringComparison.OrdinalIgnoreCase) ? m : Tr.T("PC montado");
         pc.Detail = string.Join(" ", new[] { specs.SystemFamily, specs.SystemModel }.Where(s => !string.IsNullOrWhiteSpace(s) && !s.Contains("To be filled", System.StringComparison.OrdinalIgnoreCase)).Distinct());
         if (pc.Detail.Length == 0) pc.Detail = $"{MiviRix.Core.Hardware.VendorNames.Short(specs.Motherboard.Manufacturer)} {specs.Motherboard.Model}".Trim();
         pc.Severity = CheckSeverity.Info;
         _lastBoot = specs.Os.LastBoot;
-        T("ram").Detail = Tr.F("{0} GB instalados", specs.Memory.TotalGb.ToString("0.#", c));
+        Tile("ram").Detail = Tr.F("{0} GB instalados", specs.Memory.TotalGb.ToString("0.#", c));
         UpdateDisk();
     }
 
@@ -218,12 +216,12 @@ public sealed partial class HomeViewModel : PageViewModel
         if (System.DateTime.UtcNow - _lastTiles < System.TimeSpan.FromSeconds(3)) return;   // las azulejos se refrescan cada 3 s
         _lastTiles = System.DateTime.UtcNow;
         var c = Tr.Culture;
-        var ram = T("ram");
+        var ram = Tile("ram");
         ram.Value = Tr.F("{0} GB libres", s.Memory.AvailableGb.ToString("0.#", c));
         ram.Detail = Tr.F("{0} % en uso de {1} GB", s.Memory.LoadPercent.ToString("0", c), s.Memory.TotalGb.ToString("0.#", c));
         ram.Severity = s.Memory.LoadPercent >= 92 ? CheckSeverity.Critical : s.Memory.LoadPercent >= 80 ? CheckSeverity.Warning : CheckSeverity.Ok;
 
-        var temp = T("temp");
+        var temp = Tile("temp");
         if (s.Cpu.PackageTemperature is double v)
         {
             temp.Value = Fmt.Temp(v);
@@ -237,17 +235,17 @@ public sealed partial class HomeViewModel : PageViewModel
             temp.Severity = CheckSeverity.Info;
         }
 
-        var net = T("net");
+        var net = Tile("net");
         bool up = System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
         net.Value = up ? Tr.T("Conectado") : Tr.T("Sin conexión");
         net.Detail = up ? Tr.T("Red disponible") : Tr.T("Revisa el Wi-Fi o el cable");
         net.Severity = up ? CheckSeverity.Ok : CheckSeverity.Warning;
 
-        var up2 = T("uptime");
+        var uptime = Tile("uptime");
         var span = System.TimeSpan.FromMilliseconds(System.Environment.TickCount64);
-        up2.Value = span.TotalDays >= 1 ? Tr.F("{0} d {1} h", (int)span.TotalDays, span.Hours) : Tr.F("{0} h {1} min", (int)span.TotalHours, span.Minutes);
-        up2.Detail = _lastBoot is { } b ? Tr.F("Desde el {0}", b.LocalDateTime.ToString("dd/MM HH:mm", c)) : "";
-        up2.Severity = span.TotalDays >= 7 ? CheckSeverity.Warning : CheckSeverity.Ok;
+        uptime.Value = span.TotalDays >= 1 ? Tr.F("{0} d {1} h", (int)span.TotalDays, span.Hours) : Tr.F("{0} h {1} min", (int)span.TotalHours, span.Minutes);
+        uptime.Detail = _lastBoot is { } b ? Tr.F("Desde el {0}", b.LocalDateTime.ToString("dd/MM HH:mm", c)) : "";
+        uptime.Severity = span.TotalDays >= 7 ? CheckSeverity.Warning : CheckSeverity.Ok;
 
         UpdateDisk();
     }
@@ -259,7 +257,7 @@ public sealed partial class HomeViewModel : PageViewModel
             var c = Tr.Culture;
             var sys = new System.IO.DriveInfo(System.IO.Path.GetPathRoot(System.Environment.SystemDirectory)!);
             double freeGb = sys.AvailableFreeSpace / 1073741824.0, totalGb = sys.TotalSize / 1073741824.0;
-            var disk = T("disk");
+            var disk = Tile("disk");
             disk.Value = Tr.F("{0} GB libres", freeGb.ToString(freeGb >= 100 ? "0" : "0.#", c));
             disk.Detail = Tr.F("de {0} GB · unidad {1}", totalGb.ToString("0", c), sys.Name.TrimEnd('\\'));
             double free = freeGb / totalGb;

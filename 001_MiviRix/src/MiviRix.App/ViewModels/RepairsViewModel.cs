@@ -82,9 +82,9 @@ public sealed partial class RepairsViewModel : PageViewModel {
         // Solo si en Restaurar está marcado «Sugerir un punto antes de cambios importantes».
         if (d.OffersRestorePoint && AppSettings.Get("punto_sugerir", "1") == "1" && RepairCatalog.Find("restore-point") is { } rp
             && MessageBox.Show(Tr.T("Antes de esta reparación conviene crear un punto de restauración para poder volver atrás. ¿Crearlo ahora?"),
-                Tr.T(d.Name), MessageBoxButton.YesNoCancel, MessageBoxImage.Question) is var created) {
-            if (created == MessageBoxResult.Cancel) return;
-            if (created == MessageBoxResult.Yes)
+                Tr.T(d.Name), MessageBoxButton.YesNoCancel, MessageBoxImage.Question) is var answer) {
+            if (answer == MessageBoxResult.Cancel) return;
+            if (answer == MessageBoxResult.Yes)
                 await RunItemAsync(Categories.SelectMany(c => c.Items).First(i => i.Def == rp));
         }
 

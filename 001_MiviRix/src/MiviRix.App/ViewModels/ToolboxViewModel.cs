@@ -466,8 +466,8 @@ public sealed partial class ToolboxViewModel : PageViewModel, IDisposable
 
         ChargerTesting = false;
         ChargerProgress = 0;
-        var (severity, title) = ChargerCheck.Evaluate(_chargerSamples);
+        var (severity, verdict) = ChargerCheck.Evaluate(_chargerSamples);
         ChargerSeverity = severity;
-        ChargerVerdict = Tr.T(title);
+        ChargerVerdict = Tr.T(verdict);
     }
 }

@@ -104,11 +104,11 @@ public sealed partial class RestoreViewModel : PageViewModel
         }
         else
         {
-            var ok = System.Windows.MessageBox.Show(
+            var answer = System.Windows.MessageBox.Show(
                 Tr.T("Se creará una tarea de Windows que hace un punto de restauración cada domingo a las 12:00, aunque MiviRix esté cerrado. Se puede quitar desde aquí cuando quieras. ¿Continuar?"),
                 Tr.T("Punto de restauración semanal"), System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question);
-            if (ok != System.Windows.MessageBoxResult.Yes) return;
-            var (yes, message) = await RestorePointManager.ScheduleWeeklyAsync();
+            if (answer != System.Windows.MessageBoxResult.Yes) return;
+            var (_, message) = await RestorePointManager.ScheduleWeeklyAsync();
             RestoreStatus = Tr.T(message);
             ActionLog.Note($"Punto de restauración semanal: {message}");
         }

@@ -183,7 +183,7 @@ public sealed partial class WorkshopViewModel : PageViewModel
         LoadForm();
     }
 
-    public RepairOrder? O => Selected?.Order;
+    public RepairOrder? CurrentOrder => Selected?.Order;
     public bool HasSelected => Selected is not null;
     public bool NoSelected => Selected is null;
     public static IReadOnlyList<Choice<int>> Warranties { get; } = new[]
@@ -215,7 +215,7 @@ public sealed partial class WorkshopViewModel : PageViewModel
         Lines.Clear();
         Photos.Clear();
         Findings.Clear();
-        if (O is { } o)
+        if (CurrentOrder is { } o)
         {
             foreach (var l in o.Lines) Lines.Add(new WorkLineItem(l, () => Changed(nameof(TotalText))));
             foreach (var p in o.Photos) Photos.Add(new PhotoItem(p, Path.Combine(o.PhotoFolder, p)));
@@ -229,7 +229,7 @@ public sealed partial class WorkshopViewModel : PageViewModel
     /// <summary>Cualquier cosa editada: reinicia el guardado con retardo para no escribir en cada tecla.</summary>
     private void Changed([System.Runtime.CompilerServices.CallerMemberName] string? prop = null)
     {
-        if (_loading || O is null) return;
+        if (_loading || CurrentOrder is null) return;
         if (prop is not null) OnPropertyChanged(prop);
         OnPropertyChanged(nameof(TotalText));
         Selected?.Refresh();
@@ -239,7 +239,7 @@ public sealed partial class WorkshopViewModel : PageViewModel
 
     private void SaveNow(RepairOrder? o = null)
     {
-        o ??= O;
+        o ??= CurrentOrder;
         if (o is null) return;
         try { RepairStore.Save(o); }
         catch (Exception ex) { App.Log(ex); Status = F("No se ha podido guardar la ficha: {0}", ex.Message); }
@@ -254,27 +254,27 @@ public sealed partial class WorkshopViewModel : PageViewModel
 
     // ---------- CLIENTE Y EQUIPO ----------
 
-    public string ClientName { get => O?.ClientName ?? ""; set { if (O is { } o) { o.ClientName = value; Changed(); } } }
-    public string ClientPhone { get => O?.ClientPhone ?? ""; set { if (O is { } o) { o.ClientPhone = value; Changed(); } } }
-    public string ClientEmail { get => O?.ClientEmail ?? ""; set { if (O is { } o) { o.ClientEmail = value; Changed(); } } }
-    public string DeviceType { get => _deviceType; set { _deviceType = value; if (O is { } o) { o.DeviceType = value; Changed(); } } }
-    public string Brand { get => O?.Brand ?? ""; set { if (O is { } o) { o.Brand = value; Changed(); } } }
-    public string Model { get => O?.Model ?? ""; set { if (O is { } o) { o.Model = value; Changed(); } } }
-    public string Serial { get => O?.Serial ?? ""; set { if (O is { } o) { o.Serial = value; Changed(); } } }
-    public string AccessPassword { get => O?.AccessPassword ?? ""; set { if (O is { } o) { o.AccessPassword = value; Changed(); } } }
-    public string Accessories { get => O?.Accessories ?? ""; set { if (O is { } o) { o.Accessories = value; Changed(); } } }
-    public string Condition { get => O?.Condition ?? ""; set { if (O is { } o) { o.Condition = value; Changed(); } } }
-    public string Problem { get => O?.Problem ?? ""; set { if (O is { } o) { o.Problem = value; Changed(); } } }
-    public string Technician { get => O?.Technician ?? ""; set { if (O is { } o) { o.Technician = value; AppSettings.Set("tecnico", value); Changed(); } } }
-    public string TechNotes { get => O?.TechNotes ?? ""; set { if (O is { } o) { o.TechNotes = value; Changed(); } } }
-    public bool PricesIncludeVat { get => O?.PricesIncludeVat ?? true; set { if (O is { } o) { o.PricesIncludeVat = value; Changed(); } } }
+    public string ClientName { get => CurrentOrder?.ClientName ?? ""; set { if (CurrentOrder is { } o) { o.ClientName = value; Changed(); } } }
+    public string ClientPhone { get => CurrentOrder?.ClientPhone ?? ""; set { if (CurrentOrder is { } o) { o.ClientPhone = value; Changed(); } } }
+    public string ClientEmail { get => CurrentOrder?.ClientEmail ?? ""; set { if (CurrentOrder is { } o) { o.ClientEmail = value; Changed(); } } }
+    public string DeviceType { get => _deviceType; set { _deviceType = value; if (CurrentOrder is { } o) { o.DeviceType = value; Changed(); } } }
+    public string Brand { get => CurrentOrder?.Brand ?? ""; set { if (CurrentOrder is { } o) { o.Brand = value; Changed(); } } }
+    public string Model { get => CurrentOrder?.Model ?? ""; set { if (CurrentOrder is { } o) { o.Model = value; Changed(); } } }
+    public string Serial { get => CurrentOrder?.Serial ?? ""; set { if (CurrentOrder is { } o) { o.Serial = value; Changed(); } } }
+    public string AccessPassword { get => CurrentOrder?.AccessPassword ?? ""; set { if (CurrentOrder is { } o) { o.AccessPassword = value; Changed(); } } }
+    public string Accessories { get => CurrentOrder?.Accessories ?? ""; set { if (CurrentOrder is { } o) { o.Accessories = value; Changed(); } } }
+    public string Condition { get => CurrentOrder?.Condition ?? ""; set { if (CurrentOrder is { } o) { o.Condition = value; Changed(); } } }
+    public string Problem { get => CurrentOrder?.Problem ?? ""; set { if (CurrentOrder is { } o) { o.Problem = value; Changed(); } } }
+    public string Technician { get => CurrentOrder?.Technician ?? ""; set { if (CurrentOrder is { } o) { o.Technician = value; AppSettings.Set("tecnico", value); Changed(); } } }
+    public string TechNotes { get => CurrentOrder?.TechNotes ?? ""; set { if (CurrentOrder is { } o) { o.TechNotes = value; Changed(); } } }
+    public bool PricesIncludeVat { get => CurrentOrder?.PricesIncludeVat ?? true; set { if (CurrentOrder is { } o) { o.PricesIncludeVat = value; Changed(); } } }
 
-    public string TotalText => O is { } o ? RepairPdf.Money(o.Total) : "";
-    public string NumberText => O?.Number ?? "";
-    public string CreatedText => O is { } o ? F("Entrada: {0}", o.Created.ToString("dd/MM/yyyy HH:mm")) : "";
+    public string TotalText => CurrentOrder is { } o ? RepairPdf.Money(o.Total) : "";
+    public string NumberText => CurrentOrder?.Number ?? "";
+    public string CreatedText => CurrentOrder is { } o ? F("Entrada: {0}", o.Created.ToString("dd/MM/yyyy HH:mm")) : "";
 
     /// <summary>Estado actual de la ficha: cambia el color de la barra y del punto del selector visual.</summary>
-    public WorkStatus CurrentStatus => O?.Status ?? WorkStatus.Recibido;
+    public WorkStatus CurrentStatus => CurrentOrder?.Status ?? WorkStatus.Recibido;
     public string CurrentStatusText => T(RepairOrder.StatusText(CurrentStatus));
     public Brush CurrentStatusBrush => BrushFor(CurrentStatus);
     /// <summary>Estados con color y marca del activo, para el selector visual del estado.</summary>
@@ -282,14 +282,14 @@ public sealed partial class WorkshopViewModel : PageViewModel
 
     // ---------- DIAGNÓSTICO ----------
 
-    public string DiagSummary => O is { DiagDate: { } d } o
+    public string DiagSummary => CurrentOrder is { DiagDate: { } d } o
         ? F("{0} · {1} · salud {2}/100", T(o.DiagLevel), d.ToString("dd/MM/yyyy HH:mm"), o.DiagScore ?? 0)
         : T("Todavía sin diagnóstico.");
 
     [RelayCommand]
     private void FillFromThisPc()
     {
-        if (O is null || _specs is null) return;
+        if (CurrentOrder is null || _specs is null) return;
         Brand = _specs.SystemManufacturer;
         Model = _specs.SystemModel;
         Serial = _specs.SystemSerial;
@@ -303,7 +303,7 @@ public sealed partial class WorkshopViewModel : PageViewModel
     [RelayCommand]
     private void SetStatus(WorkStatus s)
     {
-        if (O is not { } o) return;
+        if (CurrentOrder is not { } o) return;
         o.SetStatus(s);
         if (s == WorkStatus.Reparando && o.ApprovedAt is null) o.ApprovedAt = DateTime.Now;
         Changed(nameof(CurrentStatus));
@@ -391,7 +391,7 @@ public sealed partial class WorkshopViewModel : PageViewModel
     [RelayCommand]
     private void WhatsApp(string? kind)
     {
-        if (O is not { } o) return;
+        if (CurrentOrder is not { } o) return;
         var num = WaNumber(o.ClientPhone);
         if (num is null) { Status = T("Escribe el teléfono del cliente (con prefijo si no es de Espana)."); return; }
         var text = System.Text.RegularExpressions.Regex.Replace(Template(kind ?? "", o), @"\s+,", ",");
@@ -408,7 +408,7 @@ public sealed partial class WorkshopViewModel : PageViewModel
     [RelayCommand]
     private void CallClient()
     {
-        if (O is { ClientPhone.Length: > 0 } o)
+        if (CurrentOrder is { ClientPhone.Length: > 0 } o)
             ReportSender.OpenUrl("tel:" + new string(o.ClientPhone.Where(c => char.IsDigit(c) || c == '+').ToArray()));
     }
 
@@ -417,7 +417,7 @@ public sealed partial class WorkshopViewModel : PageViewModel
     [RelayCommand]
     private void AddPhotos()
     {
-        if (O is not { } o) return;
+        if (CurrentOrder is not { } o) return;
         var fd = new OpenFileDialog { Multiselect = true, Title = T("Fotos del equipo"),
             Filter = T("Imágenes") + "|*.jpg;*.jpeg;*.png;*.bmp;*.heic;*.webp" };
         if (fd.ShowDialog() == true) AddFiles(o, fd.FileNames);
@@ -465,7 +465,7 @@ public sealed partial class WorkshopViewModel : PageViewModel
     [RelayCommand]
     private void ImportCamera()
     {
-        if (O is not { } o) return;
+        if (CurrentOrder is not { } o) return;
         var since = _cameraOpenedAt == DateTime.MinValue ? DateTime.Now.AddMinutes(-30) : _cameraOpenedAt.AddSeconds(-5);
         var files = CameraFolders().Where(Directory.Exists)
             .SelectMany(d => Directory.EnumerateFiles(d))
@@ -481,7 +481,7 @@ public sealed partial class WorkshopViewModel : PageViewModel
     [RelayCommand]
     private void RemovePhoto(PhotoItem? p)
     {
-        if (O is not { } o || p is null) return;
+        if (CurrentOrder is not { } o || p is null) return;
         var path = RepairStore.RemovePhoto(o, p.Name);
         Photos.Remove(p);
         try { if (File.Exists(path)) Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile(path,
@@ -498,7 +498,7 @@ public sealed partial class WorkshopViewModel : PageViewModel
     [RelayCommand]
     private void AddLine()
     {
-        if (O is not { } o) return;
+        if (CurrentOrder is not { } o) return;
         var l = new WorkLine { WarrantyMonths = 3 };
         o.Lines.Add(l);
         Lines.Add(new WorkLineItem(l, () => Changed(nameof(TotalText))));
@@ -508,7 +508,7 @@ public sealed partial class WorkshopViewModel : PageViewModel
     [RelayCommand]
     private void RemoveLine(WorkLineItem? item)
     {
-        if (O is not { } o || item is null) return;
+        if (CurrentOrder is not { } o || item is null) return;
         o.Lines.Remove(item.Line);
         Lines.Remove(item);
         Changed(nameof(TotalText));
@@ -521,7 +521,7 @@ public sealed partial class WorkshopViewModel : PageViewModel
     [RelayCommand]
     private async Task RunDiagnosisAsync()
     {
-        if (O is not { } o || IsDiagnosing) return;
+        if (CurrentOrder is not { } o || IsDiagnosing) return;
         if (DiagLevel == "Avanzado"
             && System.Windows.MessageBox.Show(
                 T("El diagnóstico avanzado pone el procesador, la gráfica, el disco y la memoria a plena carga "
@@ -588,7 +588,7 @@ public sealed partial class WorkshopViewModel : PageViewModel
     [RelayCommand]
     private void Pdf(string? kind)
     {
-        if (O is not { } o) return;
+        if (CurrentOrder is not { } o) return;
         var doc = kind switch
         {
             "presupuesto" => RepairDocKind.Presupuesto,
@@ -620,7 +620,7 @@ public sealed partial class WorkshopViewModel : PageViewModel
     [RelayCommand]
     private void OpenFolder()
     {
-        if (O is { } o) { Directory.CreateDirectory(o.Folder); ReportSender.OpenUrl(o.Folder); }
+        if (CurrentOrder is { } o) { Directory.CreateDirectory(o.Folder); ReportSender.OpenUrl(o.Folder); }
     }
 
     private string? _lastPdf;

@@ -179,7 +179,7 @@ public sealed class GpuStressWindow : Window
             _gpuName = gpu.Name;
             if (gpu.Temperature is { } temperature) _maxTemp = Math.Max(_maxTemp ?? 0, temperature);
             if (gpu.HotSpotTemperature is { } hotSpot) _maxHotSpot = Math.Max(_maxHotSpot ?? 0, hotSpot);
-            if (gpu.CoreLoad is { } load) _loads.Add((double)load);
+            if (gpu.CoreLoad is { } load) _loads.Add(load);
         }
         var remaining = _duration - _clock.Elapsed;
         _stats.Text =

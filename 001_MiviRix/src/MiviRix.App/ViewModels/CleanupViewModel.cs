@@ -194,7 +194,7 @@ namespace MiviRix.App.ViewModels
         /// </summary>
         public string TotalText => Tr.F("Se pueden liberar {0:0.0} GB", Areas
             .Where(a => a.IsSelected && a.CanClean && a.Bytes > 0)
-            .Sum(a => (long)a.Bytes) / (double)(1L << 30));
+            .Sum(a => a.Bytes) / (double)(1L << 30));
 
         public override void OnSnapshot(HardwareSnapshot snapshot)
         {

@@ -582,8 +582,7 @@ public sealed partial class ToolsViewModel : PageViewModel
         }
         if (SelectedDrive == null)
         {
-            var target = Drives.FirstOrDefault(x => x.StartsWith("C:")) ?? Drives.FirstOrDefault();
-            SelectedDrive = target;
+            SelectedDrive = Drives.FirstOrDefault(x => x.StartsWith("C:")) ?? Drives.FirstOrDefault();
         }
     }
 

@@ -19,8 +19,7 @@ public sealed partial class NavSection : ObservableObject
         Key = key;
         Title = title;
         Accent = Freeze(new SolidColorBrush((Color)ColorConverter.ConvertFromString(accentHex)!));
-        var accentSoftBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(accentHex)!) { Opacity = 0.14 };
-        AccentSoft = Freeze(accentSoftBrush);
+        AccentSoft = Freeze(new SolidColorBrush((Color)ColorConverter.ConvertFromString(accentHex)!) { Opacity = 0.14 });
         Items = [];
         _isExpanded = true;
         _isVisible = true;

@@ -36,7 +36,7 @@ public sealed class TemperatureToBrushConverter : IValueConverter
     public double Hot { get; set; } = 90;
 
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture) =>
-        value is double t ? (t >= Hot ? (Brush)StateBrushes.Bad : t >= Warm ? StateBrushes.Warn : t is > 0 and < 45 ? StateBrushes.Cool : StateBrushes.Ok)
+        value is double t ? (t >= Hot ? StateBrushes.Bad : t >= Warm ? StateBrushes.Warn : t is > 0 and < 45 ? StateBrushes.Cool : StateBrushes.Ok)
                           : StateBrushes.Neutral;
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();

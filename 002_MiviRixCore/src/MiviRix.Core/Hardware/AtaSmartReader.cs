@@ -338,7 +338,10 @@ public sealed class AtaSmartReader
             RotationRpm = rpm,
             TransferMode = xfer,
             TrimSupported = (W(169) & 0x01) != 0,
-            Health = list.Count > 0 ? DriveHealth.Good : DriveHealth.Unknown,
+            // Un atributo en su umbral de fallo o por debajo es un fallo anunciado; los críticos con valor, a vigilar.
+            Health = list.Count == 0 ? DriveHealth.Unknown
+                   : list.Any(a => a.Threshold > 0 && a.Current <= a.Threshold) ? DriveHealth.Bad
+                   : list.Any(a => a.IsCritical) ? DriveHealth.Caution : DriveHealth.Good,
             SmartAttributes = list,
         };
     }

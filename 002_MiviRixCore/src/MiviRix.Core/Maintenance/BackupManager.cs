@@ -35,6 +35,9 @@ public static class BackupManager
     {
         string name = Path.GetFileName(source.TrimEnd('\\'));
         if (string.IsNullOrEmpty(name)) name = source[..1] + "_unidad";
+        // Dos carpetas con el mismo nombre (los Documentos de dos usuarios) no se mezclan: la segunda va a "Documentos (2)".
+        int before = j.Sources.TakeWhile(s => s != source).Count(s => Path.GetFileName(s.TrimEnd('\\')).Equals(name, StringComparison.OrdinalIgnoreCase));
+        if (before > 0) name += $" ({before + 1})";
         return Path.Combine(TargetRoot(j), Safe(name));
     }
 
